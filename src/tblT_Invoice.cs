@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+
+namespace PribeTec.INT
+{
+    /// <summary>
+    /// Invoice header; its line items can be attached in Products and also point back to it by
+    /// InvoiceID.
+    /// </summary>
+    public class tblT_Invoice
+    {
+        public long ID { get; set; }
+        public string UUID { get; set; }
+        public string InvoiceID { get; set; }
+        public string CompanyID { get; set; }
+        public string MerchantID { get; set; }
+        public string BalanceID { get; set; }
+        public string CustomerID { get; set; }
+        public int? isSendEmail { get; set; }
+        public string PaymentID { get; set; }
+        public string PaymentType { get; set; }
+        public string CoinID { get; set; }
+        public string Coin { get; set; }
+        public int? isToken { get; set; }
+        public string TokenID { get; set; }
+        public string Token { get; set; }
+        public string Symbol { get; set; }
+        public string NetworkType { get; set; }
+        public string AddressID { get; set; }
+        public string Address { get; set; }
+        public int? isFiatBase { get; set; }
+        public string FiatCurrency { get; set; }
+        public decimal? ExchangeRate { get; set; }
+        public string Currency { get; set; }
+        public decimal? Subtotal { get; set; }
+        public int? isDiscountFixed { get; set; }
+        public decimal? Discount { get; set; }
+        /// <summary>
+        /// The percentage is a double? while Discount is a decimal?, so arithmetic mixing them
+        /// needs an explicit cast.
+        /// </summary>
+        public double? DiscountInPercentage { get; set; }
+        public int? isTaxFixed { get; set; }
+        public decimal? Tax { get; set; }
+        /// <summary>
+        /// Same double?/decimal? split as the discount pair.
+        /// </summary>
+        public double? TaxInPercentage { get; set; }
+        /// <summary>
+        /// Total, TotalConversion and Remaining are all stored values; nothing in this class
+        /// recomputes one from the others.
+        /// </summary>
+        public decimal? Total { get; set; }
+        public decimal? TotalConversion { get; set; }
+        public decimal? Remaining { get; set; }
+        public decimal? Commision { get; set; }
+        public double? CommisionInPercentage { get; set; }
+        public decimal? NetworkFee { get; set; }
+        public decimal? TotalReceive { get; set; }
+        public int? isActive { get; set; }
+        /// <summary>
+        /// isPaid is an int? flag, separate from the Status and StatusMessage strings.
+        /// </summary>
+        public int? isPaid { get; set; }
+        public string StatusMessage { get; set; }
+        public string Status { get; set; }
+        public string Notes { get; set; }
+        public DateTime? DateCreated { get; set; }
+        public string CreatedBy { get; set; }
+        public DateTime? DateModified { get; set; }
+        public DateTime? DateExpired { get; set; }
+        public string PartnerReferenceID { get; set; }
+        public string PaymentURL { get; set; }
+        public string ReceiptURL { get; set; }
+        public int? isConsolidate { get; set; }
+        public string TokenImageURL { get; set; }
+        public string CoinImageURL { get; set; }
+        public string Description { get; set; }
+        public string VendorReferenceID { get; set; }
+        public string VendorName { get; set; }
+        public string VendorAssetID { get; set; }
+        public string Param1 { get; set; }
+        public string Param2 { get; set; }
+        public string Param3 { get; set; }
+        public string Param4 { get; set; }
+        public string Param5 { get; set; }
+
+        /// <summary>
+        /// Products is null on a new instance, not an empty list, so check for null before
+        /// iterating or adding.
+        /// </summary>
+        public List<tblT_Invoice_Product> Products { get; set; }
+    }
+}
