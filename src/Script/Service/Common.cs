@@ -1,19 +1,14 @@
 using Newtonsoft.Json;
-using PribeTec.INT.Model.Response;
 using PribeTec.INT.Script.Gateway.Crypto;
-using PribeTec.INT.Script.Gateway.External;
-using PribeTec.INT.Script.Gateway.Server;
 using PribeTec.INT.Model.Service;
 using System;
 using System.Net.Mail;
 using System.Security.Cryptography;
 using System.Linq;
 using System.Text;
-using PribeTec.INT.Model.Response.Wallet;
 using PribeTec.INT.Model.Liminal.Wallet;
 using PribeTec.INT.Model;
 using PribeTec.INT.Model.Liminal.Address;
-using PribeTec.INT.Model.Liminal.Asset;
 
 namespace PribeTec.INT.Script.Service
 {

@@ -1,11 +1,6 @@
-using PribeTec.INT.Common;
-using PribeTec.INT.Model.App;
-using PribeTec.INT.Model.Connection;
 using PribeTec.INT.Model.Service;
-using PribeTec.INT.Script.Data.Repository;
 using System.Web;
 using System.ServiceModel;
-using PribeTec.INT.Script.Service.Helper;
 
 namespace PribeTec.INT.Script.Service.API.v1
 {

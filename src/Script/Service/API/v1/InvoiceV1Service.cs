@@ -6,19 +6,10 @@ using System.Web;
 using PribeTec.INT;
 using PribeTec.INT.Model;
 using PribeTec.INT.Script.Service;
-using PribeTec.INT.Model.Crypto_API.ListBlock;
 using PribeTec.INT.Model.Service;
-using PribeTec.INT.Model.Crypto_API.CreateWallet;
-using PribeTec.INT.Model.General_Ledger;
-using PribeTec.INT.Model.Crypto_API.CreateAddress;
-using PribeTec.INT.Model.Coin;
-using PribeTec.INT.Model.Crypto_API.getNewToken;
-using PribeTec.INT.Model.Liminal.Webhook;
 using PribeTec.Sec;
-using PribeTec.INT.Model.Crypto_API;
 using PribeTec.INT.Model.Liminal.Address;
 using PribeTec.INT.Script.Gateway.Crypto;
-using PribeTec.INT.Script.Helper;
 
 namespace PribeTec.INT.Script.Service.API.v1
 {

@@ -1,7 +1,5 @@
 using Newtonsoft.Json;
 using PribeTec.INT.Model;
-using PribeTec.INT.Model.Fireblocks.ET;
-using PribeTec.SEC.Model;
 using System;
 using System.Linq;
 using System.Net.Http;

@@ -1,8 +1,6 @@
 using Jose;
 using Newtonsoft.Json;
 using PribeTec.INT.Model;
-using PribeTec.INT.Model.Fireblocks.ET;
-using PribeTec.SEC.Model;
 using System;
 using System.Linq;
 using System.Web;

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using PribeTec.SEC;
 using System;
 using System.Linq;
 using static PribeTec.INT.Model.KeyModel;

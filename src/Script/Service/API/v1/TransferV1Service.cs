@@ -1,13 +1,10 @@
 using Newtonsoft.Json;
 using PribeTec.INT.Model;
 using PribeTec.INT.Model.Fireblocks.Transaction;
-using PribeTec.INT.Model.Logic;
 using PribeTec.INT.Model.Liminal.Transfer;
 using PribeTec.INT.Model.Service;
-using PribeTec.INT.Script.Core;
 using PribeTec.INT.Script.Gateway.Crypto;
 using PribeTec.INT.Script.Service;
-using PribeTec.INT.Script.Service.ServiceReferenceCoinPayment;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -1800,7 +1797,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         {
                             op.Status = "failed";
                             op.Message = "Your balance still not enough to retry transfer";
-                            op.Data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                            op.Data = JsonConvert.SerializeObject(db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault());
 
 
 
@@ -1988,7 +1985,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         {
                             op.Status = "failed";
                             op.Message = "Your balance still not enough to retry transfer";
-                            op.Data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                            op.Data = JsonConvert.SerializeObject(db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault());
 
 
 

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using PribeTec.INT.Model;
 using PribeTec.INT.Model.Service;
-using PribeTec.INT.Script.Helper;
 using PribeTec.INT.Script.Gateway.Crypto;
 
 namespace PribeTec.INT.Script.Service.Admin.v1

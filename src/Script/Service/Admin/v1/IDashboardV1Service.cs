@@ -1,5 +1,4 @@
 using PribeTec.INT.Model.Service;
-using PribeTec.INT.Script.Data.Repository;
 using System;
 using System.ServiceModel;
 

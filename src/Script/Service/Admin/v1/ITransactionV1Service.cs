@@ -1,9 +1,5 @@
 using System;
-using PribeTec.INT.Common;
-using PribeTec.INT.Model.App;
-using PribeTec.INT.Model.Connection;
 using PribeTec.INT.Model.Service;
-using PribeTec.INT.Script.Data.Repository;
 using System.Web;
 using System.ServiceModel;
 

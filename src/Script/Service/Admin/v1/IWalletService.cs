@@ -1,5 +1,4 @@
 using System.ServiceModel;
-using PribeTec.INT.Script.Data.Repository;
 
 namespace PribeTec.INT.Script.Service.Admin.v1
 {

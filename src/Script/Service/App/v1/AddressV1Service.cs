@@ -2,18 +2,12 @@ using PribeTec.INT.Model;
 using PribeTec.INT.Model.Fireblocks.Vault;
 using PribeTec.INT.Model.Liminal.Address;
 using PribeTec.INT.Model.Service;
-using PribeTec.INT.Model.Utility;
 using PribeTec.INT.Script.Gateway.Crypto;
 using System;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PribeTec.Sec;
-using PribeTec.Utility;
-using PribeTec.INT.Script.Repository.Birpay;
-using PribeTec.INT.Model.Birpay;
-using PribeTec.INT.Model.Birpay.Address;
-using PribeTec.INT.Model.Merchant;
 using System.Net.Http;
 using PribeTec.INT.Model.Fireblocks.Wallet;
 

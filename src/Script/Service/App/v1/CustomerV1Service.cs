@@ -1,10 +1,7 @@
 using Newtonsoft.Json;
 using PribeTec.INT.Model;
 using PribeTec.INT.Model.Service;
-using PribeTec.INT.Script.Gateway.Common;
 using PribeTec.INT.Script.Gateway.Crypto;
-using PribeTec.INT.Script.Gateway.Email;
-using PribeTec.INT.Service.App.v1;
 using PribeTec.Sec;
 using System;
 using System.Collections.Generic;

@@ -1,14 +1,7 @@
 using Newtonsoft.Json;
 using PribeTec.INT.Model;
-using PribeTec.INT.Model.Exchange.Nominex;
-using PribeTec.INT.Model.Exchange.Nominex.Account;
-using PribeTec.INT.Model.Exchange.Nominex.Wallet;
 using PribeTec.INT.Model.Liminal.Address;
-using PribeTec.INT.Model.Liminal.CryptoAsset;
 using PribeTec.INT.Script.Gateway.Crypto;
-using PribeTec.INT.Script.Repository.EF;
-using PribeTec.INT.Script.Repository.Log;
-using PribeTec.INT.Script.Service.Serv;
 using PribeTec.Sec;
 using System;
 using System.Collections.Generic;

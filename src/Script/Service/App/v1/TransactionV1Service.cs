@@ -707,7 +707,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                             // The merchant's signing key goes to the builder so the receiver can
                             // check the notification. The row it returns is logged like any other
                             // send.
-                            var webhook = PribeTec.INT.Script.Service.App.v1.WebhookService.webhook(tran, coh.CallbackURL, coh.CallbackSigningKey);
+                            var webhook = WebhookService.webhook(tran, coh.CallbackURL, coh.CallbackSigningKey);
                             db.tblT_Transaction_Webhook.Add(webhook);
                             db.SaveChanges();
                             op.Message = "Success resend webhook with transaction id : " + data.TransactionID;
@@ -717,7 +717,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         else if (data.PaymentType == "Transfer")
                         {
                             var tran = db.tblT_Transfer.Where(p => p.TransferID == data.TransactionID).FirstOrDefault();
-                            var webhook = PribeTec.INT.Script.Service.App.v1.WebhookService.webhookTransfer(tran, coh.CallbackURL, coh.CallbackSigningKey);
+                            var webhook = WebhookService.webhookTransfer(tran, coh.CallbackURL, coh.CallbackSigningKey);
                             db.tblT_Transaction_Webhook.Add(webhook);
                             db.SaveChanges();
                             op.Message = "Success resend webhook with transaction id : " + data.TransactionID;

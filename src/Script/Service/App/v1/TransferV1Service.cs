@@ -2,19 +2,13 @@ using PribeTec.INT.Model.Fireblocks.Transaction;
 using PribeTec.INT.Model.Liminal.Transfer;
 using PribeTec.INT.Model.Service;
 using PribeTec.INT.Script.Gateway.Crypto;
-using PribeTec.INT.Script.Gateway.Crypto.Bitcoin;
 using Newtonsoft.Json;
-using PribeTec.INT.Model.Telegram;
-using PribeTec.INT.Script.Gateway.Crypto.Ethereum;
-using PribeTec.INT.Script.Gateway.Telegram;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Web;
-using PribeTec.INT.Script.Orchestration.v1.A102;
-using PribeTec.INT.Script.Orchestration.v1.P100;
 
 namespace PribeTec.INT.Script.Service.App.v1
 {
@@ -346,7 +340,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                         op.Status = "pending";
                         op.Message = x.StatusMessage;
-                        op.Data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                        op.Data = JsonConvert.SerializeObject(db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault());
                         return op;
                     }
 
@@ -601,7 +595,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                         op.Status = "pending";
                         op.Message = x.StatusMessage;
-                        op.Data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                        op.Data = JsonConvert.SerializeObject(db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault());
                         return op;
                     }
 
@@ -972,7 +966,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         {
                             op.Status = "failed";
                             op.Message = "Your balance still not enough to retry transfer";
-                            op.Data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                            op.Data = JsonConvert.SerializeObject(db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault());
                             return op;
                         }
 

@@ -1,0 +1,15 @@
+namespace PribeTec.INT
+{
+    using System;
+    
+    public partial class tblM_Company
+    {
+        public long ID { get; set; }
+        public string CompanyID { get; set; }
+        public Nullable<System.DateTime> DateCreated { get; set; }
+        public Nullable<int> isActive { get; set; }
+        public Nullable<int> isBanned { get; set; }
+        public Nullable<int> isVerified { get; set; }
+        public string Name { get; set; }
+    }
+}

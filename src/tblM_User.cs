@@ -1,0 +1,21 @@
+namespace PribeTec.INT
+{
+    using System;
+    
+    public partial class tblM_User
+    {
+        public long ID { get; set; }
+        public string BannedBy { get; set; }
+        public string CompanyID { get; set; }
+        public Nullable<System.DateTime> DateBanned { get; set; }
+        public string Email { get; set; }
+        public string FirstName { get; set; }
+        public Nullable<int> isActive { get; set; }
+        public Nullable<int> isBanned { get; set; }
+        public Nullable<int> isVerified { get; set; }
+        public string LastName { get; set; }
+        public string Password { get; set; }
+        public string RoleID { get; set; }
+        public string UserID { get; set; }
+    }
+}

@@ -1,0 +1,52 @@
+namespace PribeTec.INT
+{
+    using System;
+    
+    public partial class tblT_Transfer
+    {
+        public long ID { get; set; }
+        public string Address { get; set; }
+        public Nullable<decimal> Amount { get; set; }
+        public string ApprovedBy { get; set; }
+        public string BalanceID { get; set; }
+        public string Coin { get; set; }
+        public string CoinID { get; set; }
+        public string CoinImageURL { get; set; }
+        public Nullable<decimal> Commision { get; set; }
+        public Nullable<double> CommisionInPercentage { get; set; }
+        public string CompanyID { get; set; }
+        public string CreatedBy { get; set; }
+        public string Currency { get; set; }
+        public Nullable<System.DateTime> DateApproved { get; set; }
+        public Nullable<System.DateTime> DateCreated { get; set; }
+        public Nullable<System.DateTime> DateModified { get; set; }
+        public string Description { get; set; }
+        public Nullable<decimal> GasFee { get; set; }
+        public Nullable<int> isActive { get; set; }
+        public Nullable<int> isFeeIncluded { get; set; }
+        public Nullable<int> isNeedApproval { get; set; }
+        public Nullable<int> isToken { get; set; }
+        public Nullable<int> isTransferred { get; set; }
+        public string MerchantID { get; set; }
+        public Nullable<decimal> NetworkFee { get; set; }
+        public string NetworkType { get; set; }
+        public string Param1 { get; set; }
+        public string Param2 { get; set; }
+        public string Param3 { get; set; }
+        public string Param4 { get; set; }
+        public string Param5 { get; set; }
+        public string PartnerReferenceID { get; set; }
+        public string ReceiptURL { get; set; }
+        public string Status { get; set; }
+        public string StatusMessage { get; set; }
+        public string Symbol { get; set; }
+        public string Token { get; set; }
+        public string TokenID { get; set; }
+        public string TokenImageURL { get; set; }
+        public Nullable<decimal> Total { get; set; }
+        public string TransferID { get; set; }
+        public string VendorAssetID { get; set; }
+        public string VendorName { get; set; }
+        public string VendorReferenceID { get; set; }
+    }
+}

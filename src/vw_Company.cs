@@ -1,0 +1,13 @@
+namespace PribeTec.INT
+{
+    using System;
+    
+    public partial class vw_Company
+    {
+        public string CompanyID { get; set; }
+        public Nullable<System.DateTime> DateJoin { get; set; }
+        public Nullable<int> isActive { get; set; }
+        public Nullable<int> isBanned { get; set; }
+        public Nullable<int> isVerified { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace PribeTec.INT
+{
+    using System;
+    
+    public partial class vw_Company_API
+    {
+        public long ID { get; set; }
+        public string APIKey { get; set; }
+        public string CompanyID { get; set; }
+        public string MerchantID { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace PribeTec.INT
+{
+    using System;
+    
+    public partial class vw_Company_Merchant_Commission
+    {
+        public long ID { get; set; }
+    }
+}

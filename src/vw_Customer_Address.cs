@@ -1,0 +1,9 @@
+namespace PribeTec.INT
+{
+    using System;
+    
+    public partial class vw_Customer_Address
+    {
+        public long ID { get; set; }
+    }
+}
