@@ -8,6 +8,8 @@ dotnet build PribeTec.INT.sln -v:q -nologo
 python3 -m smtpd -n -c DebuggingServer 127.0.0.1:2525 &
 mono stubs/CustodyStub/bin/Debug/net48/CustodyStub.exe http://127.0.0.1:8734/ liminal-local-key fireblocks-local-key &
 trap 'kill $(jobs -p) 2>/dev/null' EXIT
+trap 'exit' INT TERM
 cd host/bin/Debug/net48
 [ -f fireblocks.pem ] || openssl genrsa -out fireblocks.pem 2048 2>/dev/null
-mono PribeTec.INT.Host.exe
+mono PribeTec.INT.Host.exe &
+wait
