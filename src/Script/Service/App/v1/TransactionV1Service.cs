@@ -1,5 +1,6 @@
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using PribeTec.INT.Model;
@@ -38,18 +39,7 @@ namespace PribeTec.INT.Script.Service.App.v1
             {
                 var uid = getUserId(em);
                 var cid = getCompanyId(em);
-                // The whole company list is loaded first, and the merchant and status filters run
-                // in memory. The value "all" turns either filter off.
-                var k = db.vw_Transaction.Where(p => p.CompanyID == cid).OrderByDescending(p => p.DateCreated).ToList();
-                if (fil.MerchantID != "all") {
-                    k = k.Where(p => p.MerchantID == fil.MerchantID).ToList();
-                }
-                if(fil.Status != "all") {
-                    k = k.Where(p => p.Status == fil.Status).ToList();
-                }
-                op.Status = "success";
-                op.Message = "Success get transaction list";
-                op.Data = JsonConvert.SerializeObject(k);
+                filter(op, db.vw_Transaction.Where(p => p.CompanyID == cid), fil);
             }
             catch(Exception x)
             {
@@ -57,6 +47,26 @@ namespace PribeTec.INT.Script.Service.App.v1
                 op.Status = "error";
             }
             return op;
+        }
+
+        /// <summary>
+        /// The list and detail bodies below are shared with Admin TransactionV1Service: src is the
+        /// caller's company here and every company there.
+        /// </summary>
+        internal static void filter(OutputModel op, IQueryable<vw_Transaction> src, TransactionFilterModel fil)
+        {
+            // The whole list of src is loaded first, and the merchant and status filters run in
+            // memory. The value "all" turns either filter off.
+            var k = src.OrderByDescending(p => p.DateCreated).ToList();
+            if (fil.MerchantID != "all") {
+                k = k.Where(p => p.MerchantID == fil.MerchantID).ToList();
+            }
+            if(fil.Status != "all") {
+                k = k.Where(p => p.Status == fil.Status).ToList();
+            }
+            op.Status = "success";
+            op.Message = "Success get transaction list";
+            op.Data = JsonConvert.SerializeObject(k);
         }
 
         /// <summary>
@@ -119,13 +129,7 @@ namespace PribeTec.INT.Script.Service.App.v1
             {
                 var uid = getUserId(em);
                 var cid = getCompanyId(em);
-                // The single & still acts as a logical AND inside the query, so both conditions
-                // must hold.
-                var k = db.vw_Transaction.Where(p => p.CompanyID == cid & p.AddressID == fil.AddressID).OrderByDescending(p => p.DateCreated).ToList();
-
-                op.Status = "success";
-                op.Message = "Success get transaction list";
-                op.Data = JsonConvert.SerializeObject(k);
+                byAddress(op, db.vw_Transaction.Where(p => p.CompanyID == cid), fil);
             }
             catch (Exception x)
             {
@@ -133,6 +137,15 @@ namespace PribeTec.INT.Script.Service.App.v1
                 op.Status = "error";
             }
             return op;
+        }
+
+        internal static void byAddress(OutputModel op, IQueryable<vw_Transaction> src, vw_Transaction fil)
+        {
+            var k = src.Where(p => p.AddressID == fil.AddressID).OrderByDescending(p => p.DateCreated).ToList();
+
+            op.Status = "success";
+            op.Message = "Success get transaction list";
+            op.Data = JsonConvert.SerializeObject(k);
         }
 
         /// <summary>
@@ -281,49 +294,7 @@ namespace PribeTec.INT.Script.Service.App.v1
             {
                 var uid = getUserId(em);
                 var cid = getCompanyId(em);
-                DateTime DATETIME = Convert.ToDateTime("1/1/0001 12:00:00 AM");
-                var k = db.vw_Transaction.Where(p => p.CompanyID == cid && p.PaymentType == "Deposit").OrderByDescending(p => p.DateCreated).ToList();
-                if (fil.MerchantID != "all")
-                {
-                    k = k.Where(p => p.MerchantID == fil.MerchantID).ToList();
-                }
-                if (fil.Status != "all")
-                {
-                    k = k.Where(p => p.Status == fil.Status).ToList();
-                }
-                // With no StartDate the range is today. With no EndDate it is that one start day.
-                // Otherwise EndDate is pushed to 23:59 of its own day. Anything created in the
-                // last minute of the end day, after 23:59:00, falls outside the range.
-                if (!fil.StartDate.HasValue)
-                {
-                    // The filter object passed in is changed in place, so the caller sees the
-                    // defaulted dates after the call.
-                    fil.StartDate = DateTime.Today;
-                    fil.EndDate = fil.StartDate.Value.AddHours(23).AddMinutes(59);
-                    k = k.Where(p => p.DateCreated >= fil.StartDate && p.DateCreated <= fil.EndDate).ToList();
-                }
-                else if (!fil.EndDate.HasValue)
-                {
-                    fil.EndDate = fil.StartDate.Value.AddHours(23).AddMinutes(59);
-                    k = k.Where(p => p.DateCreated >= fil.StartDate && p.DateCreated <= fil.EndDate).ToList();
-                }
-                else
-                {
-                    fil.EndDate = fil.EndDate.Value.AddHours(23).AddMinutes(59);
-                    k = k.Where(p => p.DateCreated >= fil.StartDate && p.DateCreated <= fil.EndDate).ToList();
-                }
-                // An empty result is reported as "failed", not as success with an empty list.
-                if (k.Count != 0)
-                {
-                    op.Message = "Success get transaction list";
-                    op.Data = JsonConvert.SerializeObject(k);
-                    op.Status = "success";
-                }
-                else
-                {
-                    op.Message = "No transaction found";
-                    op.Status = "failed";
-                }
+                list(op, db.vw_Transaction.Where(p => p.CompanyID == cid), "Deposit", fil);
             }
             catch (Exception x)
             {
@@ -339,43 +310,7 @@ namespace PribeTec.INT.Script.Service.App.v1
             {
                 var uid = getUserId(em);
                 var cid = getCompanyId(em);
-                DateTime DATETIME = Convert.ToDateTime("1/1/0001 12:00:00 AM");
-                var k = db.vw_Transaction.Where(p => p.CompanyID == cid).OrderByDescending(p => p.DateCreated).ToList();
-                if (fil.MerchantID != "all")
-                {
-                    k = k.Where(p => p.MerchantID == fil.MerchantID).ToList();
-                }
-                if (fil.Status != "all")
-                {
-                    k = k.Where(p => p.Status == fil.Status).ToList();
-                }
-                if (!fil.StartDate.HasValue)
-                {
-                    fil.StartDate = DateTime.Today;
-                    fil.EndDate = fil.StartDate.Value.AddHours(23).AddMinutes(59);
-                    k = k.Where(p => p.DateCreated >= fil.StartDate && p.DateCreated <= fil.EndDate).ToList();
-                }
-                else if (!fil.EndDate.HasValue)
-                {
-                    fil.EndDate = fil.StartDate.Value.AddHours(23).AddMinutes(59);
-                    k = k.Where(p => p.DateCreated >= fil.StartDate && p.DateCreated <= fil.EndDate).ToList();
-                }
-                else
-                {
-                    fil.EndDate = fil.EndDate.Value.AddHours(23).AddMinutes(59);
-                    k = k.Where(p => p.DateCreated >= fil.StartDate && p.DateCreated <= fil.EndDate).ToList();
-                }
-                if (k.Count != 0)
-                {
-                    op.Message = "Success get transaction list";
-                    op.Data = JsonConvert.SerializeObject(k);
-                    op.Status = "success";
-                }
-                else
-                {
-                    op.Message = "No transaction found";
-                    op.Status = "failed";
-                }
+                list(op, db.vw_Transaction.Where(p => p.CompanyID == cid), null, fil);
             }
             catch (Exception x)
             {
@@ -391,44 +326,7 @@ namespace PribeTec.INT.Script.Service.App.v1
             {
                 var uid = getUserId(em);
                 var cid = getCompanyId(em);
-                DateTime DATETIME = Convert.ToDateTime("1/1/0001 12:00:00 AM");
-                var k = db.vw_Transaction.Where(p => p.CompanyID == cid && p.PaymentType == "Receive").OrderByDescending(p => p.DateCreated).ToList();
-                if (fil.MerchantID != "all")
-                {
-                    k = k.Where(p => p.MerchantID == fil.MerchantID).ToList();
-                }
-                // Receive lists can also be filtered by address. "all" turns that filter off.
-                if(fil.AddressID != "all")
-                {
-                    k = k.Where(p => p.AddressID == fil.AddressID).ToList();
-                }
-                if (!fil.StartDate.HasValue)
-                {
-                    fil.StartDate = DateTime.Today;
-                    fil.EndDate = fil.StartDate.Value.AddHours(23).AddMinutes(59);
-                    k = k.Where(p => p.DateCreated >= fil.StartDate && p.DateCreated <= fil.EndDate).ToList();
-                }
-                else if (!fil.EndDate.HasValue)
-                {
-                    fil.EndDate = fil.StartDate.Value.AddHours(23).AddMinutes(59);
-                    k = k.Where(p => p.DateCreated >= fil.StartDate && p.DateCreated <= fil.EndDate).ToList();
-                }
-                else
-                {
-                    fil.EndDate = fil.EndDate.Value.AddHours(23).AddMinutes(59);
-                    k = k.Where(p => p.DateCreated >= fil.StartDate && p.DateCreated <= fil.EndDate).ToList();
-                }
-                if (k.Count != 0)
-                {
-                    op.Message = "Success get transaction list";
-                    op.Data = JsonConvert.SerializeObject(k);
-                    op.Status = "success";
-                }
-                else
-                {
-                    op.Message = "No transaction found";
-                    op.Status = "failed";
-                }
+                list(op, db.vw_Transaction.Where(p => p.CompanyID == cid), "Receive", fil);
             }
             catch (Exception x)
             {
@@ -436,6 +334,65 @@ namespace PribeTec.INT.Script.Service.App.v1
                 op.Status = "error";
             }
             return op;
+        }
+
+        /// <summary>
+        /// The payment ("Deposit"), receive ("Receive") and all (null) lists by merchant, status
+        /// and date range.
+        /// </summary>
+        internal static void list(OutputModel op, IQueryable<vw_Transaction> src, string type, TransactionFilterModel fil)
+        {
+            var k = src.Where(p => type == null || p.PaymentType == type).OrderByDescending(p => p.DateCreated).ToList();
+            if (fil.MerchantID != "all")
+            {
+                k = k.Where(p => p.MerchantID == fil.MerchantID).ToList();
+            }
+            // Receive lists are filtered by address instead of status. "all" turns either off.
+            if (type != "Receive" && fil.Status != "all")
+            {
+                k = k.Where(p => p.Status == fil.Status).ToList();
+            }
+            if (type == "Receive" && fil.AddressID != "all")
+            {
+                k = k.Where(p => p.AddressID == fil.AddressID).ToList();
+            }
+            found(op, dated(k, p => p.DateCreated, fil));
+        }
+
+        /// <summary>
+        /// With no StartDate the range is today. With no EndDate it is that one start day.
+        /// Otherwise EndDate is pushed to 23:59 of its own day. Anything created in the last
+        /// minute of the end day, after 23:59:00, falls outside the range. The filter object
+        /// passed in is changed in place, so the caller sees the defaulted dates after the call.
+        /// Shared with App WithdrawV1Service.
+        /// </summary>
+        internal static List<T> dated<T>(List<T> k, Func<T, DateTime?> date, TransactionFilterModel fil)
+        {
+            if (!fil.StartDate.HasValue)
+            {
+                fil.StartDate = DateTime.Today;
+                fil.EndDate = null;
+            }
+            fil.EndDate = (fil.EndDate ?? fil.StartDate).Value.AddHours(23).AddMinutes(59);
+            return k.Where(p => date(p) >= fil.StartDate && date(p) <= fil.EndDate).ToList();
+        }
+
+        /// <summary>
+        /// An empty result is reported as "failed", not as success with an empty list.
+        /// </summary>
+        private static void found(OutputModel op, List<vw_Transaction> k)
+        {
+            if (k.Count != 0)
+            {
+                op.Message = "Success get transaction list";
+                op.Data = JsonConvert.SerializeObject(k);
+                op.Status = "success";
+            }
+            else
+            {
+                op.Message = "No transaction found";
+                op.Status = "failed";
+            }
         }
 
         public OutputModel getTransactionActiveList(string em, TransactionFilterModel fil)
@@ -444,24 +401,7 @@ namespace PribeTec.INT.Script.Service.App.v1
             {
                 var uid = getUserId(em);
                 var cid = getCompanyId(em);
-                // Active means isActive is 1 and the status is still "created", that is, still
-                // waiting for payment.
-                var k = db.vw_Transaction.Where(p => p.CompanyID == cid && p.isActive == 1 && p.Status == "created").OrderByDescending(p => p.DateCreated).ToList();
-                if (fil.MerchantID != "all")
-                {
-                    k = k.Where(p => p.MerchantID == fil.MerchantID).ToList();
-                }
-                if (k.Count != 0)
-                {
-                    op.Message = "Success get transaction list";
-                    op.Data = JsonConvert.SerializeObject(k);
-                    op.Status = "success";
-                }
-                else
-                {
-                    op.Message = "No transaction found";
-                    op.Status = "failed";
-                }
+                active(op, db.vw_Transaction.Where(p => p.CompanyID == cid), fil);
             }
             catch (Exception x)
             {
@@ -471,44 +411,25 @@ namespace PribeTec.INT.Script.Service.App.v1
             return op;
         }
 
+        internal static void active(OutputModel op, IQueryable<vw_Transaction> src, TransactionFilterModel fil)
+        {
+            // Active means isActive is 1 and the status is still "created", that is, still
+            // waiting for payment.
+            var k = src.Where(p => p.isActive == 1 && p.Status == "created").OrderByDescending(p => p.DateCreated).ToList();
+            if (fil.MerchantID != "all")
+            {
+                k = k.Where(p => p.MerchantID == fil.MerchantID).ToList();
+            }
+            found(op, k);
+        }
+
         public OutputModel getTransaction(string em, tblT_Transaction x)
         {
             try
             {
                 var uid = getUserId(em);
                 var cid = getCompanyId(em);
-                // MerchantID "all" searches every merchant of the company. Any other value must
-                // match exactly. FirstOrDefault returns one row even if the ID repeats.
-                if (x.MerchantID != "all")
-                {
-                    var z = db.vw_Transaction.Where(p => p.CompanyID == cid && p.MerchantID == x.MerchantID && p.TransactionID == x.TransactionID).FirstOrDefault();
-                    if (z != null)
-                    {
-                        op.Status = "success";
-                        op.Message = "Success get payment";
-                        op.Data = JsonConvert.SerializeObject(z);
-                    }
-                    else
-                    {
-                        op.Status = "failed";
-                        op.Message = "Transaction ID is not found";
-                    }
-                }
-                else
-                {
-                    var z = db.vw_Transaction.Where(p => p.CompanyID == cid && p.TransactionID == x.TransactionID).FirstOrDefault();
-                    if (z != null)
-                    {
-                        op.Status = "success";
-                        op.Message = "Success get payment";
-                        op.Data = JsonConvert.SerializeObject(z);
-                    }
-                    else
-                    {
-                        op.Status = "failed";
-                        op.Message = "Transaction ID is not found";
-                    }
-                }
+                detail(op, db.vw_Transaction.Where(p => p.CompanyID == cid), x);
             }
             catch (Exception ex)
             {
@@ -516,6 +437,25 @@ namespace PribeTec.INT.Script.Service.App.v1
                 op.Status = "error";
             }
             return op;
+        }
+
+        internal static void detail(OutputModel op, IQueryable<vw_Transaction> src, tblT_Transaction x)
+        {
+            // MerchantID "all" searches every merchant of the company. Any other value must
+            // match exactly. FirstOrDefault returns one row even if the ID repeats.
+            var all = x.MerchantID == "all";
+            var z = src.Where(p => (all || p.MerchantID == x.MerchantID) && p.TransactionID == x.TransactionID).FirstOrDefault();
+            if (z != null)
+            {
+                op.Status = "success";
+                op.Message = "Success get payment";
+                op.Data = JsonConvert.SerializeObject(z);
+            }
+            else
+            {
+                op.Status = "failed";
+                op.Message = "Transaction ID is not found";
+            }
         }
 
         public OutputModel getTransactionByPartner(string em, tblT_Transaction x)

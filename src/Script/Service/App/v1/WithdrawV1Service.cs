@@ -39,37 +39,7 @@ namespace PribeTec.INT.Script.Service.App.v1
             {
                 var uid = getUserId(em);
                 var cid = getCompanyId(em);
-                var d2 = Convert.ToDateTime("1/1/0001 12:00:00 AM");
-                List<vw_Withdraw> depo = new List<vw_Withdraw>();
-                depo = db.vw_Withdraw.Where(p => p.CompanyID == cid).OrderBy(p => p.DateCreated).ToList();
-                if (fil.MerchantID != "all")
-                {
-                    depo = depo.Where(p => p.MerchantID == fil.MerchantID).ToList();
-                }
-                if (fil.Status != "all")
-                {
-                    depo = depo.Where(p => p.Status == fil.Status).ToList();
-                }
-                if (fil.StartDate == null)
-                {
-                    fil.StartDate = DateTime.Today;
-                    fil.EndDate = DateTime.Today.AddHours(23).AddMinutes(59);
-                    depo = depo.Where(p => p.DateCreated >= fil.StartDate && p.DateCreated <= fil.EndDate).ToList();
-                }
-                else if (fil.EndDate == null)
-                {
-                    fil.EndDate = fil.StartDate.Value.AddHours(23).AddMinutes(59);
-                    depo = depo.Where(p => p.DateCreated >= fil.StartDate && p.DateCreated <= fil.EndDate).ToList();
-                }
-                else
-                {
-                    fil.EndDate = fil.EndDate.Value.AddHours(23).AddMinutes(59);
-                    depo = depo.Where(p => p.DateCreated >= fil.StartDate && p.DateCreated <= fil.EndDate).ToList();
-                }
-
-                op.Status = "success";
-                op.Message = "Success get withdrawal list";
-                op.Data = JsonConvert.SerializeObject(depo);
+                list(op, db.vw_Withdraw.Where(p => p.CompanyID == cid), fil);
             }
             catch (Exception ex)
             {
@@ -77,6 +47,27 @@ namespace PribeTec.INT.Script.Service.App.v1
                 op.Status = "error";
             }
             return op;
+        }
+
+        /// <summary>
+        /// The withdrawal list and detail bodies are shared with Admin TransactionV1Service: src is
+        /// the caller's company here and every company there.
+        /// </summary>
+        internal static void list(OutputModel op, IQueryable<vw_Withdraw> src, TransactionFilterModel fil)
+        {
+            List<vw_Withdraw> depo = src.OrderBy(p => p.DateCreated).ToList();
+            if (fil.MerchantID != "all")
+            {
+                depo = depo.Where(p => p.MerchantID == fil.MerchantID).ToList();
+            }
+            if (fil.Status != "all")
+            {
+                depo = depo.Where(p => p.Status == fil.Status).ToList();
+            }
+
+            op.Status = "success";
+            op.Message = "Success get withdrawal list";
+            op.Data = JsonConvert.SerializeObject(TransactionV1Service.dated(depo, p => p.DateCreated, fil));
         }
 
         public OutputModel getWithdrawalByAddress(string em, tblT_Withdraw fil)
@@ -427,20 +418,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                 var uid = getUserId(em);
                 var cid = getCompanyId(em);
-
-                var res = db.vw_Withdraw.Where(p => p.CompanyID == cid && p.MerchantID == x.MerchantID && p.WithdrawID == x.WithdrawID).FirstOrDefault();
-
-                if (res != null)
-                {
-                    op.Status = "success";
-                    op.Message = "Success get payment";
-                    op.Data = JsonConvert.SerializeObject(res);
-                }
-                else
-                {
-                    op.Status = "failed";
-                    op.Message = "Payment ID is not found";
-                }
+                detail(op, db.vw_Withdraw.Where(p => p.CompanyID == cid), x);
             }
             catch (Exception ex)
             {
@@ -448,6 +426,23 @@ namespace PribeTec.INT.Script.Service.App.v1
                 op.Status = "error";
             }
             return op;
+        }
+
+        internal static void detail(OutputModel op, IQueryable<vw_Withdraw> src, tblT_Withdraw x)
+        {
+            var res = src.Where(p => p.MerchantID == x.MerchantID && p.WithdrawID == x.WithdrawID).FirstOrDefault();
+
+            if (res != null)
+            {
+                op.Status = "success";
+                op.Message = "Success get payment";
+                op.Data = JsonConvert.SerializeObject(res);
+            }
+            else
+            {
+                op.Status = "failed";
+                op.Message = "Payment ID is not found";
+            }
         }
 
         public OutputModel approveWithdrawal(string em, tblT_Withdraw x)
