@@ -5,5 +5,9 @@ namespace PribeTec.INT
     public partial class vw_Company_Merchant_Commission
     {
         public long ID { get; set; }
+        public string CommisionID { get; set; }
+        public Nullable<double> Commission { get; set; }
+        public string MerchantID { get; set; }
+        public string MerchantName { get; set; }
     }
 }

@@ -73,8 +73,13 @@ WHERE b.BalanceID IS NOT NULL;
 
 CREATE VIEW "vw_Company_Merchant_Commission" AS
 SELECT
-    c.ID
-FROM tblM_Company_Merchant_Commission c;
+    c.ID,
+    c.CommisionID,
+    c.Commission,
+    c.MerchantID,
+    m.MerchantName
+FROM tblM_Company_Merchant_Commission c
+LEFT JOIN tblM_Company_Merchant m ON m.MerchantID = c.MerchantID;
 
 CREATE VIEW "vw_Customer" AS
 SELECT
@@ -376,5 +381,10 @@ LEFT JOIN tblM_User au ON au.UserID = w.ApprovedBy;
 
 CREATE VIEW "vwh_Company_Merchant_Commission" AS
 SELECT
-    h.ID
+    h.ID,
+    h.CommissionID,
+    h.PayloadBefore,
+    h.PayloadAfter,
+    h.DateUpdated,
+    h.UpdatedBy
 FROM tblH_Company_Merchant_Commission h;
