@@ -434,6 +434,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         {
                             op.Status = "failed";
                             op.Message = "Customer Email was registered, please choose another email";
+                            return op;
                         }
                         else
                         {
@@ -450,6 +451,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         {
                             op.Status = "failed";
                             op.Message = "Invoice prefix was taken by another customer, please put another prefix";
+                            return op;
                         }
                         else
                         {
