@@ -14,7 +14,9 @@
 // Fireblocks (X-API-Key must equal the key given to Start and Authorization: Bearer JWT whose
 // payload has uri = request path+query and bodyHash = lowercase hex SHA-256 of the body, else 401):
 //   POST /v1/vault/accounts, POST /v1/vault/accounts/{vault}/{asset},
-//   GET /v1/vault/accounts/{vault}/{asset}/addresses, POST /v1/transactions, GET /v1/transactions/{id}.
+//   GET /v1/vault/accounts/{vault}/{asset}/addresses, POST /v1/transactions, GET /v1/transactions/{id},
+//   GET /v1/vault/accounts/{vault} (its assets are those it has addresses of, each balance "0": no
+//   Fireblocks balances are kept), GET /v1/supported_assets (a fixed catalogue of the seed data's assets).
 //   Vaults "1" and "2" exist from the start; new vault ids are the next integer as a string.
 // Stand-in-only calls (no key): POST /stub/balance {"walletId":17,"balance":"100"} sets a Liminal
 // wallet's balance (optional "token", "tokenAddress", "decimals", "usdPrice" set a token's balance
@@ -331,8 +333,11 @@ namespace CustodyStub
         {
             bool accounts = seg.Length >= 3 && seg[1] == "vault" && seg[2] == "accounts";
             FVault v = null;
-            if (accounts && seg.Length >= 5 && !vaults.TryGetValue(seg[3], out v)) return new Reply(404, FbError("Vault account " + seg[3] + " not found", 11001));
+            if (accounts && seg.Length >= 4 && !vaults.TryGetValue(seg[3], out v)) return new Reply(404, FbError("Vault account " + seg[3] + " not found", 11001));
             if (method == "POST" && accounts && seg.Length == 3) return CreateVault(b);
+            if (method == "GET" && accounts && seg.Length == 4) return new Reply(200, VaultJson(v));
+            if (method == "GET" && seg.Length == 2 && seg[1] == "supported_assets")
+                return new Reply(200, new JArray(SupportedAssets.Select(a => new JObject { { "id", a[0] }, { "name", a[1] }, { "type", a[2] }, { "nativeAsset", a[3] }, { "decimals", int.Parse(a[4], Inv) } })));
             if (method == "POST" && accounts && seg.Length == 5) return CreateVaultAddress(v, seg[4], b);
             if (method == "GET" && accounts && seg.Length == 6 && seg[5] == "addresses")
             {
@@ -355,9 +360,23 @@ namespace CustodyStub
             string id = (vaults.Keys.Select(k => int.Parse(k, Inv)).Max() + 1).ToString(Inv);
             var v = new FVault { Id = id, Name = name, CustomerRefId = Str(b, "customerRefId"), HiddenOnUI = Bool(b, "hiddenOnUI"), AutoFuel = Bool(b, "autoFuel") };
             vaults[id] = v;
-            return new Reply(200, new JObject { { "id", v.Id }, { "name", v.Name }, { "hiddenOnUI", v.HiddenOnUI }, { "customerRefId", v.CustomerRefId },
-                { "autoFuel", v.AutoFuel }, { "assets", new JArray() } });
+            return new Reply(200, VaultJson(v));
         }
+
+        private static JObject VaultJson(FVault v) => new JObject { { "id", v.Id }, { "name", v.Name }, { "hiddenOnUI", v.HiddenOnUI }, { "customerRefId", v.CustomerRefId },
+            { "autoFuel", v.AutoFuel }, { "assets", new JArray(v.Addresses.Keys.Select(a => new JObject { { "id", a }, { "total", "0" }, { "available", "0" }, { "pending", "0" }, { "frozen", "0" }, { "lockedAmount", "0" } })) } };
+
+        /// <summary>id, name, type, nativeAsset and decimals of the assets the seed coins and tokens use.</summary>
+        private static readonly string[][] SupportedAssets =
+        {
+            new[] { "BTC", "Bitcoin", "BASE_ASSET", "BTC", "8" }, new[] { "ETH", "Ethereum", "BASE_ASSET", "ETH", "18" },
+            new[] { "BNB_BSC", "BNB Smart Chain", "BASE_ASSET", "BNB_BSC", "18" }, new[] { "TRX", "Tron", "BASE_ASSET", "TRX", "6" },
+            new[] { "SOL", "Solana", "BASE_ASSET", "SOL", "9" }, new[] { "MATIC_POLYGON", "Matic Gas Token (Polygon)", "BASE_ASSET", "MATIC_POLYGON", "18" },
+            new[] { "ADA", "Cardano", "BASE_ASSET", "ADA", "6" }, new[] { "USDT_ERC20", "Tether USD (Ethereum)", "ERC20", "ETH", "6" },
+            new[] { "USDC", "USD Coin", "ERC20", "ETH", "6" }, new[] { "USDT_BSC", "Binance-Peg Tether (BSC)", "BEP20", "BNB_BSC", "18" },
+            new[] { "USDC_BSC", "Binance-Peg USD Coin (BSC)", "BEP20", "BNB_BSC", "18" }, new[] { "TRX_USDT_S2UZ", "USD Tether (Tron)", "TRON_TRC20", "TRX", "6" },
+            new[] { "SOL_USDT_EWAY", "USDT (Solana)", "SOL_ASSET", "SOL", "6" }, new[] { "SOL_USDC_PTHX", "USD Coin (Solana)", "SOL_ASSET", "SOL", "6" }
+        };
 
         private static Reply CreateVaultAddress(FVault v, string assetId, JObject b)
         {

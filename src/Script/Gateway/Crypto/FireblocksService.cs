@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Text;
 using Newtonsoft.Json;
 using PribeTec.INT.Model;
+using PribeTec.INT.Model.Fireblocks.Asset;
 using PribeTec.INT.Model.Fireblocks.Transaction;
 using PribeTec.INT.Model.Fireblocks.Vault;
 using PribeTec.INT.Model.Fireblocks.Wallet;
@@ -50,6 +51,22 @@ namespace PribeTec.INT.Script.Gateway.Crypto
         public static FBCreateTransactionResponseModel transferAsset(FBCreateTransactionRequestModel model)
         {
             return Send<FBCreateTransactionResponseModel>(HttpMethod.Post, "/v1/transactions", model);
+        }
+
+        /// <summary>
+        /// Every asset the provider supports, with its type, native asset and decimals.
+        /// </summary>
+        public static List<FBGetSupportedAssetResponseModel> getSupportedAssets()
+        {
+            return Send<List<FBGetSupportedAssetResponseModel>>(HttpMethod.Get, "/v1/supported_assets", null);
+        }
+
+        /// <summary>
+        /// The vault account vaultId with its assets and their balances.
+        /// </summary>
+        public static FBGetVaultDetailResponseModel getVaultAccount(string vaultId)
+        {
+            return Send<FBGetVaultDetailResponseModel>(HttpMethod.Get, "/v1/vault/accounts/" + Uri.EscapeDataString(vaultId), null);
         }
 
         /// <summary>
