@@ -90,13 +90,14 @@ namespace PribeTec.INT.Tests
         public void LiminalStaticAddressesMoveToFireblocksVaults()
         {
             tblM_User u = TestData.NewMerchantUser(out tblM_Company_Merchant m, out _);
-            string cust = Guid.NewGuid().ToString();
+            string cust = Guid.NewGuid().ToString(), cust2 = Guid.NewGuid().ToString();
             using (DBEntities db = TestData.Db())
             {
                 var st = db.tblM_Address_Static.Add(new tblM_Address_Static { AddressID = Guid.NewGuid().ToString(), CompanyID = m.CompanyID, MerchantID = m.MerchantID, LiminalWalletID = 1, Coin = "eth", Address = "old", Label = "L", Path = 3, isActive = 1 });
-                foreach (string coin in new[] { "TRX", "BTC" })
+                foreach (string coin in new[] { "TRX", "BTC", "ETH", "SOL" })
                 {
-                    db.tblM_Company_Merchant_Customer_Address.Add(new tblM_Company_Merchant_Customer_Address { AddressID = Guid.NewGuid().ToString(), MerchantID = m.MerchantID, CustomerID = cust, LiminalWalletID = 1, CoinID = coin, Coin = coin.ToLower(), Address = "old", isActive = 1 });
+                    bool second = coin == "ETH" || coin == "SOL";
+                    db.tblM_Company_Merchant_Customer_Address.Add(new tblM_Company_Merchant_Customer_Address { AddressID = Guid.NewGuid().ToString(), MerchantID = m.MerchantID, CustomerID = second ? cust2 : cust, LiminalWalletID = coin == "SOL" ? null : (long?)1, FireblocksWalletID = coin == "SOL" ? "2" : null, CoinID = coin, Coin = coin.ToLower(), Address = "old", isActive = 1 });
                 }
                 db.SaveChanges();
 
@@ -115,6 +116,7 @@ namespace PribeTec.INT.Tests
                 Assert.StartsWith("CUSTOMER-", db.tblM_Wallet.Single(p => p.FireblocksWalletID == vault).Name);
                 Assert.All(rows, r => Assert.True(r.FireblocksWalletID == vault && r.LiminalWalletID == null && r.Address != "old"));
                 Assert.Equal(new[] { "BTC", "TRX" }, rows.Select(r => r.FireblocksAssetID));
+                Assert.Equal("2", db.tblM_Company_Merchant_Customer_Address.Single(p => p.CustomerID == cust2 && p.CoinID == "ETH").FireblocksWalletID);
                 tblM_Address_Static bnb = db.tblM_Address_Static.Single(p => p.MerchantID == m.MerchantID && p.CoinID == "BNB");
                 Assert.True(bnb.FireblocksWalletID != null && bnb.CreatedBy == u.UserID && bnb.Address.StartsWith("0x"));
             }
