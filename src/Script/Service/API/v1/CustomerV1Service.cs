@@ -422,17 +422,15 @@ namespace PribeTec.INT.Script.Service.API.v1
                     if ((x.CustomerEmail != null) && (x.CustomerEmail != ""))
                     {
                         // This duplicate check also matches the customer's own row, so sending the
-                        // customer's current email reports a failure. In that case the other
-                        // fields are still saved below.
+                        // customer's current email reports a failure and nothing is saved.
                         var queryEmail = db.tblM_Company_Merchant_Customer.Where(p => (p.MerchantID == mid) && (p.CustomerEmail == x.CustomerEmail) && (p.isActive == 1)).FirstOrDefault();
 
                         
-                        // Setting a failure status does not return. Execution continues, and the
-                        // success status further down overwrites it.
                         if (queryEmail != null)
                         {
                             op.Status = "failed";
                             op.Message = "Customer Email was registered, please choose another email";
+                            return op;
                         }
                         else
                         {
@@ -450,6 +448,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         {
                             op.Status = "failed";
                             op.Message = "Invoice prefix was taken by another customer, please put another prefix";
+                            return op;
                         }
                         else
                         {
