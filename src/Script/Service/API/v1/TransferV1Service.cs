@@ -474,7 +474,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 x.NetworkFee = tokenxx.NetworkFee;
 
 
-                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = tokenxx.FireblocksID;
@@ -500,7 +500,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 x.NetworkFee = tokenxx.NetworkFee;
 
 
-                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = tokenxx.FireblocksID;
@@ -525,7 +525,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 x.NetworkFee = tokenxx.NetworkFee;
 
 
-                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = tokenxx.FireblocksID;
@@ -552,7 +552,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 x.NetworkFee = tokenxx.NetworkFee;
 
 
-                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = tokenxx.FireblocksID;
@@ -579,7 +579,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         x.isToken = 0;
                         x.NetworkFee = coinxx.NetworkFee;
 
-                        avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
+                        avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
 
                     }
                     x.CommisionInPercentage = 0;
