@@ -5,5 +5,11 @@ namespace PribeTec.INT
     public partial class tblH_User_Login
     {
         public long ID { get; set; }
+        public string LoginID { get; set; }
+        public string UserID { get; set; }
+        public string Code { get; set; }
+        public Nullable<System.DateTime> DateCreated { get; set; }
+        public Nullable<System.DateTime> DateExpired { get; set; }
+        public Nullable<int> isVerify { get; set; }
     }
 }

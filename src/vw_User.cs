@@ -6,5 +6,13 @@ namespace PribeTec.INT
     {
         public string Role { get; set; }
         public string UserID { get; set; }
+        public string CompanyID { get; set; }
+        public string Email { get; set; }
+        public string FirstName { get; set; }
+        public string LastName { get; set; }
+        public string RoleID { get; set; }
+        public Nullable<int> isActive { get; set; }
+        public Nullable<int> isBanned { get; set; }
+        public Nullable<int> isVerified { get; set; }
     }
 }

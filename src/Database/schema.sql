@@ -50,7 +50,13 @@ CREATE TABLE "tblH_Partner_Webhook_ID" (
 );
 
 CREATE TABLE "tblH_User_Login" (
-    "ID" INTEGER PRIMARY KEY AUTOINCREMENT
+    "ID" INTEGER PRIMARY KEY AUTOINCREMENT,
+    "LoginID" nvarchar,
+    "UserID" nvarchar,
+    "Code" nvarchar,
+    "DateCreated" datetime,
+    "DateExpired" datetime,
+    "isVerify" int
 );
 
 CREATE TABLE "tblH_User_Merchant_Balance" (
@@ -86,7 +92,13 @@ CREATE TABLE "tblH_User_OTP" (
 );
 
 CREATE TABLE "tblH_User_Register" (
-    "ID" INTEGER PRIMARY KEY AUTOINCREMENT
+    "ID" INTEGER PRIMARY KEY AUTOINCREMENT,
+    "RegisterID" nvarchar,
+    "UserID" nvarchar,
+    "Code" nvarchar,
+    "DateCreated" datetime,
+    "DateExpired" datetime,
+    "isVerify" int
 );
 
 CREATE TABLE "tblH_Wallet_Asset_Fireblocks" (
@@ -878,7 +890,14 @@ CREATE TABLE "tblT_Transfer" (
 );
 
 CREATE TABLE "tblT_User_ForgotPassword" (
-    "ID" INTEGER PRIMARY KEY AUTOINCREMENT
+    "ID" INTEGER PRIMARY KEY AUTOINCREMENT,
+    "ForgotPasswordID" nvarchar,
+    "UserID" nvarchar,
+    "Code" nvarchar,
+    "DateCreated" datetime,
+    "DateExpired" datetime,
+    "isVerify" int,
+    "Password" nvarchar
 );
 
 CREATE TABLE "tblT_Wallet_Witdrawal_Consolidate" (

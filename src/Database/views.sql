@@ -283,7 +283,15 @@ LEFT JOIN tblM_User au ON au.UserID = t.ApprovedBy;
 CREATE VIEW "vw_User" AS
 SELECT
     r.Role,
-    u.UserID
+    u.UserID,
+    u.CompanyID,
+    u.Email,
+    u.FirstName,
+    u.LastName,
+    u.RoleID,
+    u.isActive,
+    u.isBanned,
+    u.isVerified
 FROM tblM_User u
 LEFT JOIN tblM_User_Role r ON r.RoleID = u.RoleID
 WHERE u.UserID IS NOT NULL;

@@ -120,9 +120,13 @@ namespace PribeTec.INT.Model.Service
 
     public class PasswordChangeModel
     {
+        public string Email { get; set; }
+        public string NewPassword { get; set; }
+        public string OldPassword { get; set; }
     }
 
     public class UserFilterModel
     {
+        public string Status { get; set; }
     }
 }
