@@ -8,18 +8,17 @@
 //   /address/generate       address hashed from walletId + path index (+ a salt new on each Start,
 //                           so the same index answers the same address until Stop), path "m/44/{index}".
 //   /address/generatemany   the same for startIndex..endIndex (both included, at most 1000).
-//   /transfer/coin|token    debits the coin (or token tokenOptions.tokenName) balance, records it.
+//   /transfer/coin|token    debits the coin (or token tokenOptions.tokenName) balance.
 //   Refusals that are not about the key answer HTTP 200 {"success":false,"message":...}: unknown
 //   wallet, coin differing from the wallet's coin, bad path/amount, amount above the balance.
 // Fireblocks (X-API-Key must equal the key given to Start and Authorization: Bearer JWT whose
 // payload has uri = request path+query and bodyHash = lowercase hex SHA-256 of the body, else 401):
 //   POST /v1/vault/accounts, POST /v1/vault/accounts/{vault}/{asset},
-//   GET /v1/vault/accounts/{vault}/{asset}/addresses, POST /v1/transactions, GET /v1/transactions/{id}.
+//   GET /v1/vault/accounts/{vault}/{asset}/addresses, POST /v1/transactions.
 //   Vaults "1" and "2" exist from the start; new vault ids are the next integer as a string.
 // Stand-in-only calls (no key): POST /stub/balance {"walletId":17,"balance":"100"} sets a Liminal
 // wallet's balance (optional "token", "tokenAddress", "decimals", "usdPrice" set a token's balance
-// instead; an unknown walletId creates that wallet with "coin", default "eth"); GET /stub/transfers
-// lists the recorded Liminal transfers.
+// instead; an unknown walletId creates that wallet with "coin", default "eth").
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -48,9 +47,7 @@ namespace CustodyStub
         private static string liminalKey, fireblocksKey;
         private static Dictionary<int, LWallet> wallets = new Dictionary<int, LWallet>();
         private static Dictionary<string, FVault> vaults = new Dictionary<string, FVault>();
-        private static Dictionary<string, JObject> transactions = new Dictionary<string, JObject>();
-        private static JArray transfers = new JArray();
-        private static int tokenCount;
+        private static int tokenCount, transferCount;
         private static string salt = "";
 
         /// <summary>Receives one line per request ("POST /wallet/create -> 200") when set.</summary>
@@ -69,9 +66,7 @@ namespace CustodyStub
                 vaults = new Dictionary<string, FVault>();
                 vaults["1"] = new FVault { Id = "1", Name = "Vault 1" };
                 vaults["2"] = new FVault { Id = "2", Name = "Vault 2" };
-                transactions = new Dictionary<string, JObject>();
-                transfers = new JArray();
-                tokenCount = 0;
+                tokenCount = transferCount = 0;
                 salt = Guid.NewGuid().ToString("N");
                 var l = new HttpListener();
                 l.Prefixes.Add(prefix);
@@ -141,8 +136,6 @@ namespace CustodyStub
                 if (b == null) return new Reply(400, Fail("body is not a JSON object"));
                 lock (sync) return SetBalance(b);
             }
-            if (path == "/stub/transfers" && method == "GET")
-                lock (sync) return Ok(new JObject { { "success", true }, { "data", transfers.DeepClone() } });
             if (method != "POST" || !Liminal.ContainsKey(path)) return new Reply(404, Fail("no such endpoint: " + method + " " + path));
             if (req.Headers["x-api-key"] != liminalKey) return new Reply(401, Fail("invalid api key"));
             if (b == null) return new Reply(400, Fail("body is not a JSON object"));
@@ -241,16 +234,9 @@ namespace CustodyStub
             }
             else if (total > w.Balance) return Ok(Fail("insufficient balance"));
             else w.Balance -= total;
-            int n = transfers.Count + 1;
+            int n = ++transferCount;
             string identifier = (Kind(w.Coin) == "evm" ? "0x" : "") + Hex(Sha256(salt + "liminal-transfer:" + n + ":" + w.Id), 32);
             var data = new JObject { { "blockNumber", 1000000L + n }, { "fromAddress", w.Address }, { "identifier", identifier }, { "walletid", w.Id.ToString(Inv) } };
-            var record = (JObject)data.DeepClone();
-            record["coin"] = w.Coin;
-            record["token"] = isToken ? token.Symbol : null;
-            record["amount"] = Fmt(total);
-            record["sequenceId"] = Str(b, "transactions.recipientsData.sequenceId");
-            record["recipients"] = recipients.DeepClone();
-            transfers.Add(record);
             return Ok(new JObject { { "success", true }, { "data", data } });
         }
 
@@ -343,8 +329,6 @@ namespace CustodyStub
                 return new Reply(200, items);
             }
             if (method == "POST" && seg.Length == 2 && seg[1] == "transactions") return CreateTransaction(b);
-            if (method == "GET" && seg.Length == 3 && seg[1] == "transactions")
-                return transactions.TryGetValue(seg[2], out JObject tx) ? new Reply(200, tx.DeepClone()) : new Reply(404, FbError("Transaction not found", 1404));
             return new Reply(404, FbError("no such endpoint", 404));
         }
 
@@ -383,13 +367,7 @@ namespace CustodyStub
             if (dest == "VAULT_ACCOUNT" && !vaults.ContainsKey(Str(b, "destination.id") ?? ""))
                 return new Reply(400, FbError("Destination vault account not found", 1003));
             if (dest == null) return new Reply(400, FbError("destination is required", 1002));
-            string id = Guid.NewGuid().ToString();
-            var tx = new JObject { { "id", id }, { "status", "SUBMITTED" }, { "operation", Str(b, "operation") ?? "TRANSFER" }, { "assetId", assetId },
-                { "amount", Str(b, "amount") }, { "source", b["source"]?.DeepClone() }, { "destination", b["destination"]?.DeepClone() },
-                { "externalTxId", Str(b, "externalTxId") }, { "treatAsGrossAmount", Bool(b, "treatAsGrossAmount") },
-                { "createdAt", DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() } };
-            transactions[id] = tx;
-            return new Reply(200, new JObject { { "id", id }, { "status", "SUBMITTED" } });
+            return new Reply(200, new JObject { { "id", Guid.NewGuid().ToString() }, { "status", "SUBMITTED" } });
         }
 
         private static JObject FbError(string message, int code) => new JObject { { "message", message }, { "code", code } };

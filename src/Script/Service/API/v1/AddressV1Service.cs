@@ -107,7 +107,7 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                 // Lookup is scoped to both company and merchant, so an AddressID from another
                 // merchant reports "not found".
-                var detail = db.vw_Transaction.Where(p => p.CompanyID == cId && p.MerchantID == mId && p.AddressID == x.AddressID).FirstOrDefault();
+                var detail = db.vw_Address_Static.Where(p => p.CompanyID == cId && p.MerchantID == mId && p.AddressID == x.AddressID).FirstOrDefault();
                 if (detail != null)
                 {
                     op.Status = "success";
@@ -148,7 +148,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                 var mId = getMerchantId(em);
                 var cId = getCompanyId(em);
 
-                var detail = db.vw_Transaction.Where(p => p.CompanyID == cId && p.MerchantID == mId && p.PartnerReferenceID == x.PartnerReferenceID).FirstOrDefault();
+                var detail = db.vw_Address_Static.Where(p => p.CompanyID == cId && p.MerchantID == mId && p.PartnerReferenceID == x.PartnerReferenceID).FirstOrDefault();
                 if (detail != null)
                 {
                     op.Status = "success";
@@ -272,8 +272,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         ad.CoinID = getCoin.CoinID;
                         ad.DateCreated = DateTime.Now;
                         ad.isActive = 1;
-                        // PartnerReferenceID is not copied onto the new row in this path, so the
-                        // earlier duplicate check never matches it later.
+                        ad.PartnerReferenceID = x.PartnerReferenceID;
                         ad.Param3 = "not ok";
                         if(x.Label != null && x.Label != "")
                         {

@@ -461,7 +461,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         }
                         else
                         {
-                            var key = db.tblM_Wallet.Where(p => p.Coin == x.Symbol.ToLower() && p.Type == "Deposit" && p.isCanCreateAddress == 1).FirstOrDefault();
+                            var key = db.tblM_Wallet.Where(p => p.Coin == xcoin.Symbol.ToLower() && p.Type == "Deposit" && p.isCanCreateAddress == 1).FirstOrDefault();
                             Common.generateManyDynamicAddresses(key);
 
                             tblM_Address_Dynamic xAviableAddressx = db.tblM_Address_Dynamic.Where(p => p.Coin == xcoin.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0).FirstOrDefault();

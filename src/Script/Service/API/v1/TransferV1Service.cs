@@ -579,7 +579,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         x.isToken = 0;
                         x.NetworkFee = coinxx.NetworkFee;
 
-                        avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
+                        avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
 
                     }
                     x.CommisionInPercentage = 0;

@@ -294,7 +294,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         x.CoinID = ch.CoinID;
                         x.isToken = 0;
 
-                        mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
+                        mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
                     }
 
                     x.CommisionInPercentage = 0.0;
@@ -337,6 +337,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
                         t1.Status = "pending";
                         t1.StatusMessage = "Transfer created but in pending status because your balance is not enough. Please topup your balance and re run this transfer by TransferID";
+                        db.SaveChanges();
 
                         op.Status = "pending";
                         op.Message = x.StatusMessage;
