@@ -54,16 +54,15 @@ namespace PribeTec.INT.Tests
         public void AdminFillsDynamicAddressPool()
         {
             tblM_Wallet w = Wallet("ETH", "Deposit");
+            Func<List<tblM_Address_Dynamic>> pool = () => { using (DBEntities db = TestData.Db()) return db.tblM_Address_Dynamic.Where(p => p.LiminalWalletID == w.LiminalWalletID).ToList(); };
+            int before = pool().Count;
             new AdminAddress().generateManyAddresses(w.Coin, w.LiminalWalletID.Value);
             Assert.Equal("success", new AdminAddress().generateSingleDynamicAddress(w).Status);
-            using (DBEntities db = TestData.Db())
-            {
-                List<tblM_Address_Dynamic> pool = db.tblM_Address_Dynamic.Where(p => p.LiminalWalletID == w.LiminalWalletID).ToList();
-                Assert.Equal(42, pool.Count);
-                Assert.Equal(42, pool.Select(p => p.Address).Distinct().Count());
-                JArray list = JArray.Parse(new AdminAddress().getDynamicAddressFilter(new AddressFilterModel { CoinID = "all" }).Data);
-                Assert.Subset(new HashSet<long>(list.Select(p => (long)p["ID"])), new HashSet<long>(pool.Select(p => p.ID)));
-            }
+            List<tblM_Address_Dynamic> after = pool();
+            Assert.Equal(before + 41 + 1, after.Count);
+            Assert.Equal(after.Count, after.Select(p => p.Address).Distinct().Count());
+            JArray list = JArray.Parse(new AdminAddress().getDynamicAddressFilter(new AddressFilterModel { CoinID = "all" }).Data);
+            Assert.Subset(new HashSet<long>(list.Select(p => (long)p["ID"])), new HashSet<long>(after.Select(p => p.ID)));
         }
 
         [Fact]
