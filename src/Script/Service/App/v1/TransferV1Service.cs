@@ -294,7 +294,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         x.CoinID = ch.CoinID;
                         x.isToken = 0;
 
-                        mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
+                        mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
                     }
 
                     x.CommisionInPercentage = 0.0;
