@@ -62,9 +62,20 @@ namespace PribeTec.INT.Tests
                 try
                 {
                     while (!host.StandardOutput.ReadLine().StartsWith("Serving")) { }
-                    StringContent content = new StringContent(body, Encoding.UTF8, "text/xml");
-                    content.Headers.Add("SOAPAction", "\"http://tempuri.org/IMasterV1Service/getAllCoin\"");
-                    string answer = client.PostAsync("http://127.0.0.1:" + ConfigurationManager.AppSettings["HOST_PORT"] + "/API/v1/MasterV1Service", content).Result.Content.ReadAsStringAsync().Result;
+                    string answer = null;
+                    for (int i = 0; answer == null; i++)
+                    {
+                        StringContent content = new StringContent(body, Encoding.UTF8, "text/xml");
+                        content.Headers.Add("SOAPAction", "\"http://tempuri.org/IMasterV1Service/getAllCoin\"");
+                        try
+                        {
+                            answer = client.PostAsync("http://127.0.0.1:" + ConfigurationManager.AppSettings["HOST_PORT"] + "/API/v1/MasterV1Service", content).Result.Content.ReadAsStringAsync().Result;
+                        }
+                        catch (AggregateException) when (i < 10)
+                        {
+                            System.Threading.Thread.Sleep(1000);
+                        }
+                    }
                     Assert.Contains("Status>success<", answer);
                     Assert.Contains("BTC", answer);
                 }

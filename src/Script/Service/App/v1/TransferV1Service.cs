@@ -211,7 +211,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.CoinID = coin.CoinID;
                                 string net = x.Symbol;
                                 string add = t.Address;
-                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
                             }
@@ -232,7 +232,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.CoinID = coin.CoinID;
                                 string net = x.Symbol;
                                 string add = t.Address;
-                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
                             }
@@ -253,7 +253,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.CoinID = coin.CoinID;
                                 string net = x.Symbol;
                                 string add = t.Address;
-                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
                             }
@@ -274,7 +274,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.CoinID = coin.CoinID;
                                 string net = x.Symbol;
                                 string add = t.Address;
-                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
                             }
