@@ -1,11 +1,9 @@
 using Newtonsoft.Json.Linq;
 using PribeTec.INT.Model.Service;
 using System;
-using System.Configuration;
 using System.Diagnostics;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
+using System.Net;
 using Xunit;
 using ApiMaster = PribeTec.INT.Script.Service.API.v1.MasterV1Service;
 using AppMerchant = PribeTec.INT.Script.Service.App.v1.MerchantV1Service;
@@ -57,25 +55,16 @@ namespace PribeTec.INT.Tests
             TestData.NewMerchantUser(out _, out tblM_Company_API api);
             string body = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><getAllCoin xmlns=\"http://tempuri.org/\"><em>" + api.APIKey + "</em></getAllCoin></s:Body></s:Envelope>";
             using (Process host = Process.Start(new ProcessStartInfo("mono", "PribeTec.INT.Host.exe") { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false, RedirectStandardOutput = true }))
-            using (HttpClient client = new HttpClient())
+            using (WebClient client = new WebClient())
             {
                 try
                 {
+                    string url;
+                    while (!(url = host.StandardOutput.ReadLine()).EndsWith("/API/v1/MasterV1Service")) { }
                     while (!host.StandardOutput.ReadLine().StartsWith("Serving")) { }
-                    string answer = null;
-                    for (int i = 0; answer == null; i++)
-                    {
-                        StringContent content = new StringContent(body, Encoding.UTF8, "text/xml");
-                        content.Headers.Add("SOAPAction", "\"http://tempuri.org/IMasterV1Service/getAllCoin\"");
-                        try
-                        {
-                            answer = client.PostAsync("http://127.0.0.1:" + ConfigurationManager.AppSettings["HOST_PORT"] + "/API/v1/MasterV1Service", content).Result.Content.ReadAsStringAsync().Result;
-                        }
-                        catch (AggregateException) when (i < 10)
-                        {
-                            System.Threading.Thread.Sleep(1000);
-                        }
-                    }
+                    client.Headers.Add("Content-Type", "text/xml; charset=utf-8");
+                    client.Headers.Add("SOAPAction", "\"http://tempuri.org/IMasterV1Service/getAllCoin\"");
+                    string answer = client.UploadString(url, body);
                     Assert.Contains("Status>success<", answer);
                     Assert.Contains("BTC", answer);
                 }
