@@ -58,7 +58,7 @@ namespace PribeTec.INT.Host
 
         /// <summary>
         /// Opens a host per service class at http://127.0.0.1:PORT/Area/v1/ClassName, the path
-        /// taken from the class's namespace below PribeTec.INT.Script.Service.
+        /// taken from the namespace of the class's contract below PribeTec.INT.Script.Service.
         /// </summary>
         public static List<ServiceHost> Start()
         {
@@ -69,7 +69,7 @@ namespace PribeTec.INT.Host
                 .OrderBy(t => t.FullName);
             foreach (Type t in services)
             {
-                string path = t.FullName.Replace("PribeTec.INT.Script.Service.", "").Replace("PribeTec.INT.Script.", "").Replace('.', '/');
+                string path = (contractOf(t).Namespace + "." + t.Name).Replace("PribeTec.INT.Script.Service.", "").Replace("PribeTec.INT.Script.", "").Replace('.', '/');
                 ServiceHost host = new ServiceHost(t, new Uri("http://127.0.0.1:" + port + "/" + path));
                 host.AddServiceEndpoint(contractOf(t), new BasicHttpBinding(), "");
                 host.Description.Behaviors.Add(new ServiceMetadataBehavior { HttpGetEnabled = true });
