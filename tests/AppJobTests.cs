@@ -31,6 +31,31 @@ namespace PribeTec.INT.Tests
     public class AppJobTests
     {
         [Fact]
+        public void MissingCoinAndTokenIconsAreFilled()
+        {
+            tblM_Coin_BSC_Token bsc = new tblM_Coin_BSC_Token { TokenID = Guid.NewGuid().ToString(), Symbol = "ICOA", isActive = 0 };
+            tblM_Coin_POLYGON_Token poly = new tblM_Coin_POLYGON_Token { TokenID = Guid.NewGuid().ToString(), Symbol = "ICOB", isActive = 1 };
+            using (DBEntities db = TestData.Db())
+            {
+                db.tblM_Coin_BSC_Token.Add(bsc);
+                db.tblM_Coin_POLYGON_Token.Add(poly);
+                db.SaveChanges();
+                try
+                {
+                    new AppMerchant().setIcon();
+                    Assert.EndsWith("/icoa.png", TestData.Db().tblM_Coin_BSC_Token.Single(p => p.TokenID == bsc.TokenID).ImageURL);
+                    Assert.EndsWith("/icob.png", TestData.Db().tblM_Coin_POLYGON_Token.Single(p => p.TokenID == poly.TokenID).ImageURL);
+                }
+                finally
+                {
+                    db.tblM_Coin_BSC_Token.Remove(bsc);
+                    db.tblM_Coin_POLYGON_Token.Remove(poly);
+                    db.SaveChanges();
+                }
+            }
+        }
+
+        [Fact]
         public void MerchantUserViewsAndDeletesMerchant()
         {
             tblM_User u = NewUser();
