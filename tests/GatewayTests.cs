@@ -47,6 +47,7 @@ namespace PribeTec.INT.Tests
             JObject a = JObject.Parse(actual.Data);
             Assert.Equal(2.5, (double)a["Balance"]);
             Assert.Equal("7", (string)a["Tokens"][0]["balance"]);
+            Assert.Equal(2.5, (double)JObject.Parse(new AdminWallet().getWalletDetail("admin", (string)d["WalletID"]).Data)["Balance"]);
             Assert.Equal("error", new AdminWallet().getActualWalletData("admin", "no-such-wallet").Status);
         }
 
@@ -58,8 +59,9 @@ namespace PribeTec.INT.Tests
             int before = pool().Count;
             new AdminAddress().generateManyAddresses(w.Coin, w.LiminalWalletID.Value);
             Assert.Equal("success", new AdminAddress().generateSingleDynamicAddress(w).Status);
+            Assert.Equal("success", new AdminAddress().generateManyDynamicAddresses(w).Status);
             List<tblM_Address_Dynamic> after = pool();
-            Assert.Equal(before + 41 + 1, after.Count);
+            Assert.Equal(before + 41 + 1 + 101, after.Count);
             Assert.Equal(after.Count, after.Select(p => p.Address).Distinct().Count());
             JArray list = JArray.Parse(new AdminAddress().getDynamicAddressFilter(new AddressFilterModel { CoinID = "all" }).Data);
             Assert.Subset(new HashSet<long>(list.Select(p => (long)p["ID"])), new HashSet<long>(after.Select(p => p.ID)));
@@ -159,6 +161,7 @@ namespace PribeTec.INT.Tests
             Assert.Equal("in progress", (string)JObject.Parse(new ApiTransfer().retryTransfer(api.APIKey, retry).Data)["Status"]);
             using (DBEntities db = TestData.Db())
                 Assert.Equal(100 - 5.001m, db.tblM_Company_Merchant_Balance.Single(b => b.BalanceID == balance).Balance);
+            Assert.Equal("in progress", (string)JObject.Parse(new ApiTransfer().reExecuteTransfer(api.APIKey, new tblT_Transfer { TransferID = (string)send(10)["TransferID"] }).Data)["Status"]);
         }
 
         [Fact]

@@ -36,6 +36,7 @@ namespace PribeTec.INT.Tests
             Assert.Equal("success", made.Status);
             string key = (string)JObject.Parse(made.Data)["APIKey"];
             Assert.NotEqual(api.APIKey, key);
+            Assert.Equal(key, (string)JObject.Parse(new AppSetting().getAPIKey(u.Email, new tblM_Company_API { MerchantID = m.MerchantID }).Data)["APIKey"]);
 
             Assert.Equal("success", new AppSetting().deleteAPIKeyOTP(u.Email, new tblM_Company_API { MerchantID = m.MerchantID }).Status);
             otp.Code = "wrong";
@@ -60,7 +61,9 @@ namespace PribeTec.INT.Tests
             Assert.Equal("success", added.Status);
             using (DBEntities db = TestData.Db())
             {
-                Assert.Equal(1, db.tblM_Company_Merchant_Address.Single(p => p.Address == address).isActive);
+                tblM_Company_Merchant_Address row = db.tblM_Company_Merchant_Address.Single(p => p.Address == address);
+                Assert.Equal(1, row.isActive);
+                Assert.Contains(row.AddressID, new AppAddress().getWithdrawalAddressFilter(u.Email, new AddressFilterModel { MerchantID = m.MerchantID, Coin = "all" }).Data);
             }
         }
 
@@ -92,7 +95,8 @@ namespace PribeTec.INT.Tests
             }
 
             Assert.Equal("success", new AppInvoice().resendInvoice(u.Email, new tblT_Invoice { UUID = (string)inv["UUID"] }).Status);
-            Assert.Equal(2, TestData.Mails.Count(p => p.Key.Contains("<" + email + ">")));
+            new AppInvoice().resendEmailInvoice((string)inv["InvoiceID"]);
+            Assert.Equal(3, TestData.Mails.Count(p => p.Key.Contains("<" + email + ">")));
         }
     }
 }
