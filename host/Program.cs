@@ -58,7 +58,8 @@ namespace PribeTec.INT.Host
 
         /// <summary>
         /// Opens a host per service class at http://127.0.0.1:PORT/Area/v1/ClassName, the path
-        /// taken from the namespace of the class's contract below PribeTec.INT.Script.Service.
+        /// taken from the namespace of the class's contract below PribeTec.INT.Script.Service; as IIS
+        /// does, each call gets a new service object.
         /// </summary>
         public static List<ServiceHost> Start()
         {
@@ -73,6 +74,7 @@ namespace PribeTec.INT.Host
                 ServiceHost host = new ServiceHost(t, new Uri("http://127.0.0.1:" + port + "/" + path));
                 host.AddServiceEndpoint(contractOf(t), new BasicHttpBinding(), "");
                 host.Description.Behaviors.Add(new ServiceMetadataBehavior { HttpGetEnabled = true });
+                host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.PerCall;
                 host.Open();
                 hosts.Add(host);
             }

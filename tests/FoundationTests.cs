@@ -52,8 +52,14 @@ namespace PribeTec.INT.Tests
         [Fact]
         public void HostAnswersSoapCall()
         {
-            TestData.NewMerchantUser(out _, out tblM_Company_API api);
+            tblM_User u = TestData.NewMerchantUser(out tblM_Company_Merchant m, out tblM_Company_API api);
             string body = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><getAllCoin xmlns=\"http://tempuri.org/\"><em>" + api.APIKey + "</em></getAllCoin></s:Body></s:Envelope>";
+            string cuid = Guid.NewGuid().ToString(), a = "xmlns:a=\"http://schemas.datacontract.org/2004/07/PribeTec.INT\"><a:";
+            using (DBEntities db = TestData.Db())
+            {
+                db.tblM_Company_Merchant_Customer.Add(new tblM_Company_Merchant_Customer { CustomerID = cuid, MerchantID = m.MerchantID, CustomerName = "Host", isActive = 1 });
+                db.SaveChanges();
+            }
             using (Process host = Process.Start(new ProcessStartInfo("mono", "PribeTec.INT.Host.exe") { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false, RedirectStandardOutput = true }))
             using (WebClient client = new WebClient())
             {
@@ -67,6 +73,18 @@ namespace PribeTec.INT.Tests
                     string answer = client.UploadString(url, body);
                     Assert.Contains("Status>success<", answer);
                     Assert.Contains("BTC", answer);
+
+                    // A delete is seen by the next call of the same endpoint: each call has its own service object.
+                    Func<string, string, string> customers = (op, x) =>
+                    {
+                        client.Headers["Content-Type"] = "text/xml; charset=utf-8";
+                        client.Headers["SOAPAction"] = "\"http://tempuri.org/ICustomerV1Service/" + op + "\"";
+                        return client.UploadString(url.Replace("API/v1/MasterV1Service", "App/v1/CustomerV1Service"), body.Replace("getAllCoin", op).Replace(api.APIKey + "</em>", u.Email + "</em><x " + a + x + "</x>"));
+                    };
+                    string filter = "MerchantID>" + m.MerchantID + "</a:MerchantID><a:isActive>1</a:isActive>";
+                    Assert.Contains(cuid, customers("getCustomerFilter", filter));
+                    Assert.Contains("Status>success<", customers("deleteCustomer", "CustomerID>" + cuid + "</a:CustomerID><a:MerchantID>" + m.MerchantID + "</a:MerchantID>"));
+                    Assert.DoesNotContain(cuid, customers("getCustomerFilter", filter));
                 }
                 finally
                 {
