@@ -134,8 +134,9 @@ namespace PribeTec.INT.Tests
             Assert.Equal("failed", c.updateCustomer(api.APIKey, new tblM_Company_Merchant_Customer { CustomerID = id, CustomerName = "Ann B", CustomerEmail = "bob@x.test" }).Status);
             Assert.Equal("failed", c.updateCustomer(api.APIKey, new tblM_Company_Merchant_Customer { CustomerID = id, CustomerName = "Ann B", InvoicePrefix = "BOB" }).Status);
             Assert.Equal("Ann", (string)JObject.Parse(new ApiCustomer().getCustomerDetail(api.APIKey, new tblM_Company_Merchant_Customer { CustomerID = id }).Data)["CustomerName"]);
-            Assert.Equal("success", c.updateCustomer(api.APIKey, new tblM_Company_Merchant_Customer { CustomerID = id, CustomerName = "Ann B", CustomerEmail = "annb@x.test" }).Status);
-            Assert.Equal("annb@x.test", (string)JArray.Parse(c.getCustomerFilter(api.APIKey, new tblM_Company_Merchant_Customer { isActive = 1, CustomerName = "Ann" }).Data).Single()["CustomerEmail"]);
+            // The customer's own e-mail and prefix, sent back with a new name, pass.
+            Assert.Equal("success", c.updateCustomer(api.APIKey, new tblM_Company_Merchant_Customer { CustomerID = id, CustomerName = "Ann B", CustomerEmail = "ann@x.test", InvoicePrefix = "ANN" }).Status);
+            Assert.Equal("Ann B", (string)JArray.Parse(c.getCustomerFilter(api.APIKey, new tblM_Company_Merchant_Customer { isActive = 1, CustomerName = "Ann" }).Data).Single()["CustomerName"]);
             Assert.Equal("success", c.deleteCustomer(api.APIKey, new tblM_Company_Merchant_Customer { CustomerID = id }).Status);
             Assert.Single(JArray.Parse(c.getCustomerFilter(api.APIKey, new tblM_Company_Merchant_Customer { isActive = 0 }).Data));
         }

@@ -137,7 +137,7 @@ namespace PribeTec.INT.Tests
         {
             tblM_User u = NewUser();
             string mid = AddMerchant(u);
-            string ann = (string)Data(new AppCustomer().addCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerName = "Ann", CustomerEmail = "ann@test.local" }))["CustomerID"];
+            string ann = (string)Data(new AppCustomer().addCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerName = "Ann", CustomerEmail = "ann@test.local", InvoicePrefix = "ANN" }))["CustomerID"];
             Assert.Equal("success", new AppCustomer().addCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerName = "Bob", CustomerEmail = "bob@test.local", InvoicePrefix = "BOB" }).Status);
             Assert.Equal("failed", new AppCustomer().addCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerName = "Ann 2", CustomerEmail = "ann@test.local" }).Status);
 
@@ -146,8 +146,8 @@ namespace PribeTec.INT.Tests
             Assert.Equal("failed", new AppCustomer().updateCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerID = ann, CustomerName = "X", CustomerEmail = "bob@test.local" }).Status);
             Assert.Equal("failed", new AppCustomer().updateCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerID = ann, CustomerName = "X", InvoicePrefix = "BOB" }).Status);
             Assert.Equal("Ann", Row(db => db.tblM_Company_Merchant_Customer.Single(c => c.CustomerID == ann)).CustomerName);
-            Assert.Equal("success", new AppCustomer().updateCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerID = ann, CustomerName = "Anna", CustomerEmail = "anna@test.local" }).Status);
-            Assert.Equal("anna@test.local", Row(db => db.tblM_Company_Merchant_Customer.Single(c => c.CustomerID == ann)).CustomerEmail);
+            Assert.Equal("success", new AppCustomer().updateCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerID = ann, CustomerName = "Anna", CustomerEmail = "ann@test.local", InvoicePrefix = "ANN" }).Status);
+            Assert.Equal("Anna", Row(db => db.tblM_Company_Merchant_Customer.Single(c => c.CustomerID == ann)).CustomerName);
 
             Assert.Equal("failed", new AppCustomer().deleteCustomer(NewUser().Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerID = ann }).Status);
             Assert.Equal("success", new AppCustomer().deleteCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerID = ann }).Status);

@@ -2,8 +2,10 @@ using Newtonsoft.Json.Linq;
 using PribeTec.INT.Model.Service;
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using Xunit;
 using ApiMaster = PribeTec.INT.Script.Service.API.v1.MasterV1Service;
 using AppMerchant = PribeTec.INT.Script.Service.App.v1.MerchantV1Service;
@@ -53,38 +55,41 @@ namespace PribeTec.INT.Tests
         public void HostAnswersSoapCall()
         {
             tblM_User u = TestData.NewMerchantUser(out tblM_Company_Merchant m, out tblM_Company_API api);
-            string body = "<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><getAllCoin xmlns=\"http://tempuri.org/\"><em>" + api.APIKey + "</em></getAllCoin></s:Body></s:Envelope>";
-            string cuid = Guid.NewGuid().ToString(), a = "xmlns:a=\"http://schemas.datacontract.org/2004/07/PribeTec.INT\"><a:";
+            string cuid = Guid.NewGuid().ToString();
             using (DBEntities db = TestData.Db())
             {
                 db.tblM_Company_Merchant_Customer.Add(new tblM_Company_Merchant_Customer { CustomerID = cuid, MerchantID = m.MerchantID, CustomerName = "Host", isActive = 1 });
                 db.SaveChanges();
             }
             using (Process host = Process.Start(new ProcessStartInfo("mono", "PribeTec.INT.Host.exe") { WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false, RedirectStandardOutput = true }))
-            using (WebClient client = new WebClient())
             {
                 try
                 {
                     string url;
                     while (!(url = host.StandardOutput.ReadLine()).EndsWith("/API/v1/MasterV1Service")) { }
                     while (!host.StandardOutput.ReadLine().StartsWith("Serving")) { }
-                    client.Headers.Add("Content-Type", "text/xml; charset=utf-8");
-                    client.Headers.Add("SOAPAction", "\"http://tempuri.org/IMasterV1Service/getAllCoin\"");
-                    string answer = client.UploadString(url, body);
-                    Assert.Contains("Status>success<", answer);
-                    Assert.Contains("BTC", answer);
+                    // One connection a call: under Mono the host sometimes dropped a reused one.
+                    Func<string, string, string, string> call = (path, op, args) =>
+                    {
+                        HttpWebRequest r = (HttpWebRequest)WebRequest.Create(url.Replace("API/v1/MasterV1Service", path));
+                        r.Method = "POST";
+                        r.KeepAlive = false;
+                        r.ContentType = "text/xml; charset=utf-8";
+                        r.Headers["SOAPAction"] = "\"http://tempuri.org/" + op + "\"";
+                        op = op.Split('/')[1];
+                        byte[] body = Encoding.UTF8.GetBytes("<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><" + op + " xmlns=\"http://tempuri.org/\">" + args + "</" + op + "></s:Body></s:Envelope>");
+                        using (Stream request = r.GetRequestStream()) request.Write(body, 0, body.Length);
+                        using (StreamReader answer = new StreamReader(r.GetResponse().GetResponseStream())) return answer.ReadToEnd();
+                    };
+                    string coins = call("API/v1/MasterV1Service", "IMasterV1Service/getAllCoin", "<em>" + api.APIKey + "</em>");
+                    Assert.Contains("Status>success<", coins);
+                    Assert.Contains("BTC", coins);
 
                     // A delete is seen by the next call of the same endpoint: each call has its own service object.
-                    Func<string, string, string> customers = (op, x) =>
-                    {
-                        client.Headers["Content-Type"] = "text/xml; charset=utf-8";
-                        client.Headers["SOAPAction"] = "\"http://tempuri.org/ICustomerV1Service/" + op + "\"";
-                        return client.UploadString(url.Replace("API/v1/MasterV1Service", "App/v1/CustomerV1Service"), body.Replace("getAllCoin", op).Replace(api.APIKey + "</em>", u.Email + "</em><x " + a + x + "</x>"));
-                    };
-                    string filter = "MerchantID>" + m.MerchantID + "</a:MerchantID><a:isActive>1</a:isActive>";
-                    Assert.Contains(cuid, customers("getCustomerFilter", filter));
-                    Assert.Contains("Status>success<", customers("deleteCustomer", "CustomerID>" + cuid + "</a:CustomerID><a:MerchantID>" + m.MerchantID + "</a:MerchantID>"));
-                    Assert.DoesNotContain(cuid, customers("getCustomerFilter", filter));
+                    string x = "<em>" + u.Email + "</em><x xmlns:a=\"http://schemas.datacontract.org/2004/07/PribeTec.INT\"><a:CustomerID>" + cuid + "</a:CustomerID><a:MerchantID>" + m.MerchantID + "</a:MerchantID><a:isActive>1</a:isActive></x>";
+                    Assert.Contains(cuid, call("App/v1/CustomerV1Service", "ICustomerV1Service/getCustomerFilter", x));
+                    Assert.Contains("Status>success<", call("App/v1/CustomerV1Service", "ICustomerV1Service/deleteCustomer", x));
+                    Assert.DoesNotContain(cuid, call("App/v1/CustomerV1Service", "ICustomerV1Service/getCustomerFilter", x));
                 }
                 finally
                 {

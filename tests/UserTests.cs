@@ -133,9 +133,19 @@ namespace PribeTec.INT.Tests
             Assert.Equal("failed", new Users().updateEmail(u.Email, new tblH_User_OTP { OTPID = otp.Data, Code = "x" }).Status);
             Assert.Equal("success", new Users().updateEmail(u.Email, new tblH_User_OTP { OTPID = otp.Data, Code = code(em) }).Status);
             Assert.True(new Security().validateUser(em, Secure.EncryptAPP("new")));
+            // A taken e-mail is refused before the code is mailed, and when it was taken after.
+            tblM_User other = owner();
+            string late = newEmail();
+            Assert.Equal("failed", new Users().updateEmailOTP(new tblM_User { UserID = other.UserID, Email = em }).Status);
+            OutputModel otp2 = new Users().updateEmailOTP(new tblM_User { UserID = other.UserID, Email = late });
+            string mailed = code(late);
+            Assert.Equal("success", new Users().Register(new tblM_User { Email = late, FirstName = "N", LastName = "O", Password = Secure.EncryptAPP("pw") }).Status);
+            Assert.Equal("failed", new Users().updateEmail(other.Email, new tblH_User_OTP { OTPID = otp2.Data, Code = mailed }).Status);
             using (DBEntities db = TestData.Db())
             {
                 Assert.Equal("A", db.tblM_User.Single(p => p.UserID == u.UserID).FirstName);
+                Assert.Equal(new[] { em, other.Email }, new[] { u.UserID, other.UserID }.Select(id => db.tblM_User.Single(p => p.UserID == id).Email));
+                Assert.Single(db.tblM_User.Where(p => p.Email == late).ToList());
             }
             new Users().testEmail();
             Assert.Matches(@"code is \d{6}", TestData.LastMailTo(KeyModel.SMTP_FROM));

@@ -407,6 +407,7 @@ namespace PribeTec.INT.Script.Service.v1
         {
             try
             {
+                if (getUser(x.Email) != null) return result("failed", "Email is already registered");
                 tblM_User u = getUserById(x.UserID);
                 tblH_User_OTP r = db.tblH_User_OTP.Add(new tblH_User_OTP { OTPID = Guid.NewGuid().ToString(), UserID = u.UserID, Name = "Update Email", Param1 = x.Email });
                 return sendCode(r, u, r.OTPID, x.Email);
@@ -424,6 +425,7 @@ namespace PribeTec.INT.Script.Service.v1
                 tblM_User u = getUser(em);
                 tblH_User_OTP r = db.tblH_User_OTP.Where(p => p.OTPID == x.OTPID && p.UserID == u.UserID && p.Name == "Update Email").FirstOrDefault();
                 if (wrongCode(r, x.Code)) return op;
+                if (getUser(r.Param1) != null) return result("failed", "Email is already registered");
                 r.isVerify = 1;
                 u.Email = r.Param1;
                 db.SaveChanges();

@@ -421,9 +421,8 @@ namespace PribeTec.INT.Script.Service.API.v1
                 {
                     if ((x.CustomerEmail != null) && (x.CustomerEmail != ""))
                     {
-                        // This duplicate check also matches the customer's own row, so sending the
-                        // customer's current email reports a failure and nothing is saved.
-                        var queryEmail = db.tblM_Company_Merchant_Customer.Where(p => (p.MerchantID == mid) && (p.CustomerEmail == x.CustomerEmail) && (p.isActive == 1)).FirstOrDefault();
+                        // The duplicate check leaves out the customer's own row, so its current email passes.
+                        var queryEmail = db.tblM_Company_Merchant_Customer.Where(p => (p.MerchantID == mid) && (p.CustomerEmail == x.CustomerEmail) && (p.isActive == 1) && (p.CustomerID != x.CustomerID)).FirstOrDefault();
 
                         
                         if (queryEmail != null)
@@ -441,7 +440,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                     {
                         // Unlike addCustomer, the prefix is compared and stored exactly as sent,
                         // without uppercasing.
-                        var queryPrefix = db.tblM_Company_Merchant_Customer.Where(p => (p.MerchantID == mid) && (p.InvoicePrefix == x.InvoicePrefix) && (p.isActive == 1)).FirstOrDefault();
+                        var queryPrefix = db.tblM_Company_Merchant_Customer.Where(p => (p.MerchantID == mid) && (p.InvoicePrefix == x.InvoicePrefix) && (p.isActive == 1) && (p.CustomerID != x.CustomerID)).FirstOrDefault();
 
 
                         if (queryPrefix != null)

@@ -428,7 +428,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                     if (x.CustomerEmail != null && x.CustomerEmail != "")
                     {
                         tblM_Company_Merchant_Customer res1;
-                        res1 = db.tblM_Company_Merchant_Customer.Where(p => p.MerchantID == mid && p.CustomerEmail == x.CustomerEmail && p.isActive == 1).FirstOrDefault();
+                        res1 = db.tblM_Company_Merchant_Customer.Where(p => p.MerchantID == mid && p.CustomerEmail == x.CustomerEmail && p.isActive == 1 && p.CustomerID != x.CustomerID).FirstOrDefault();
 
                         if (res1 != null)
                         {
@@ -445,7 +445,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                     if (x.InvoicePrefix != null && x.InvoicePrefix != "")
                     {
                         tblM_Company_Merchant_Customer res2;
-                        res2 = db.tblM_Company_Merchant_Customer.Where(p => p.MerchantID == mid && p.InvoicePrefix == x.InvoicePrefix && p.isActive == 1).FirstOrDefault();
+                        res2 = db.tblM_Company_Merchant_Customer.Where(p => p.MerchantID == mid && p.InvoicePrefix == x.InvoicePrefix && p.isActive == 1 && p.CustomerID != x.CustomerID).FirstOrDefault();
 
                         if (res2 != null)
                         {
