@@ -13,5 +13,16 @@ namespace PribeTec.INT
         public string Label { get; set; }
         public string MerchantID { get; set; }
         public string PartnerReferenceID { get; set; }
+        public long ID { get; set; }
+        public Nullable<long> LiminalWalletID { get; set; }
+        public string FireblocksWalletID { get; set; }
+        public string AddressType { get; set; }
+        public string Address { get; set; }
+        public Nullable<long> Path { get; set; }
+        public string Fullpath { get; set; }
+        public string CreatedBy { get; set; }
+        public string Param1 { get; set; }
+        public string Param2 { get; set; }
+        public string Param3 { get; set; }
     }
 }

@@ -9,5 +9,8 @@ namespace PribeTec.INT
         public Nullable<int> isActive { get; set; }
         public Nullable<int> isBanned { get; set; }
         public Nullable<int> isVerified { get; set; }
+        public long ID { get; set; }
+        public Nullable<System.DateTime> DateCreated { get; set; }
+        public string Name { get; set; }
     }
 }

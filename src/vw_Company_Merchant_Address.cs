@@ -10,5 +10,13 @@ namespace PribeTec.INT
         public Nullable<System.DateTime> DateCreated { get; set; }
         public Nullable<int> isTokenSupported { get; set; }
         public string MerchantID { get; set; }
+        public long ID { get; set; }
+        public string Address { get; set; }
+        public string Coin { get; set; }
+        public string CreatedBy { get; set; }
+        public string DeletedBy { get; set; }
+        public Nullable<int> isActive { get; set; }
+        public string Network { get; set; }
+        public string Param1 { get; set; }
     }
 }

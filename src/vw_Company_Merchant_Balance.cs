@@ -12,5 +12,17 @@ namespace PribeTec.INT
         public Nullable<int> isActive { get; set; }
         public Nullable<int> isToken { get; set; }
         public string MerchantID { get; set; }
+        public long ID { get; set; }
+        public string TokenID { get; set; }
+        public string Symbol { get; set; }
+        public string Coin { get; set; }
+        public string Token { get; set; }
+        public string Type { get; set; }
+        public string Currency { get; set; }
+        public string CreatedBy { get; set; }
+        public DateTime? DateUpdated { get; set; }
+        public string CoinImageURL { get; set; }
+        public string TokenImageURL { get; set; }
+        public string FireblocksAssetID { get; set; }
     }
 }

@@ -9,5 +9,7 @@ namespace PribeTec.INT
         public Nullable<double> Commission { get; set; }
         public string MerchantID { get; set; }
         public string MerchantName { get; set; }
+        public string CompanyID { get; set; }
+        public Nullable<System.DateTime> DateCreated { get; set; }
     }
 }

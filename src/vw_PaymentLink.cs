@@ -75,5 +75,8 @@ namespace PribeTec.INT
         public string Param1 { get; set; }
         public string Param2 { get; set; }
         public string Param3 { get; set; }
+        public string VendorReferenceID { get; set; }
+        public string VendorName { get; set; }
+        public string VendorAssetID { get; set; }
     }
 }

@@ -14,5 +14,8 @@ namespace PribeTec.INT
         public Nullable<int> isActive { get; set; }
         public Nullable<int> isBanned { get; set; }
         public Nullable<int> isVerified { get; set; }
+        public long ID { get; set; }
+        public string BannedBy { get; set; }
+        public Nullable<System.DateTime> DateBanned { get; set; }
     }
 }

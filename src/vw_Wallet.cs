@@ -45,5 +45,6 @@ namespace PribeTec.INT
         /// Tokens is not a view column; it is filled in separately.
         /// </summary>
         public List<LiminalTokenModel> Tokens { get; set; }
+        public string Payload { get; set; }
     }
 }

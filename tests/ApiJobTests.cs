@@ -190,12 +190,16 @@ namespace PribeTec.INT.Tests
         {
             tblM_Company_API api = Partner();
             PoolAddress("ada");
-            string id = (string)JObject.Parse(new ApiPayment().createPayment(api.APIKey, new tblT_Transaction { CoinID = "ada", isToken = 0, Amount = 200, PartnerReferenceID = "order-1" }).Data)["TransactionID"];
+            JObject paid = JObject.Parse(new ApiPayment().createPayment(api.APIKey, new tblT_Transaction { CoinID = "ada", isToken = 0, Amount = 200, PartnerReferenceID = "order-1" }).Data);
+            string id = (string)paid["TransactionID"];
             using (DBEntities db = TestData.Db())
             {
                 tblT_Transaction t = db.tblT_Transaction.Single(p => p.TransactionID == id);
                 Assert.Equal(new object[] { "created", "Deposit", 199m, 200m, Balance(api.MerchantID, "ADA").BalanceID }, new object[] { t.Status, t.PaymentType, t.Total, t.Remaining, t.BalanceID });
-                Assert.Equal(1, db.tblM_Address_Dynamic.Single(p => p.AddressID == t.AddressID && p.FireblocksWalletID != null).isInUse);
+                tblM_Address_Dynamic a = db.tblM_Address_Dynamic.Single(p => p.AddressID == t.AddressID && p.FireblocksWalletID != null);
+                Assert.Equal(1, a.isInUse);
+                // The answer tells the payer where to pay, how much and until when.
+                Assert.Equal(new object[] { a.Address, 200m, 199m, t.DateExpired }, new object[] { (string)paid["Address"], (decimal?)paid["Amount"], (decimal?)paid["Total"], (DateTime?)paid["DateExpired"] });
             }
         }
 

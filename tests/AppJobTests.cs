@@ -187,7 +187,9 @@ namespace PribeTec.INT.Tests
             Assert.Equal(1, Row(db => db.tblM_Address_Dynamic.Single(a => a.AddressID == inv.AddressID)).isInUse);
 
             Assert.Equal(inv.InvoiceID, (string)Data(new AppInvoice().getInvoiceFilter(u.Email, new TransactionFilterModel { MerchantID = mid, Status = "active" })).Single()["InvoiceID"]);
-            Assert.Single(Data(new AppInvoice().getInvoiceDetail(u.Email, new vw_Invoice { UUID = inv.UUID }))["Products"]);
+            JToken detail = Data(new AppInvoice().getInvoiceDetail(u.Email, new vw_Invoice { UUID = inv.UUID }));
+            Assert.Single(detail["Products"]);
+            Assert.Equal(new object[] { 22m, inv.Address }, new object[] { (decimal)detail["TotalConversion"], (string)detail["Address"] });
             Assert.Equal("success", new AppInvoice().getInvoiceDetailByPartner(u.Email, new tblT_Invoice { MerchantID = mid, PartnerReferenceID = inv.PartnerReferenceID }).Status);
             Assert.Equal("failed", new AppInvoice().getInvoicePayment(u.Email, new vw_Invoice { InvoiceID = inv.InvoiceID }, null).Status);
             Add(new tblT_Invoice_Payment { InvoiceID = inv.InvoiceID, Amount = 5 });
@@ -253,10 +255,12 @@ namespace PribeTec.INT.Tests
             tblM_User u = NewUser();
             string mid = AddMerchant(u);
             Pool("ada");
-            string tid = (string)Data(new AppPayment().createPayment(u.Email, new tblT_Transaction { MerchantID = mid, CoinID = "ada", Amount = 100, PartnerReferenceID = "ref-" + mid }))["TransactionID"];
+            JToken paid = Data(new AppPayment().createPayment(u.Email, new tblT_Transaction { MerchantID = mid, CoinID = "ada", Amount = 100, PartnerReferenceID = "ref-" + mid }));
+            string tid = (string)paid["TransactionID"];
             tblT_Transaction t = Row(db => db.tblT_Transaction.Single(x => x.TransactionID == tid));
-            Assert.Equal(new decimal?[] { 99.5m, 100m }, new[] { t.Total, t.Remaining });
-            Assert.Equal(1, Row(db => db.tblM_Address_Dynamic.Single(a => a.AddressID == t.AddressID)).isInUse);
+            Assert.Equal(new decimal?[] { 99.5m, 100m, 100m }, new[] { t.Total, t.Remaining, (decimal?)paid["Amount"] });
+            tblM_Address_Dynamic pool = Row(db => db.tblM_Address_Dynamic.Single(a => a.AddressID == t.AddressID));
+            Assert.Equal(new object[] { 1, pool.Address }, new object[] { pool.isInUse, (string)paid["Address"] });
             Assert.InRange(t.DateExpired.Value, DateTime.Now.AddMinutes(59), DateTime.Now.AddMinutes(61));
             Add(new tblT_Transaction { TransactionID = Guid.NewGuid().ToString(), CompanyID = u.CompanyID, MerchantID = mid, AddressID = "static-" + mid, PaymentType = "Receive", Status = "completed", DateCreated = DateTime.Now });
 

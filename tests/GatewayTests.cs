@@ -65,6 +65,9 @@ namespace PribeTec.INT.Tests
             Assert.Equal(after.Count, after.Select(p => p.Address).Distinct().Count());
             JArray list = JArray.Parse(new AdminAddress().getDynamicAddressFilter(new AddressFilterModel { CoinID = "all" }).Data);
             Assert.Subset(new HashSet<long>(list.Select(p => (long)p["ID"])), new HashSet<long>(after.Select(p => p.ID)));
+            // The pool rows store only Coin; the filter by CoinID finds them, with their addresses.
+            list = JArray.Parse(new AdminAddress().getDynamicAddressFilter(new AddressFilterModel { CoinID = "ETH" }).Data);
+            Assert.Contains(list, p => (long)p["ID"] == after.Last().ID && (string)p["Address"] == after.Last().Address);
         }
 
         [Fact]
@@ -74,16 +77,23 @@ namespace PribeTec.INT.Tests
             string reference = Guid.NewGuid().ToString();
             OutputModel made = new ApiAddress().generateStaticAddress(api.APIKey, new vw_Address_Static { CoinID = "ETH", PartnerReferenceID = reference });
             Assert.Equal("success", made.Status);
-            string id = (string)JObject.Parse(made.Data)["AddressID"];
+            string id = (string)JObject.Parse(made.Data)["AddressID"], address = (string)JObject.Parse(made.Data)["Address"];
             Assert.Equal("failed", new ApiAddress().generateStaticAddress(api.APIKey, new vw_Address_Static { CoinID = "ETH", PartnerReferenceID = reference }).Status);
-            Assert.Equal("success", new ApiAddress().getAddressDetailByID(api.APIKey, new tblM_Address_Static { AddressID = id }).Status);
+            Assert.Equal(address, (string)JObject.Parse(new ApiAddress().getAddressDetailByID(api.APIKey, new tblM_Address_Static { AddressID = id }).Data)["Address"]);
             Assert.Equal(id, (string)JObject.Parse(new ApiAddress().getAddressDetailByPartner(api.APIKey, new tblM_Address_Static { PartnerReferenceID = reference }).Data)["AddressID"]);
 
             Assert.Equal("success", new AppAddress().generateStaticAddress(u.Email, new tblM_Address_Static { MerchantID = m.MerchantID, Coin = "TRX" }).Status);
             JArray list = JArray.Parse(new AppAddress().getStaticAddressFilter(u.Email, new AddressFilterModel { MerchantID = m.MerchantID, Coin = "all" }).Data);
             Assert.Equal(new[] { "eth", "trx" }, list.Select(a => (string)a["Coin"]).OrderBy(c => c));
+            // The App stores no CoinID; the view gives it from the coin, so the coin filter finds the address.
+            Assert.Equal("trx", (string)JArray.Parse(new ApiAddress().getStaticAddressFilter(api.APIKey, new AddressFilterModel { CoinID = "TRX" }).Data).Single()["Coin"]);
             using (DBEntities db = TestData.Db())
-                Assert.All(db.tblM_Address_Static.Where(p => p.MerchantID == m.MerchantID).ToList(), a => Assert.True(a.Address != "" && a.FireblocksWalletID != null));
+            {
+                List<tblM_Address_Static> rows = db.tblM_Address_Static.Where(p => p.MerchantID == m.MerchantID).ToList();
+                Assert.All(rows, a => Assert.True(a.Address != "" && a.FireblocksWalletID != null));
+                Assert.Equal(rows.Select(a => a.Address).OrderBy(a => a), list.Select(a => (string)a["Address"]).OrderBy(a => a));
+                Assert.Contains(address, rows.Select(a => a.Address));
+            }
         }
 
         [Fact]

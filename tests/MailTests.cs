@@ -78,18 +78,19 @@ namespace PribeTec.INT.Tests
                 db.tblM_Company_Merchant_Payment_Availability.Add(new tblM_Company_Merchant_Payment_Availability { PaymentID = pid, CompanyID = m.CompanyID, MerchantID = m.MerchantID, CoinID = "TRX", isToken = 0, Symbol = "TRX", Coin = "Tron", isActive = 1 });
                 db.tblM_Company_Merchant_Balance.Add(new tblM_Company_Merchant_Balance { BalanceID = Guid.NewGuid().ToString(), CompanyID = m.CompanyID, MerchantID = m.MerchantID, CoinID = "TRX", isToken = 0, Balance = 0 });
                 db.tblM_Company_Merchant_Customer.Add(new tblM_Company_Merchant_Customer { CustomerID = cust, MerchantID = m.MerchantID, CustomerName = "Cust", CustomerEmail = email, isStaticAdress = 0, isActive = 1 });
-                db.tblM_Company_Merchant_Product.Add(new tblM_Company_Merchant_Product { ProductID = prod, MerchantID = m.MerchantID, ProductName = "Item", Currency = "TRX", Price = 10, isActive = 1 });
+                db.tblM_Company_Merchant_Product.Add(new tblM_Company_Merchant_Product { ProductID = prod, MerchantID = m.MerchantID, ProductName = "Item", Currency = "IDR", Price = 88000, isActive = 1 });
                 db.tblM_Address_Dynamic.Add(new tblM_Address_Dynamic { AddressID = Guid.NewGuid().ToString(), FireblocksWalletID = "7", CoinID = "TRX", Coin = "trx", Address = "T" + Guid.NewGuid().ToString("N"), isActive = 1, isInUse = 0, isFreeze = 0 });
                 db.SaveChanges();
             }
-            tblT_Invoice x = new tblT_Invoice { CustomerID = cust, PaymentID = pid, PartnerReferenceID = Guid.NewGuid().ToString(), isDiscountFixed = 1, Discount = 0, isTaxFixed = 1, Tax = 0,
+            tblT_Invoice x = new tblT_Invoice { CustomerID = cust, PaymentID = pid, PartnerReferenceID = Guid.NewGuid().ToString(), isFiatBase = 1, FiatCurrency = "IDR", ExchangeRate = 16000, isDiscountFixed = 1, Discount = 0, isTaxFixed = 1, Tax = 0,
                 Products = new List<tblT_Invoice_Product> { new tblT_Invoice_Product { ProductID = prod, Quantity = 2 } } };
 
             OutputModel made = new ApiInvoice().createInvoice(api.APIKey, x);
             Assert.Equal("success", made.Status);
             JObject inv = JObject.Parse(made.Data);
+            Assert.Equal(11m, (decimal)inv["TotalConversion"]);
             string mail = TestData.LastMailTo(email);
-            foreach (string part in new[] { (string)inv["InvoiceID"], (string)inv["Address"], (string)inv["PaymentURL"], "20", "TRX", "Tron" })
+            foreach (string part in new[] { (string)inv["InvoiceID"], (string)inv["Address"], (string)inv["PaymentURL"], "Amount: 11 TRX", "Fiat amount: 176000 IDR", "Tron" })
             {
                 Assert.Contains(part, mail);
             }

@@ -3,27 +3,60 @@
 CREATE VIEW "vw_Address_Dynamic" AS
 SELECT
     a.ID,
-    a.CoinID,
-    a.DateCreated
-FROM tblM_Address_Dynamic a;
+    COALESCE(a.CoinID, c.CoinID) AS CoinID,
+    a.DateCreated,
+    a.AddressID,
+    a.LiminalWalletID,
+    a.FireblocksWalletID,
+    a.Coin,
+    a.AddressType,
+    a.Address,
+    a.Path,
+    a.Fullpath,
+    a.isActive,
+    a.isInUse,
+    a.isFreeze,
+    a.DateFreezeRelease,
+    a.Param1,
+    a.Param2,
+    a.Param3
+FROM tblM_Address_Dynamic a
+LEFT JOIN tblM_Coin c ON lower(c.Symbol) = lower(a.Coin);
 
 CREATE VIEW "vw_Address_Static" AS
 SELECT
     a.AddressID,
     a.Coin,
-    a.CoinID,
+    COALESCE(a.CoinID, c.CoinID) AS CoinID,
     a.CompanyID,
     a.DateCreated,
     a.isActive,
     a.Label,
     a.MerchantID,
-    a.PartnerReferenceID
+    a.PartnerReferenceID,
+    a.ID,
+    a.LiminalWalletID,
+    a.FireblocksWalletID,
+    a.AddressType,
+    a.Address,
+    a.Path,
+    a.Fullpath,
+    a.CreatedBy,
+    a.Param1,
+    a.Param2,
+    a.Param3
 FROM tblM_Address_Static a
+LEFT JOIN tblM_Coin c ON lower(c.Symbol) = lower(a.Coin)
 WHERE a.AddressID IS NOT NULL;
 
 CREATE VIEW "vw_Admin" AS
 SELECT
-    a.ID
+    a.ID,
+    a.AdminID,
+    a.Email,
+    a.isActive,
+    a.isBanned,
+    a.isVerified
 FROM tblM_Admin a;
 
 CREATE VIEW "vw_Company" AS
@@ -32,7 +65,10 @@ SELECT
     c.DateCreated AS DateJoin,
     c.isActive,
     c.isBanned,
-    c.isVerified
+    c.isVerified,
+    c.ID,
+    c.DateCreated,
+    c.Name
 FROM tblM_Company c
 WHERE c.CompanyID IS NOT NULL;
 
@@ -41,7 +77,12 @@ SELECT
     a.ID,
     a.APIKey,
     a.CompanyID,
-    a.MerchantID
+    a.MerchantID,
+    a.DateCreated,
+    a.CreatedBy,
+    a.isActive,
+    a.DateExpired,
+    a.DateUpdated
 FROM tblM_Company_API a;
 
 CREATE VIEW "vw_Company_Merchant_Address" AS
@@ -51,7 +92,15 @@ SELECT
     a.CompanyID,
     a.DateCreated,
     c.isHaveToken AS isTokenSupported,
-    a.MerchantID
+    a.MerchantID,
+    a.ID,
+    a.Address,
+    a.Coin,
+    a.CreatedBy,
+    a.DeletedBy,
+    a.isActive,
+    a.Network,
+    a.Param1
 FROM tblM_Company_Merchant_Address a
 LEFT JOIN tblM_Coin c ON c.CoinID = a.CoinID
 WHERE a.AddressID IS NOT NULL
@@ -67,7 +116,19 @@ SELECT
     b.DateCreated,
     b.isActive,
     b.isToken,
-    b.MerchantID
+    b.MerchantID,
+    b.ID,
+    b.TokenID,
+    b.Symbol,
+    b.Coin,
+    b.Token,
+    b.Type,
+    b.Currency,
+    b.CreatedBy,
+    b.DateUpdated,
+    b.CoinImageURL,
+    b.TokenImageURL,
+    b.FireblocksAssetID
 FROM tblM_Company_Merchant_Balance b
 WHERE b.BalanceID IS NOT NULL;
 
@@ -77,7 +138,9 @@ SELECT
     c.CommisionID,
     c.Commission,
     c.MerchantID,
-    m.MerchantName
+    m.MerchantName,
+    c.CompanyID,
+    c.DateCreated
 FROM tblM_Company_Merchant_Commission c
 LEFT JOIN tblM_Company_Merchant m ON m.MerchantID = c.MerchantID;
 
@@ -89,13 +152,41 @@ SELECT
     cu.CustomerName,
     cu.DateCreated,
     cu.isActive,
-    cu.MerchantID
+    cu.MerchantID,
+    cu.CustomerDesc,
+    cu.InvoicePrefix,
+    cu.InvoiceSequence,
+    cu.InvoiceSequenceCount,
+    cu.isStaticAdress,
+    cu.isCustodial,
+    cu.CreatedBy,
+    cu.DateUpdated,
+    cu.DateDeleted
 FROM tblM_Company_Merchant_Customer cu
 LEFT JOIN tblM_Company_Merchant m ON m.MerchantID = cu.MerchantID;
 
 CREATE VIEW "vw_Customer_Address" AS
 SELECT
-    a.ID
+    a.ID,
+    a.AddressID,
+    a.CompanyID,
+    a.MerchantID,
+    a.CustomerID,
+    a.CoinID,
+    a.Coin,
+    a.LiminalWalletID,
+    a.FireblocksWalletID,
+    a.AddressType,
+    a.Address,
+    a.Path,
+    a.Fullpath,
+    a.DateCreated,
+    a.CreatedBy,
+    a.isActive,
+    a.Param1,
+    a.Param2,
+    a.Param3,
+    a.FireblocksAssetID
 FROM tblM_Company_Merchant_Customer_Address a;
 
 CREATE VIEW "vw_Invoice" AS
@@ -114,7 +205,54 @@ SELECT
     i.Symbol,
     i.Address,
     i.DateExpired,
-    i.PaymentURL
+    i.PaymentURL,
+    i.ID,
+    i.BalanceID,
+    i.CustomerID,
+    i.isSendEmail,
+    i.PaymentID,
+    i.PaymentType,
+    i.CoinID,
+    i.isToken,
+    i.TokenID,
+    i.Token,
+    i.NetworkType,
+    i.AddressID,
+    i.isFiatBase,
+    i.FiatCurrency,
+    i.ExchangeRate,
+    i.Subtotal,
+    i.isDiscountFixed,
+    i.Discount,
+    i.DiscountInPercentage,
+    i.isTaxFixed,
+    i.Tax,
+    i.TaxInPercentage,
+    i.TotalConversion,
+    i.Remaining,
+    i.Commision,
+    i.CommisionInPercentage,
+    i.NetworkFee,
+    i.TotalReceive,
+    i.isActive,
+    i.isPaid,
+    i.StatusMessage,
+    i.Notes,
+    i.CreatedBy,
+    i.DateModified,
+    i.ReceiptURL,
+    i.isConsolidate,
+    i.TokenImageURL,
+    i.CoinImageURL,
+    i.Description,
+    i.VendorReferenceID,
+    i.VendorName,
+    i.VendorAssetID,
+    i.Param1,
+    i.Param2,
+    i.Param3,
+    i.Param4,
+    i.Param5
 FROM tblT_Invoice i
 LEFT JOIN tblM_Company_Merchant_Customer cu ON cu.CustomerID = i.CustomerID
 WHERE i.InvoiceID IS NOT NULL;
@@ -170,7 +308,10 @@ SELECT
     l.Description,
     l.Param1,
     l.Param2,
-    l.Param3
+    l.Param3,
+    l.VendorReferenceID,
+    l.VendorName,
+    l.VendorAssetID
 FROM tblT_PaymentLink l
 LEFT JOIN tblM_Company co ON co.CompanyID = l.CompanyID
 LEFT JOIN tblM_Company_Merchant m ON m.MerchantID = l.MerchantID
@@ -223,7 +364,38 @@ SELECT
     t.PartnerReferenceID,
     t.PaymentType,
     t.Status,
-    t.TransactionID
+    t.TransactionID,
+    t.ID,
+    t.Address,
+    t.Amount,
+    t.BalanceID,
+    t.Coin,
+    t.CoinID,
+    t.CoinImageURL,
+    t.Commision,
+    t.CommisionInPercentage,
+    t.CreatedBy,
+    t.Currency,
+    t.DateExpired,
+    t.DateModified,
+    t.isConsolidate,
+    t.isPaid,
+    t.isToken,
+    t.NetworkFee,
+    t.NetworkType,
+    t.Param1,
+    t.Param2,
+    t.Param3,
+    t.ReceiptURL,
+    t.Remaining,
+    t.StatusMessage,
+    t.Symbol,
+    t.Token,
+    t.TokenID,
+    t.TokenImageURL,
+    t.Total,
+    t.VendorAssetID,
+    t.VendorName
 FROM tblT_Transaction t
 WHERE t.TransactionID IS NOT NULL;
 
@@ -296,7 +468,10 @@ SELECT
     u.RoleID,
     u.isActive,
     u.isBanned,
-    u.isVerified
+    u.isVerified,
+    u.ID,
+    u.BannedBy,
+    u.DateBanned
 FROM tblM_User u
 LEFT JOIN tblM_User_Role r ON r.RoleID = u.RoleID
 WHERE u.UserID IS NOT NULL;
@@ -326,7 +501,8 @@ SELECT
     w.DateCreated,
     c.ImageURL,
     w.FireblocksWalletID,
-    c.FireblocksID AS FireblocksCoinID
+    c.FireblocksID AS FireblocksCoinID,
+    w.Payload
 FROM tblM_Wallet w
 LEFT JOIN tblM_Coin c ON lower(c.Symbol) = lower(w.Coin);
 

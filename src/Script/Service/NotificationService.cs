@@ -19,7 +19,8 @@ namespace PribeTec.INT.Script.Service
         public static void sendEmailInvoice(vw_Invoice x)
         {
             string body = "Invoice " + x.InvoiceID + "\r\n\r\n"
-                + "Amount: " + x.Total + " " + x.Currency + "\r\n"
+                + "Amount: " + x.TotalConversion + " " + x.Currency + "\r\n"
+                + (x.isFiatBase == 1 ? "Fiat amount: " + x.Total + " " + x.FiatCurrency + "\r\n" : "")
                 + "Coin: " + x.Coin + " " + x.Symbol + "\r\n"
                 + "Address: " + x.Address + "\r\n"
                 + "Due date: " + x.DateExpired + "\r\n"
