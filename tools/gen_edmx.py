@@ -23,7 +23,7 @@ def props(name):
         base = m.group(1) if m else t
         out.append((p, CLR[base], nullable))
     return out
-KEYS = {'vw_Customer': 'CustomerID', 'vw_Invoice': 'InvoiceID', 'vw_Transaction': 'TransactionID'}
+KEYS = {'vw_Customer': 'CustomerID'}
 def key(name, ps):
     names = [p for p, _, _ in ps]
     return 'ID' if 'ID' in names else KEYS.get(name) or next(p for p in names if p.endswith('ID'))
