@@ -65,15 +65,21 @@ namespace PribeTec.INT.Script.Service.v1
         }
 
         /// <summary>
+        /// True, with the answer set to failed, when a user has this e-mail already.
+        /// </summary>
+        private bool emailTaken(string email)
+        {
+            if (getUser(email) == null) return false;
+            result("failed", "Email is already registered");
+            return true;
+        }
+
+        /// <summary>
         /// Adds an unverified user unless the e-mail is taken (then null, answer failed).
         /// </summary>
         private tblM_User newUser(tblM_User x, string cid, string role, string password)
         {
-            if (getUser(x.Email) != null)
-            {
-                result("failed", "Email is already registered");
-                return null;
-            }
+            if (emailTaken(x.Email)) return null;
             return db.tblM_User.Add(new tblM_User { UserID = Guid.NewGuid().ToString(), CompanyID = cid, Email = x.Email, FirstName = x.FirstName, LastName = x.LastName, RoleID = role, Password = password, isActive = 1, isVerified = 0, isBanned = 0 });
         }
 
@@ -407,7 +413,7 @@ namespace PribeTec.INT.Script.Service.v1
         {
             try
             {
-                if (getUser(x.Email) != null) return result("failed", "Email is already registered");
+                if (emailTaken(x.Email)) return op;
                 tblM_User u = getUserById(x.UserID);
                 tblH_User_OTP r = db.tblH_User_OTP.Add(new tblH_User_OTP { OTPID = Guid.NewGuid().ToString(), UserID = u.UserID, Name = "Update Email", Param1 = x.Email });
                 return sendCode(r, u, r.OTPID, x.Email);
@@ -425,7 +431,7 @@ namespace PribeTec.INT.Script.Service.v1
                 tblM_User u = getUser(em);
                 tblH_User_OTP r = db.tblH_User_OTP.Where(p => p.OTPID == x.OTPID && p.UserID == u.UserID && p.Name == "Update Email").FirstOrDefault();
                 if (wrongCode(r, x.Code)) return op;
-                if (getUser(r.Param1) != null) return result("failed", "Email is already registered");
+                if (emailTaken(r.Param1)) return op;
                 r.isVerify = 1;
                 u.Email = r.Param1;
                 db.SaveChanges();
