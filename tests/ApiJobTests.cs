@@ -328,7 +328,7 @@ namespace PribeTec.INT.Tests
             Balance(api.MerchantID, "BNB", 1);
             new ApiSetting().setTransferThreshold(api.APIKey, new tblM_Company_Merchant_Payment_Availability { PaymentID = Option(api.MerchantID, "BNB").PaymentID, TransferThreshold = 1 });
             ApiTransfer s = new ApiTransfer();
-            OutputModel o = s.createTransfer(api.APIKey, new tblT_Transfer { CoinID = "BNB", isToken = 0, Amount = 5, isFeeIncluded = 1, Address = "0xdef", PartnerReferenceID = "short" });
+            OutputModel o = s.createTransfer(api.APIKey, new tblT_Transfer { CoinID = "BNB", isToken = 0, Amount = 5, isFeeIncluded = 0, Address = "0xdef", PartnerReferenceID = "short" });
             Assert.Equal("pending", o.Status);
             tblT_Transfer pending = new tblT_Transfer { TransferID = (string)JObject.Parse(o.Data)["TransferID"] };
             Assert.Equal(1m, Balance(api.MerchantID, "BNB").Balance);
@@ -339,7 +339,10 @@ namespace PribeTec.INT.Tests
             Assert.Equal("failed", s.retryTransfer(api.APIKey, pending).Status);
             Balance(api.MerchantID, "BNB", 100);
             Assert.Equal("created", (string)JObject.Parse(new ApiTransfer().retryTransfer(api.APIKey, pending).Data)["Status"]);
+            Assert.Equal(94.9995m, Balance(api.MerchantID, "BNB").Balance);
             Assert.Equal("failed", s.getTransferPendingList(api.APIKey).Status);
+            new ApiTransfer().cancelTransfer(api.APIKey, pending);
+            Assert.Equal(100m, Balance(api.MerchantID, "BNB").Balance);
         }
     }
 }

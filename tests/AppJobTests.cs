@@ -393,6 +393,13 @@ namespace PribeTec.INT.Tests
             Assert.Equal("cancelled", (string)Data(new AppTransfer().cancelTransfer(u.Email, new tblT_Transfer { MerchantID = mid, TransferID = (string)h["TransferID"] }))["Status"]);
             Assert.Equal(1000000m, BalanceOf(btc));
             Assert.Equal(new[] { "Transfer", "Transfer Cancelled" }, Row(db => db.tblH_User_Merchant_Balance.Where(x => x.BalanceID == btc).OrderBy(x => x.ID).Select(x => x.Type).ToArray()));
+
+            Balance(mid, "BTC", 2500000m);
+            tblT_Transfer retry = new tblT_Transfer { MerchantID = mid, TransferID = (string)Data(pend)["TransferID"] };
+            Assert.Equal("created", (string)Data(new AppTransfer().retryTransfer(u.Email, retry))["Status"]);
+            Assert.Equal(500000m, BalanceOf(btc));
+            new AppTransfer().cancelTransfer(u.Email, retry);
+            Assert.Equal(2500000m, BalanceOf(btc));
         }
 
         [Fact]

@@ -1863,67 +1863,60 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                             }
 
-                            var data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
-
-
-                            var balcompx = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
-
-
-                            tblH_User_Merchant_Balance z = new tblH_User_Merchant_Balance();
-                            z.TransactionID = data.TransferID;
-                            z.CompanyID = data.CompanyID;
-                            z.MerchantID = data.MerchantID;
-                            z.BalanceID = data.BalanceID;
-                            z.Type = "Transfer";
-                            z.BalancePrevious = balcompx.Balance;
-                            z.Amount = data.Amount;
-                            z.Commision = data.Commision;
-                            z.CommisionInPercentage = data.CommisionInPercentage;
-                            z.GasFee = 0;
-
-                            if (data.isFeeIncluded == 0)
-                            {
-
-
-                                balcompx.Balance = balcompx.Balance - data.Amount - data.NetworkFee;
-                            }
-                            else
-                            {
-                                balcompx.Balance = balcompx.Balance - data.Amount;
-                            }
-                           
-
-                            z.Balance = balcompx.Balance;
-                            z.BalanceHold = 0;
-                            z.CreatedDate = DateTime.Now;
-                            db.tblH_User_Merchant_Balance.Add(z);
-                            db.SaveChanges();
-
-
-
-
-
-                            op.Status = "success";
-                            op.Message = "Success retry transfer";
-                            op.Data = JsonConvert.SerializeObject(data, Formatting.None);
-
-
-                            
-
                         }
                         else
                         {
                             checkTransferx.Status = "created";
                             db.SaveChanges();
-
-                            var data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
-
-
-                            op.Status = "success";
-                            op.Message = "Success retry transfer then still need approval to release it.";
-                            op.Data = JsonConvert.SerializeObject(data, Formatting.None);
-
                         }
+
+                        var data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+
+
+                        var balcompx = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
+
+
+                        tblH_User_Merchant_Balance z = new tblH_User_Merchant_Balance();
+                        z.TransactionID = data.TransferID;
+                        z.CompanyID = data.CompanyID;
+                        z.MerchantID = data.MerchantID;
+                        z.BalanceID = data.BalanceID;
+                        z.Type = "Transfer";
+                        z.BalancePrevious = balcompx.Balance;
+                        z.Amount = data.Amount;
+                        z.Commision = data.Commision;
+                        z.CommisionInPercentage = data.CommisionInPercentage;
+                        z.GasFee = 0;
+
+                        if (data.isFeeIncluded == 0)
+                        {
+
+
+                            balcompx.Balance = balcompx.Balance - data.Amount - data.NetworkFee;
+                        }
+                        else
+                        {
+                            balcompx.Balance = balcompx.Balance - data.Amount;
+                        }
+                       
+
+                        z.Balance = balcompx.Balance;
+                        z.BalanceHold = 0;
+                        z.CreatedDate = DateTime.Now;
+                        db.tblH_User_Merchant_Balance.Add(z);
+                        db.SaveChanges();
+
+
+
+
+
+                        op.Status = "success";
+                        op.Message = checkTransferx.isNeedApproval == 0 ? "Success retry transfer" : "Success retry transfer then still need approval to release it.";
+                        op.Data = JsonConvert.SerializeObject(data, Formatting.None);
+
+
+                        
+
 
                     }
                     else

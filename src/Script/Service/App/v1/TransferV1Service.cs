@@ -1109,42 +1109,38 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 }
                             }
 
-                            var q = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
-                            var bl = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == q.BalanceID).FirstOrDefault();
-                            tblH_User_Merchant_Balance m = new tblH_User_Merchant_Balance();
-                            m.TransactionID = q.TransferID;
-                            m.CompanyID = q.CompanyID;
-                            m.MerchantID = q.MerchantID;
-                            m.BalanceID = q.BalanceID;
-                            m.Type = "Transfer";
-                            m.BalancePrevious = bl.Balance;
-                            m.Amount = q.Amount;
-                            m.Commision = q.Commision;
-                            m.CommisionInPercentage = q.CommisionInPercentage;
-                            m.GasFee = 0;
-                            bl.Balance = bl.Balance - q.Total;
-                            m.Balance = bl.Balance;
-                            m.BalanceHold = 0;
-                            m.CreatedDate = DateTime.Now;
-
-                            db.tblH_User_Merchant_Balance.Add(m);
-                            db.SaveChanges();
-
-                            var tr = db.vw_Transfer.Where(p => p.TransferID == data.TransferID).FirstOrDefault();
-                            op.Status = "success";
-                            op.Message = "Success retry transfer";
-                            op.Data = JsonConvert.SerializeObject(tr, Formatting.None);
                         }
                         else
                         {
                             data.Status = "created";
                             db.SaveChanges();
-
-                            var t = db.vw_Transfer.Where(p => p.TransferID == data.TransferID).FirstOrDefault();
-                            op.Status = "success";
-                            op.Message = "Success retry transfer then still need approval to release it.";
-                            op.Data = JsonConvert.SerializeObject(t, Formatting.None);
                         }
+
+                        var q = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                        var bl = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == q.BalanceID).FirstOrDefault();
+                        tblH_User_Merchant_Balance m = new tblH_User_Merchant_Balance();
+                        m.TransactionID = q.TransferID;
+                        m.CompanyID = q.CompanyID;
+                        m.MerchantID = q.MerchantID;
+                        m.BalanceID = q.BalanceID;
+                        m.Type = "Transfer";
+                        m.BalancePrevious = bl.Balance;
+                        m.Amount = q.Amount;
+                        m.Commision = q.Commision;
+                        m.CommisionInPercentage = q.CommisionInPercentage;
+                        m.GasFee = 0;
+                        bl.Balance = bl.Balance - q.Total;
+                        m.Balance = bl.Balance;
+                        m.BalanceHold = 0;
+                        m.CreatedDate = DateTime.Now;
+
+                        db.tblH_User_Merchant_Balance.Add(m);
+                        db.SaveChanges();
+
+                        var tr = db.vw_Transfer.Where(p => p.TransferID == data.TransferID).FirstOrDefault();
+                        op.Status = "success";
+                        op.Message = data.isNeedApproval == 0 ? "Success retry transfer" : "Success retry transfer then still need approval to release it.";
+                        op.Data = JsonConvert.SerializeObject(tr, Formatting.None);
                     }
                     else
                     {
