@@ -15,6 +15,12 @@ namespace PribeTec.INT.Script.Service
     public static class Common
     {
         /// <summary>
+        /// Held while a counter or a balance is read, changed and saved, so that two calls of this
+        /// program never read the same value.
+        /// </summary>
+        public static readonly object saveLock = new object();
+
+        /// <summary>
         /// Gives a six-digit code from 000000 to 999999, zero-padded; for example 42 becomes
         /// "000042".
         /// </summary>
