@@ -28,6 +28,7 @@ namespace PribeTec.INT.Tests
             Assert.NotEmpty(JArray.Parse(tokens.Data));
             Assert.Equal("failed", new ApiMaster().getToken(api.APIKey, "nope").Status);
             Assert.Equal("error", new ApiMaster().getAllCoin("unknown-key").Status);
+            Assert.Equal("error", new ApiMaster().getToken("unknown-key", "erc20").Status);
         }
 
         [Fact]

@@ -57,6 +57,9 @@ namespace PribeTec.INT.Script.Service.API.v1
         {
             try
             {
+                // As in getAllCoin, an unknown key fails before any data is read.
+                var merchant = getMerchantId(em);
+
                 var getAllToken = new object();
                 // Network names are matched without regard to case, so "erc20" and "ERC20" both
                 // pick the Ethereum token table. Only tokens with an address that are active are
