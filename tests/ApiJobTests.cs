@@ -137,6 +137,9 @@ namespace PribeTec.INT.Tests
             // The customer's own e-mail and prefix, sent back with a new name, pass.
             Assert.Equal("success", c.updateCustomer(api.APIKey, new tblM_Company_Merchant_Customer { CustomerID = id, CustomerName = "Ann B", CustomerEmail = "ann@x.test", InvoicePrefix = "ANN" }).Status);
             Assert.Equal("Ann B", (string)JArray.Parse(c.getCustomerFilter(api.APIKey, new tblM_Company_Merchant_Customer { isActive = 1, CustomerName = "Ann" }).Data).Single()["CustomerName"]);
+            // An address update of an unknown customer, or without isStaticAdress 1, is refused.
+            Assert.Equal("failed", c.updateCustomerAddress(api.APIKey, new tblM_Company_Merchant_Customer { CustomerID = "nobody", isStaticAdress = 1 }).Status);
+            Assert.Equal("failed", c.updateCustomerAddress(api.APIKey, new tblM_Company_Merchant_Customer { CustomerID = id, isStaticAdress = 0 }).Status);
             Assert.Equal("success", c.deleteCustomer(api.APIKey, new tblM_Company_Merchant_Customer { CustomerID = id }).Status);
             Assert.Single(JArray.Parse(c.getCustomerFilter(api.APIKey, new tblM_Company_Merchant_Customer { isActive = 0 }).Data));
         }

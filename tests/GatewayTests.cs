@@ -119,6 +119,13 @@ namespace PribeTec.INT.Tests
                 Assert.Equal(new[] { "ETH", "TRX" }, f.Select(a => a.FireblocksAssetID));
                 Assert.All(p.Concat(f), a => Assert.NotEmpty(a.Address));
             }
+
+            // A coin without a deposit wallet (BTC), even with one after it that has a wallet, fails the partner's static addresses.
+            Wallet("MATIC", "Deposit");
+            Offer(m, "BTC", 0, 0);
+            Offer(m, "MATIC", 0, 0);
+            Assert.Equal("failed", new ApiCustomer().addCustomer(api.APIKey, new tblM_Company_Merchant_Customer { CustomerName = "Q", CustomerEmail = Guid.NewGuid() + "@x.local", isStaticAdress = 1 }).Status);
+            Assert.Equal("failed", new ApiCustomer().updateCustomerAddress(api.APIKey, new tblM_Company_Merchant_Customer { CustomerID = pid, isStaticAdress = 1 }).Status);
         }
 
         [Fact]

@@ -194,9 +194,12 @@ namespace PribeTec.INT.Script.Service.API.v1
                 {
                     // Addresses are generated and saved before the customer row itself is saved.
                     // If that later SaveChanges fails, the address rows remain under the new
-                    // CustomerID. The status written by generateStaticAddress is then overwritten
-                    // by the success status below.
+                    // CustomerID. A failed address ends the call before the customer is saved.
                     generateStaticAddress(mid, cid, x.CustomerID);
+                    if (op.Status == "failed")
+                    {
+                        return op;
+                    }
                 }
 
                
@@ -240,18 +243,26 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                 var query = db.tblM_Company_Merchant_Customer.Where(p => (p.MerchantID == mid) && (p.CustomerID == x.CustomerID) && (p.isActive == 1)).FirstOrDefault();
 
-                // When the customer is not found, or isStaticAdress is not 1, the method returns
-                // op unchanged from whatever state it was in before.
                 if (query!=null)
                 {
                     if(x.isStaticAdress == 1)
                     {
                         generateStaticAddress(mid, cid, query.CustomerID);
+                        if (op.Status == "failed")
+                        {
+                            return op;
+                        }
                         op.Status = "success";
                         op.Message = "Success update customer address";
                         return op;
                     }
-                    
+                    op.Status = "failed";
+                    op.Message = "isStaticAdress parameter must be 1";
+                }
+                else
+                {
+                    op.Status = "failed";
+                    op.Message = "CustomerID is not found";
                 }
                   
             }
@@ -267,9 +278,8 @@ namespace PribeTec.INT.Script.Service.API.v1
         /// For each active coin the merchant accepts, requests a deposit address from the custody
         /// provider unless the customer already has one for that coin. Coins that already have an
         /// address are skipped, so calling this again only fills the gaps. There is no try/catch
-        /// here, so exceptions reach the caller's catch block. The shared op carries the status of
-        /// the last coin that was processed, so an earlier failure can be overwritten by a later
-        /// success.
+        /// here, so exceptions reach the caller's catch block. The first coin that fails stops the
+        /// loop and leaves the shared op "failed" for the caller to return.
         /// </summary>
         void generateStaticAddress(string mid, string cid,string custid)
         {
@@ -369,18 +379,21 @@ namespace PribeTec.INT.Script.Service.API.v1
                             {
                                 op.Message = "Something bad happen";
                                 op.Status = "failed";
+                                return;
                             }
                         }
                         else
                         {
                             op.Message = "Something bad happen";
                             op.Status = "failed";
+                            return;
                         }
                     }
                     else
                     {
                         op.Message = "Wallet doesn't exist";
                         op.Status = "failed";
+                        return;
                     }
                 }
             }
