@@ -452,8 +452,14 @@ namespace PribeTec.INT.Script.Service.API.v1
                     return op;
                 }
 
-                // Zero is accepted; only negative values are refused. A null threshold is not
-                // caught by this check.
+                if (x.TransferThreshold == null)
+                {
+                    op.Status = "failed";
+                    op.Message = "TransferThreshold parameter cannot be null";
+                    return op;
+                }
+
+                // Zero is accepted; only negative values are refused.
                 if (x.TransferThreshold < 0)
                 {
                     op.Status = "failed";
