@@ -71,6 +71,29 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
+        public void AddingMerchantFailsWhenAChainCoinIsMissing()
+        {
+            tblM_User u = NewUser();
+            try
+            {
+                Row(db => db.tblM_Coin.Single(c => c.CoinID == "TRX").FireblocksID = null);
+                OutputModel op = new AppMerchant().addMerchant(u.Email, new tblM_Company_Merchant { MerchantName = "M" + Guid.NewGuid().ToString("N") });
+                Assert.Equal("failed", op.Status);
+                Assert.StartsWith("Failed generate payment availability", op.Message);
+
+                Row(db => db.tblM_Coin.Single(c => c.CoinID == "TRX").Symbol = "TRXX");
+                op = new AppMerchant().addMerchant(u.Email, new tblM_Company_Merchant { MerchantName = "M" + Guid.NewGuid().ToString("N") });
+                Assert.Equal("failed", op.Status);
+                Assert.StartsWith("Failed generate balance", op.Message);
+            }
+            finally
+            {
+                Row(db => db.tblM_Coin.Single(c => c.CoinID == "TRX").Symbol = "TRX");
+                Row(db => db.tblM_Coin.Single(c => c.CoinID == "TRX").FireblocksID = "TRX");
+            }
+        }
+
+        [Fact]
         public void MerchantUserViewsBalancesAndStatement()
         {
             tblM_User u = NewUser();

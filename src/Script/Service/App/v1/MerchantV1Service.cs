@@ -150,6 +150,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
 
                     db.SaveChanges();
+                    if (op.Status == "failed") return op;
 
                     op.Message = "Success add merchant : " + adm.MerchantName;
                     op.Data = Newtonsoft.Json.JsonConvert.SerializeObject(adm);
@@ -382,7 +383,8 @@ namespace PribeTec.INT.Script.Service.App.v1
         /// <summary>
         /// Creates one payment-availability row per active coin that has a FireblocksID, then one
         /// per active token on the BSC, ETH, SOL and TRON chains. Every row starts inactive with a
-        /// zero transfer threshold.
+        /// zero transfer threshold. A failure stops it and sets the answer to failed, which
+        /// addMerchant then returns.
         /// </summary>
         private void generatePaymentAvailability(string cid, string uid, string mid)
         {
@@ -528,8 +530,10 @@ namespace PribeTec.INT.Script.Service.App.v1
 
 
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                op.Status = "failed";
+                op.Message = "Failed generate payment availability : " + e.Message;
             }
         }
         /// <summary>
@@ -677,8 +681,10 @@ namespace PribeTec.INT.Script.Service.App.v1
                 }
 
 
-            } catch (Exception)
+            } catch (Exception e)
             {
+                op.Status = "failed";
+                op.Message = "Failed generate balance : " + e.Message;
             }
         }
 
