@@ -387,7 +387,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                     y.CallbackSigningKey = Guid.NewGuid().ToString();
 
-                    y.CreatedBy = uid;
+                    y.DateUpdated = DateTime.Now;
                     db.SaveChanges();
 
                     op.Status = "success";
@@ -541,7 +541,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                 #region Generate API Key
                 DateTime now = DateTime.Now;
-                var y = db.tblH_User_OTP.Where(p => p.isVerify == 0 && p.MerchantID == x.MerchantID && p.UserID == uid && p.DateExpired > now).FirstOrDefault();
+                var y = db.tblH_User_OTP.Where(p => p.isVerify == 0 && p.MerchantID == x.MerchantID && p.UserID == uid && p.DateExpired > now).OrderByDescending(p => p.DateCreated).FirstOrDefault();
 
                 if (y == null)
                 {
@@ -714,7 +714,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                 #region Delete API Key
                 DateTime now = DateTime.Now;
-                var y = db.tblH_User_OTP.Where(p => p.isVerify == 0 && p.MerchantID == x.MerchantID && p.UserID == uid && p.DateExpired > now).FirstOrDefault();
+                var y = db.tblH_User_OTP.Where(p => p.isVerify == 0 && p.MerchantID == x.MerchantID && p.UserID == uid && p.DateExpired > now).OrderByDescending(p => p.DateCreated).FirstOrDefault();
 
                 if (y == null)
                 {
