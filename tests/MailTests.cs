@@ -29,6 +29,7 @@ namespace PribeTec.INT.Tests
             tblH_User_OTP otp = new tblH_User_OTP { MerchantID = m.MerchantID };
 
             Assert.Equal("success", new AppSetting().generateAPIKeyOTP(u.Email, new tblM_Company_API { MerchantID = m.MerchantID }).Status);
+            Assert.Equal("success", new AppSetting().generateAPIKeyOTP(u.Email, new tblM_Company_API { MerchantID = m.MerchantID }).Status);
             otp.Code = "wrong";
             Assert.Equal("failed", new AppSetting().generateAPIKey(u.Email, otp).Status);
             otp.Code = mailedCode(u.Email);
@@ -57,7 +58,16 @@ namespace PribeTec.INT.Tests
 
             OutputModel sent = new AppAddress().addWithdrawalAddressOTP(u.Email, new tblM_Company_Merchant_Address { MerchantID = m.MerchantID, CoinID = "BTC", Address = address });
             Assert.Equal("success", sent.Status);
-            OutputModel added = new AppAddress().addWithdrawalAddress(u.Email, new tblH_User_OTP { MerchantID = m.MerchantID, OTPID = sent.Data, Code = mailedCode(u.Email) });
+            tblH_User_OTP otp = new tblH_User_OTP { MerchantID = m.MerchantID, OTPID = sent.Data, Code = mailedCode(u.Email) };
+            using (DBEntities db = TestData.Db())
+            {
+                db.tblH_User_OTP.Single(p => p.OTPID == sent.Data).DateExpired = DateTime.Now.AddMinutes(-1);
+                db.SaveChanges();
+                Assert.Equal("failed", new AppAddress().addWithdrawalAddress(u.Email, otp).Status);
+                db.tblH_User_OTP.Single(p => p.OTPID == sent.Data).DateExpired = DateTime.Now.AddMinutes(30);
+                db.SaveChanges();
+            }
+            OutputModel added = new AppAddress().addWithdrawalAddress(u.Email, otp);
             Assert.Equal("success", added.Status);
             using (DBEntities db = TestData.Db())
             {

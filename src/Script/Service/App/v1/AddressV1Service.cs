@@ -33,6 +33,14 @@ namespace PribeTec.INT.Script.Service.App.v1
             try
             {
 
+                var objCo = db.tblM_Coin.Where(p => p.Symbol.ToLower() == x.Coin.ToLower() && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
+                if (objCo == null)
+                {
+                    op.Message = "Coin doesn't exist";
+                    op.Status = "failed";
+                    return op;
+                }
+
                 var wComponent = db.tblM_Setting_Counter.Where(p => p.ID == 6).FirstOrDefault();
                 wComponent.Value = wComponent.Value + 1;
 
@@ -69,14 +77,6 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                     var userID = getUserId(em);
                     var companyID = getCompanyId(em);
-
-                    var objCo = db.tblM_Coin.Where(p => p.Symbol.ToLower() == x.Coin.ToLower() && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
-                    if (objCo == null)
-                    {
-                        op.Message = "Coin doesn't exist";
-                        op.Status = "failed";
-                        return op;
-                    }
 
                     var va = new FBCreateVaultWalletRequestModel();
                     va.eosAccountName = rs.customerRefId;
@@ -118,7 +118,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                             {
                                 var bsc = new FBCreateVaultWalletRequestModel();
                                 var addr = existingCoin[c].FireblocksID;
-                                va.eosAccountName = wallet.WalletID;
+                                bsc.eosAccountName = wallet.WalletID;
 
                                 FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
                             }
@@ -131,7 +131,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                             {
                                 var bsc = new FBCreateVaultWalletRequestModel();
                                 var addr = existingCoin[c].FireblocksID;
-                                va.eosAccountName = wallet.WalletID;
+                                bsc.eosAccountName = wallet.WalletID;
 
                                 FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
                             }
@@ -144,7 +144,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                             {
                                 var bsc = new FBCreateVaultWalletRequestModel();
                                 var addr = coinObj[c].FireblocksID;
-                                va.eosAccountName = wallet.WalletID;
+                                bsc.eosAccountName = wallet.WalletID;
 
                                 FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
                             }
@@ -157,7 +157,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                             {
                                 var bsc = new FBCreateVaultWalletRequestModel();
                                 var addr = coinObj[c].FireblocksID;
-                                va.eosAccountName = wallet.WalletID;
+                                bsc.eosAccountName = wallet.WalletID;
 
                                 FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
                             }
@@ -191,6 +191,14 @@ namespace PribeTec.INT.Script.Service.App.v1
         {
             try
             {
+
+                var objCo = db.tblM_Coin.Where(p => p.Symbol.ToLower() == x.Coin.ToLower() && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
+                if(objCo == null)
+                {
+                    op.Message = "Coin doesn't exist";
+                    op.Status = "failed";
+                    return op;
+                }
 
                 var wComponent = db.tblM_Setting_Counter.Where(p => p.ID == 6).FirstOrDefault();
                 wComponent.Value = wComponent.Value + 1;
@@ -229,14 +237,6 @@ namespace PribeTec.INT.Script.Service.App.v1
                     var userID = getUserId(em);
                     var companyID = getCompanyId(em);
 
-                    var objCo = db.tblM_Coin.Where(p => p.Symbol.ToLower() == x.Coin.ToLower() && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
-                    if(objCo == null)
-                    {
-                        op.Message = "Coin doesn't exist";
-                        op.Status = "failed";
-                        return op;
-                    }
-
                     var va = new FBCreateVaultWalletRequestModel();
                     va.eosAccountName = rs.customerRefId;
 
@@ -249,6 +249,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         tx.CompanyID = companyID;
                         tx.CreatedBy = userID;
                         tx.Coin = x.Coin.ToLower();
+                        tx.CoinID = objCo.CoinID;
                         tx.FireblocksWalletID = wallet.FireblocksWalletID;
                         tx.AddressType = "Deposit";
                         tx.Address = rse.address;
@@ -276,7 +277,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                             {
                                 var bsc = new FBCreateVaultWalletRequestModel();
                                 var addr = existingCoin[c].FireblocksID;
-                                va.eosAccountName = wallet.WalletID;
+                                bsc.eosAccountName = wallet.WalletID;
 
                                 FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
                             }
@@ -289,7 +290,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                             {
                                 var bsc = new FBCreateVaultWalletRequestModel();
                                 var addr = existingCoin[c].FireblocksID;
-                                va.eosAccountName = wallet.WalletID;
+                                bsc.eosAccountName = wallet.WalletID;
 
                                 FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
                             }
@@ -302,7 +303,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                             {
                                 var bsc = new FBCreateVaultWalletRequestModel();
                                 var addr = coinObj[c].FireblocksID;
-                                va.eosAccountName = wallet.WalletID;
+                                bsc.eosAccountName = wallet.WalletID;
 
                                 FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
                             }
@@ -315,7 +316,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                             {
                                 var bsc = new FBCreateVaultWalletRequestModel();
                                 var addr = coinObj[c].FireblocksID;
-                                va.eosAccountName = wallet.WalletID;
+                                bsc.eosAccountName = wallet.WalletID;
 
                                 FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
                             }
@@ -581,7 +582,8 @@ namespace PribeTec.INT.Script.Service.App.v1
                 var userID = getUserId(em);
                 var companyID = getCompanyId(em);
 
-                var yb = db.tblH_User_OTP.Where(p => p.isVerify == 0 && p.MerchantID == x.MerchantID && p.UserID == userID && p.OTPID == x.OTPID).FirstOrDefault();
+                DateTime now = DateTime.Now;
+                var yb = db.tblH_User_OTP.Where(p => p.isVerify == 0 && p.MerchantID == x.MerchantID && p.UserID == userID && p.OTPID == x.OTPID && p.DateExpired > now).FirstOrDefault();
                 if (yb == null)
                 {
                     op.Status = "failed";
