@@ -34,6 +34,8 @@ namespace PribeTec.INT.Tests
             tblM_User u = TestData.NewMerchantUser(out tblM_Company_Merchant m, out _);
             Assert.Equal(m.MerchantID, (string)JArray.Parse(new Merchant().getMerchantFilter(u.Email, new MerchantFilterModel { Status = "active" }).Data).Single()["MerchantID"]);
             Assert.Equal(m.MerchantName, (string)JObject.Parse(new Merchant().getMerchantDetail(u.Email, m.MerchantID).Data)["MerchantName"]);
+            // A user of another company does not get this company's merchant.
+            Assert.Equal("null", new Merchant().getMerchantDetail(TestData.NewMerchantUser(out _, out _).Email, m.MerchantID).Data);
         }
 
         [Fact]

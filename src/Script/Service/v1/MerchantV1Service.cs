@@ -61,7 +61,9 @@ namespace PribeTec.INT.Script.Service.v1
         {
             try
             {
-                var mer = db.tblM_Company_Merchant.Where(p => p.MerchantID == mid).OrderByDescending(p => p.DateCreated).FirstOrDefault();
+                var cid = getCompanyId(em);
+
+                var mer = db.tblM_Company_Merchant.Where(p => p.MerchantID == mid && p.CompanyID == cid).OrderByDescending(p => p.DateCreated).FirstOrDefault();
                 
                 op.Status = "success";
                 op.Message = "Success get merchant";
@@ -85,7 +87,7 @@ namespace PribeTec.INT.Script.Service.v1
 
                 bool allow = true;
 
-                var list = db.tblM_Company_Merchant.Where(p => p.isActive == 1).ToList();
+                var list = db.tblM_Company_Merchant.Where(p => p.isActive == 1 && p.CompanyID == cid).ToList();
 
                 for(int i = 0; i < list.Count; i++)
                 {
