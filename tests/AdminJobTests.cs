@@ -99,6 +99,30 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
+        public void AdminRetriesCompanyDeleteAfterFailedBan()
+        {
+            tblM_User u = TestData.NewMerchantUser(out _, out _);
+            tblM_Admin a = Admin(u.CompanyID);
+            using (DBEntities db = TestData.Db())
+            {
+                db.Database.ExecuteSqlCommand("CREATE TRIGGER h7_ban BEFORE UPDATE OF isBanned ON tblM_User WHEN NEW.isBanned = 1 BEGIN SELECT RAISE(ABORT, 'ban refused'); END");
+                try
+                {
+                    Assert.Equal("error", new AdminCompany().deleteCompany(a.Email, new tblM_Company { CompanyID = u.CompanyID }).Status);
+                }
+                finally
+                {
+                    db.Database.ExecuteSqlCommand("DROP TRIGGER h7_ban");
+                }
+            }
+            Assert.Equal("success", new AdminCompany().deleteCompany(a.Email, new tblM_Company { CompanyID = u.CompanyID }).Status);
+            using (DBEntities db = TestData.Db())
+            {
+                Assert.Equal(1, db.tblM_User.Single(p => p.UserID == u.UserID).isBanned);
+            }
+        }
+
+        [Fact]
         public void AdminListsMerchants()
         {
             TestData.NewMerchantUser(out tblM_Company_Merchant m, out _);

@@ -96,13 +96,6 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                 {
                     if (company.isActive == 1)
                     {
-                        company.isActive = 0;
-                        // The company is saved inactive before any user is banned. If a later save
-                        // fails, the company stays inactive while some users are still active, and
-                        // a retry then stops at "already deleted".
-                        db.SaveChanges();
-
-                        
                         // Only active users are banned, and BannedBy records the admin found from
                         // em. Users who were already inactive keep their earlier ban fields.
                         List<tblM_User> users=db.tblM_User.Where(p =>  p.CompanyID == adm.CompanyID && p.isActive==1).ToList();
@@ -118,6 +111,11 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                             // earlier users banned.
                             db.SaveChanges();
                         }
+
+                        // The company is saved inactive only after every user is banned, so if a
+                        // ban fails the company stays active and a retry bans the rest.
+                        company.isActive = 0;
+                        db.SaveChanges();
 
                         op.Message = "Success delete Company : "+ adm.Name + ", and all users in that company";
                         op.Status = "success";
