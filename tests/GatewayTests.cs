@@ -71,6 +71,15 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
+        public void WebhookCallsSetTheCertificateCheckOnce()
+        {
+            TestData.Db().Dispose(); // starts the stand-in
+            for (int i = 0; i < 2; i++)
+                PribeTec.INT.Script.Service.WebhookService.webhook(new tblT_Transaction { TransactionID = Guid.NewGuid().ToString() }, KeyModel.LIMINAL_URL.TrimEnd('/') + "/no-such-hook", "key");
+            Assert.Single(System.Net.ServicePointManager.ServerCertificateValidationCallback.GetInvocationList());
+        }
+
+        [Fact]
         public void PartnerAndUserCreateStaticAddresses()
         {
             tblM_User u = TestData.NewMerchantUser(out tblM_Company_Merchant m, out tblM_Company_API api);

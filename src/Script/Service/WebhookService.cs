@@ -15,7 +15,7 @@ namespace PribeTec.INT.Script.Service
     {
         public static void trustConnection()
         {
-            ServicePointManager.ServerCertificateValidationCallback +=
+            ServicePointManager.ServerCertificateValidationCallback =
                      (se, cert, chain, sslerror) =>
                      {
                          return sslerror == SslPolicyErrors.None;
@@ -73,7 +73,7 @@ namespace PribeTec.INT.Script.Service
 
                     var json = JsonConvert.SerializeObject(data);
 
-                    HttpClient client = new HttpClient();
+                    using HttpClient client = new HttpClient();
                     client.Timeout = new TimeSpan(0, 0, 5);
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Add("QRYPTO-SIGNING-KEY", key);
@@ -83,7 +83,7 @@ namespace PribeTec.INT.Script.Service
 
                     var content = new StringContent(JsonConvert.SerializeObject(transaction), Encoding.UTF8, "application/json");
 
-                    var httpResponse = client.PostAsync(url, content).Result;
+                    using var httpResponse = client.PostAsync(url, content).Result;
 
                     if (httpResponse.IsSuccessStatusCode == true)
                     {
@@ -171,7 +171,7 @@ namespace PribeTec.INT.Script.Service
 
                     var json = JsonConvert.SerializeObject(data);
 
-                    HttpClient client = new HttpClient();
+                    using HttpClient client = new HttpClient();
                     client.Timeout = new TimeSpan(0, 0, 5);
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Add("QRYPTO-SIGNING-KEY", key);
@@ -181,7 +181,7 @@ namespace PribeTec.INT.Script.Service
 
                     var content = new StringContent(JsonConvert.SerializeObject(transaction), Encoding.UTF8, "application/json");
 
-                    var httpResponse = client.PostAsync(url, content).Result;
+                    using var httpResponse = client.PostAsync(url, content).Result;
 
                     if (httpResponse.IsSuccessStatusCode == true)
                     {
