@@ -71,6 +71,23 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
+        public void AdminReadsDottedBalanceUnderCommaCulture()
+        {
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                JObject d = JObject.Parse(new AdminWallet().createDepositWallet(new tblM_Coin { Symbol = "D" + Guid.NewGuid().ToString("N").Substring(0, 6).ToUpper() }).Data);
+                Stub(new JObject { { "walletId", d["LiminalWalletID"] }, { "balance", "2.5" } });
+                Assert.Equal(2.5, (double)JObject.Parse(new AdminWallet().getActualWalletData("admin", (string)d["WalletID"]).Data)["Balance"]);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void WebhookCallsSetTheCertificateCheckOnce()
         {
             TestData.Db().Dispose(); // starts the stand-in

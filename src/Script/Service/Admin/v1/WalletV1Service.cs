@@ -6,6 +6,7 @@ using PribeTec.INT.Model.Service;
 using PribeTec.INT.Script.Gateway.Crypto;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 
@@ -71,18 +72,18 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                             drw.walletId = Convert.ToInt32(wt.LiminalWalletID);
                             drw.coin = wt.Coin;
                             dr.wallet = drw;
-                            // A null result leaves the balances, Name and Keys unset on the saved
-                            // row, and the call still reports success.
+                            // A null or unsuccessful result leaves the balances, Name and Keys
+                            // unset on the saved row, and the call still reports success.
                             var wd = LiminalService.getWalletData(dr);
-                            if (wd != null)
+                            if (wd != null && wd.success == true)
                             {
                                 wt.BalanceString = wd.data.Datas.balanceString;
                                 // The balance is kept both as the provider's string and as a
-                                // double parsed with the current culture. For example, "1.5"
-                                // parses as 1.5 where the decimal separator is a dot.
-                                wt.Balance = Convert.ToDouble(wt.BalanceString);
+                                // double parsed with the invariant culture, since the provider
+                                // sends a dot as decimal separator; for example, "1.5" is 1.5.
+                                wt.Balance = Convert.ToDouble(wt.BalanceString, CultureInfo.InvariantCulture);
                                 wt.SpendableBalanceString = wd.data.Datas.spendableBalanceString;
-                                wt.SpendableBalance = Convert.ToDouble(wt.SpendableBalanceString);
+                                wt.SpendableBalance = Convert.ToDouble(wt.SpendableBalanceString, CultureInfo.InvariantCulture);
                                 wt.Name = wd.data.Datas.label;
                                 // Only the first key of the wallet is stored, so an empty keys
                                 // list throws here.
@@ -175,12 +176,12 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                             drw.coin = wt.Coin;
                             dr.wallet = drw;
                             var wd = LiminalService.getWalletData(dr);
-                            if (wd != null)
+                            if (wd != null && wd.success == true)
                             {
                                 wt.BalanceString = wd.data.Datas.balanceString;
-                                wt.Balance = Convert.ToDouble(wt.BalanceString);
+                                wt.Balance = Convert.ToDouble(wt.BalanceString, CultureInfo.InvariantCulture);
                                 wt.SpendableBalanceString = wd.data.Datas.spendableBalanceString;
-                                wt.SpendableBalance = Convert.ToDouble(wt.SpendableBalanceString);
+                                wt.SpendableBalance = Convert.ToDouble(wt.SpendableBalanceString, CultureInfo.InvariantCulture);
                                 wt.Name = wd.data.Datas.label;
                                 // An empty keys list throws here.
                                 wt.Keys = wd.data.Datas.keys[0];
@@ -280,9 +281,9 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                         // Only the two balances are refreshed here, while Name and Keys stay as
                         // stored.
                         w.BalanceString = res.data.Datas.balanceString;
-                        w.Balance = Convert.ToDouble(w.BalanceString);
+                        w.Balance = Convert.ToDouble(w.BalanceString, CultureInfo.InvariantCulture);
                         w.SpendableBalanceString = res.data.Datas.spendableBalanceString;
-                        w.SpendableBalance = Convert.ToDouble(w.SpendableBalanceString);
+                        w.SpendableBalance = Convert.ToDouble(w.SpendableBalanceString, CultureInfo.InvariantCulture);
                         // Balances are saved before the view is read, so the view returns the
                         // refreshed values.
                         db.SaveChanges();
