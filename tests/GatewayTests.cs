@@ -71,6 +71,41 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
+        public void AddressBatchFailingPartwayIsNotStoredTwice()
+        {
+            TestData.Db().Dispose(); // starts the stand-in
+            foreach (bool admin in new[] { false, true })
+            {
+                int id = admin ? 900002 : 900001;
+                tblM_Wallet w = new tblM_Wallet { WalletID = Guid.NewGuid().ToString(), LiminalWalletID = id, Coin = "c" + id, Type = "Deposit", isActive = 1 };
+                Stub(new JObject { { "walletId", id }, { "balance", "0" }, { "coin", w.Coin } });
+                using (DBEntities db = TestData.Db())
+                {
+                    db.tblM_Wallet.Add(w);
+                    db.SaveChanges();
+                    // The save of the address at path 50 fails, once.
+                    db.Database.ExecuteSqlCommand("CREATE TRIGGER h7_path BEFORE INSERT ON tblM_Address_Dynamic WHEN NEW.Path = 50 BEGIN SELECT RAISE(ABORT, 'save refused'); END");
+                    try
+                    {
+                        if (admin) Assert.Equal("error", new AdminAddress().generateManyDynamicAddresses(w).Status);
+                        else PribeTec.INT.Script.Service.Common.generateManyDynamicAddresses(w);
+                    }
+                    finally
+                    {
+                        db.Database.ExecuteSqlCommand("DROP TRIGGER h7_path");
+                    }
+                }
+                if (admin) Assert.Equal("success", new AdminAddress().generateManyDynamicAddresses(w).Status);
+                else PribeTec.INT.Script.Service.Common.generateManyDynamicAddresses(w);
+                using (DBEntities db = TestData.Db())
+                {
+                    List<long?> paths = db.tblM_Address_Dynamic.Where(p => p.LiminalWalletID == id).Select(p => p.Path).ToList();
+                    Assert.Equal(Enumerable.Range(0, 151).Select(i => (long?)i), paths.OrderBy(p => p));
+                }
+            }
+        }
+
+        [Fact]
         public void AdminReadsDottedBalanceUnderCommaCulture()
         {
             System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;

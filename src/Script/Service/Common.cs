@@ -71,13 +71,13 @@ namespace PribeTec.INT.Script.Service
                     req.wallet = req_w;
                     GenerateManyAddressRequest.Path req_p = new GenerateManyAddressRequest.Path();
                     tblM_Setting_Address_Path r = db.tblM_Setting_Address_Path.Where(p => p.LiminalWalletID == w.LiminalWalletID && p.Coin == w.Coin).FirstOrDefault();
-                    // On the first run a path row is created at index 0, and the range asked for
-                    // is 0 to 100.
+                    // On the first run a path row is created at index -1 (nothing stored yet), and
+                    // the range asked for is 0 to 100.
                     if (r == null)
                     {
                         tblM_Setting_Address_Path rr = new tblM_Setting_Address_Path();
                         rr.Coin = w.Coin;
-                        rr.LatestPathIndex = 0;
+                        rr.LatestPathIndex = -1;
                         rr.LiminalWalletID = w.LiminalWalletID;
                         db.tblM_Setting_Address_Path.Add(rr);
                         db.SaveChanges();
@@ -115,8 +115,10 @@ namespace PribeTec.INT.Script.Service
                                 a.isInUse = 0;
                                 a.isFreeze = 0;
                                 db.tblM_Address_Dynamic.Add(a);
-                                // Each address is saved on its own, so a failure part-way keeps
-                                // the addresses already added.
+                                // Each address is saved on its own together with the path index it
+                                // took, so a failure part-way keeps the addresses already added and
+                                // the next run starts after the last of them.
+                                db.tblM_Setting_Address_Path.Where(q => q.LiminalWalletID == w.LiminalWalletID && q.Coin == w.Coin).FirstOrDefault().LatestPathIndex = Convert.ToInt32(a.Path);
                                 db.SaveChanges();
                             }
 
@@ -125,7 +127,8 @@ namespace PribeTec.INT.Script.Service
                             // created above when missing.
                             db.tblM_Setting_Address_Path.Where(p => p.LiminalWalletID == w.LiminalWalletID && p.Coin == w.Coin).FirstOrDefault().LatestPathIndex = req.path.endIndex;
                             // Exceptions are swallowed below, so callers never learn that a run
-                            // failed; rows saved before the failure stay.
+                            // failed; rows saved before the failure stay, and the stored index
+                            // points at the last of them.
                             db.SaveChanges();
                         }
                     }

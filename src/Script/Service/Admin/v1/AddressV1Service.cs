@@ -28,9 +28,9 @@ namespace PribeTec.INT.Script.Service.Admin.v1
         {
             try
             {
-                // Only deposit wallets qualify. The check matches by WalletID, but every later
-                // step uses the caller's Coin and LiminalWalletID, not the stored row's values.
-                var check = db.tblM_Wallet.Where(p => p.Type == "Deposit" && p.WalletID == x.WalletID).FirstOrDefault();
+                // Only deposit wallets qualify. The check matches the caller's WalletID,
+                // LiminalWalletID and Coin, which every later step uses.
+                var check = db.tblM_Wallet.Where(p => p.Type == "Deposit" && p.WalletID == x.WalletID && p.LiminalWalletID == x.LiminalWalletID && p.Coin == x.Coin).FirstOrDefault();
                 if(check != null)
                 {
                     Model.Liminal.Address.GenerateManyAddressRequest request = new Model.Liminal.Address.GenerateManyAddressRequest();
@@ -53,12 +53,12 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                     if(getAddressPath == null)
                     {
                         // On first use the cursor row is created and saved before the provider
-                        // call, so a failed call still leaves a row at 0, and the next call starts
-                        // from 1.
+                        // call at -1 (nothing stored yet), so after a failed call the next call
+                        // still starts from 0.
                         tblM_Setting_Address_Path insAddPath = new tblM_Setting_Address_Path();
 
                         insAddPath.Coin = x.Coin;
-                        insAddPath.LatestPathIndex = 0;
+                        insAddPath.LatestPathIndex = -1;
                         insAddPath.LiminalWalletID = x.LiminalWalletID;
 
                         db.tblM_Setting_Address_Path.Add(insAddPath);
@@ -72,8 +72,8 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                     else
                     {
                         // The next start is one past the last recorded index. A brand new row is
-                        // stored as 0 and the batch also starts at 0, so index 0 is requested
-                        // whether or not the row already existed.
+                        // stored as -1 and the batch starts at 0, so index 0 is requested whether
+                        // or not the row already existed.
                         path.startIndex = Convert.ToInt32(getAddressPath.LatestPathIndex) + 1;
                         path.endIndex = path.startIndex + 100;
                     }
@@ -108,9 +108,10 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                                 a.isFreeze = 0;
 
                                 db.tblM_Address_Dynamic.Add(a);
-                                // SaveChanges runs once per address, so a failure partway leaves
-                                // the earlier addresses stored while LatestPathIndex keeps its old
-                                // value, and the next batch will request those indexes again.
+                                // SaveChanges runs once per address and stores LatestPathIndex at
+                                // that address's index with it, so a failure partway leaves the
+                                // earlier addresses stored and the next batch starts after them.
+                                db.tblM_Setting_Address_Path.Where(p => p.LiminalWalletID == x.LiminalWalletID && p.Coin == x.Coin).FirstOrDefault().LatestPathIndex = Convert.ToInt32(a.Path);
                                 db.SaveChanges();
                             }
 
@@ -162,7 +163,7 @@ namespace PribeTec.INT.Script.Service.Admin.v1
         {
             try
             {
-                var check = db.tblM_Wallet.Where(p => p.Type == "Deposit" && p.WalletID == x.WalletID).FirstOrDefault();
+                var check = db.tblM_Wallet.Where(p => p.Type == "Deposit" && p.WalletID == x.WalletID && p.LiminalWalletID == x.LiminalWalletID && p.Coin == x.Coin).FirstOrDefault();
                 if(check != null)
                 {
                     Model.Liminal.Address.GenerateSingleAddressRequest request = new Model.Liminal.Address.GenerateSingleAddressRequest();
@@ -181,13 +182,13 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                         tblM_Setting_Address_Path insAddPath = new tblM_Setting_Address_Path();
 
                         insAddPath.Coin = x.Coin;
-                        insAddPath.LatestPathIndex = 0;
+                        insAddPath.LatestPathIndex = -1;
                         insAddPath.LiminalWalletID = x.LiminalWalletID;
 
                         db.tblM_Setting_Address_Path.Add(insAddPath);
                         db.SaveChanges();
 
-                        // A new cursor row starts at index 0, so the first single address uses 0;
+                        // A new cursor row starts at index -1, so the first single address uses 0;
                         // the next call then asks for 1.
                         request.path = 0;
                     }
@@ -291,7 +292,7 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                         tblM_Setting_Address_Path insAddPath = new tblM_Setting_Address_Path();
 
                         insAddPath.Coin = coin;
-                        insAddPath.LatestPathIndex = 0;
+                        insAddPath.LatestPathIndex = -1;
                         insAddPath.LiminalWalletID = id;
 
                         db.tblM_Setting_Address_Path.Add(insAddPath);
@@ -335,6 +336,7 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                                 a.isFreeze = 0;
 
                                 db.tblM_Address_Dynamic.Add(a);
+                                db.tblM_Setting_Address_Path.Where(p => p.LiminalWalletID == id && p.Coin == coin).FirstOrDefault().LatestPathIndex = Convert.ToInt32(a.Path);
                                 db.SaveChanges();
                             }
 
