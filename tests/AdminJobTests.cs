@@ -34,6 +34,8 @@ namespace PribeTec.INT.Tests
             tblM_User u = TestData.NewMerchantUser(out tblM_Company_Merchant m, out _);
             Assert.Equal(m.MerchantID, (string)JArray.Parse(new Merchant().getMerchantFilter(u.Email, new MerchantFilterModel { Status = "active" }).Data).Single()["MerchantID"]);
             Assert.Equal(m.MerchantName, (string)JObject.Parse(new Merchant().getMerchantDetail(u.Email, m.MerchantID).Data)["MerchantName"]);
+            // A user of another company does not get this company's merchant.
+            Assert.Equal("null", new Merchant().getMerchantDetail(TestData.NewMerchantUser(out _, out _).Email, m.MerchantID).Data);
         }
 
         [Fact]
@@ -93,6 +95,30 @@ namespace PribeTec.INT.Tests
             {
                 tblM_User banned = db.tblM_User.Single(p => p.UserID == u.UserID);
                 Assert.Equal(new object[] { 0, 1, a.AdminID }, new object[] { banned.isActive, banned.isBanned, banned.BannedBy });
+            }
+        }
+
+        [Fact]
+        public void AdminRetriesCompanyDeleteAfterFailedBan()
+        {
+            tblM_User u = TestData.NewMerchantUser(out _, out _);
+            tblM_Admin a = Admin(u.CompanyID);
+            using (DBEntities db = TestData.Db())
+            {
+                db.Database.ExecuteSqlCommand("CREATE TRIGGER h7_ban BEFORE UPDATE OF isBanned ON tblM_User WHEN NEW.isBanned = 1 BEGIN SELECT RAISE(ABORT, 'ban refused'); END");
+                try
+                {
+                    Assert.Equal("error", new AdminCompany().deleteCompany(a.Email, new tblM_Company { CompanyID = u.CompanyID }).Status);
+                }
+                finally
+                {
+                    db.Database.ExecuteSqlCommand("DROP TRIGGER h7_ban");
+                }
+            }
+            Assert.Equal("success", new AdminCompany().deleteCompany(a.Email, new tblM_Company { CompanyID = u.CompanyID }).Status);
+            using (DBEntities db = TestData.Db())
+            {
+                Assert.Equal(1, db.tblM_User.Single(p => p.UserID == u.UserID).isBanned);
             }
         }
 
