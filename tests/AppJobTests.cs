@@ -140,6 +140,7 @@ namespace PribeTec.INT.Tests
             string ann = (string)Data(new AppCustomer().addCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerName = "Ann", CustomerEmail = "ann@test.local", InvoicePrefix = "ANN" }))["CustomerID"];
             Assert.Equal("success", new AppCustomer().addCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerName = "Bob", CustomerEmail = "bob@test.local", InvoicePrefix = "BOB" }).Status);
             Assert.Equal("failed", new AppCustomer().addCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerName = "Ann 2", CustomerEmail = "ann@test.local" }).Status);
+            Assert.Equal("failed", new AppCustomer().addCustomer(NewUser().Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerName = "Eve" }).Status);
 
             Assert.Equal(2, Data(new AppCustomer().getCustomerFilter(u.Email, new vw_Customer { MerchantID = mid, isActive = 1 })).Count());
             Assert.Equal("Ann", (string)Data(new AppCustomer().getCustomerDetail(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerID = ann }))["CustomerName"]);

@@ -150,6 +150,13 @@ namespace PribeTec.INT.Script.Service.App.v1
                 var mid = x.MerchantID;
                 var cid = getCompanyId(em);
 
+                if (!db.tblM_Company_Merchant.Any(p => p.MerchantID == mid && p.CompanyID == cid))
+                {
+                    op.Status = "failed";
+                    op.Message = "Merchant is not found";
+                    return op;
+                }
+
                 if (x.CustomerEmail != null)
                 {
                     tblM_Company_Merchant_Customer res;
