@@ -4,6 +4,7 @@ using PribeTec.INT.Model;
 using PribeTec.INT.Model.Service;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -111,6 +112,16 @@ namespace PribeTec.INT.Tests
             Offer(m, "TRX", 0, 0);
             Assert.Equal("success", new ApiCustomer().updateCustomerAddress(api.APIKey, new tblM_Company_Merchant_Customer { CustomerID = pid, isStaticAdress = 1 }).Status);
             Assert.Equal("success", new AppCustomer().updateCustomerAddress(u.Email, new tblM_Company_Merchant_Customer { MerchantID = m.MerchantID, CustomerID = uid, isStaticAdress = 1 }).Status);
+            // Without its signing key no vault can be made: the App answers failed, not success.
+            File.Move(KeyModel.FIREBLOCKS_SECRET_KEY_FILE, KeyModel.FIREBLOCKS_SECRET_KEY_FILE + ".off");
+            try
+            {
+                Assert.Equal("failed", new AppCustomer().updateCustomerAddress(u.Email, new tblM_Company_Merchant_Customer { MerchantID = m.MerchantID, CustomerID = uid, isStaticAdress = 1 }).Status);
+            }
+            finally
+            {
+                File.Move(KeyModel.FIREBLOCKS_SECRET_KEY_FILE + ".off", KeyModel.FIREBLOCKS_SECRET_KEY_FILE);
+            }
             using (DBEntities db = TestData.Db())
             {
                 List<tblM_Company_Merchant_Customer_Address> p = db.tblM_Company_Merchant_Customer_Address.Where(a => a.CustomerID == pid).OrderBy(a => a.CoinID).ToList();

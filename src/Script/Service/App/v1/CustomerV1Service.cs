@@ -199,6 +199,10 @@ namespace PribeTec.INT.Script.Service.App.v1
                 if (x.isStaticAdress == 1)
                 {
                     generateStaticAddressFireblocks(mid, cid, x.CustomerID);
+                    if (op.Status == "failed")
+                    {
+                        return op;
+                    }
                 }
 
                 db.tblM_Company_Merchant_Customer.Add(x);
@@ -312,10 +316,14 @@ namespace PribeTec.INT.Script.Service.App.v1
         void generateStaticAddressFireblocks(string mid, string cid, string custid)
         {
             
-            var counter = db.tblM_Setting_Counter.Where(p => p.ID == 8).FirstOrDefault();
+            tblM_Setting_Counter counter;
+            lock (Common.saveLock)
+            {
+                counter = db.tblM_Setting_Counter.Where(p => p.ID == 8).FirstOrDefault();
 
-            counter.Value = counter.Value + 1;
-            db.SaveChanges();
+                counter.Value = counter.Value + 1;
+                db.SaveChanges();
+            }
 
             Model.Fireblocks.Vault.FBCreateVaultRequestModel req = new Model.Fireblocks.Vault.FBCreateVaultRequestModel();
             req.name = KeyModel.DORLEVEL_CUSTOMER_STATIC_VAULT_NAME + counter.Value.Value.ToString("00000");
@@ -393,6 +401,11 @@ namespace PribeTec.INT.Script.Service.App.v1
                         }
                     }
                 }
+            }
+            else
+            {
+                op.Message = "Something bad happen";
+                op.Status = "failed";
             }
         }
 
@@ -581,11 +594,20 @@ namespace PribeTec.INT.Script.Service.App.v1
                     if (x.isStaticAdress == 1)
                     {
                         generateStaticAddressFireblocks(mid, cid, res.CustomerID);
+                        if (op.Status == "failed")
+                        {
+                            return op;
+                        }
                     }
 
                     op.Status = "success";
                     op.Message = "Success update customer address";
                     return op;
+                }
+                else
+                {
+                    op.Status = "failed";
+                    op.Message = "CustomerID is not found";
                 }
             }
             catch (Exception x1)
