@@ -159,13 +159,15 @@ namespace PribeTec.INT.Tests
         public void MerchantUserManagesProducts()
         {
             tblM_User u = NewUser();
-            string mid = AddMerchant(u), btc = PaymentID(mid, "BTC", 0);
+            string mid = AddMerchant(u), btc = PaymentID(mid, "BTC", 1);
             JToken tea = Data(new AppProduct().addProduct(u.Email, new tblM_Company_Merchant_Product { MerchantID = mid, ProductName = "Tea", PaymentID = btc, Price = 2 }));
+            Assert.Equal("failed", new AppProduct().addProduct(NewUser().Email, new tblM_Company_Merchant_Product { MerchantID = mid, ProductName = "Eve", Currency = "USDT", Price = 1 }).Status);
             tblM_Company_Merchant_Product p = new tblM_Company_Merchant_Product { MerchantID = mid, ProductID = (string)tea["ProductID"], ProductName = "Green tea", PaymentID = btc, Price = 3 };
             Assert.Equal("BTC", (string)tea["Currency"]);
 
             Assert.Equal("Tea", (string)Data(new AppProduct().getProductFilter(u.Email, new vw_Product { MerchantID = mid, isActive = 1 })).Single()["ProductName"]);
             Assert.Equal("Tea", (string)Data(new AppProduct().getProductDetail(u.Email, p))["ProductName"]);
+            PaymentID(mid, "BTC", 0);
             Assert.Equal("failed", new AppProduct().updateProduct(u.Email, p).Status);
             PaymentID(mid, "BTC", 1);
             Assert.Equal("failed", new AppProduct().updateProduct(NewUser().Email, p).Status);

@@ -94,6 +94,13 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                 mid = x.MerchantID;
                 var cid = getCompanyId(em);
+                if (!db.tblM_Company_Merchant.Any(p => p.MerchantID == mid && p.CompanyID == cid)) { op.Status = "failed"; op.Message = "Merchant is not found"; return op; }
+                if (x.PaymentID != null && x.PaymentID != "")
+                {
+                    var pay = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.PaymentID == x.PaymentID).FirstOrDefault();
+                    if (pay == null) { op.Status = "failed"; op.Message = "PaymentID is not found"; return op; }
+                    if (pay.isActive == 0) { op.Status = "failed"; op.Message = "PaymentID is not active"; return op; }
+                }
 
                 x.ProductID = Guid.NewGuid().ToString();
                 x.Sold = 0;
@@ -134,7 +141,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                 {
                     if (x.PaymentID != null && x.PaymentID != "")
                     {
-                        var pay = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.PaymentID == x.PaymentID).FirstOrDefault();
+                        var pay = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == data.MerchantID && p.PaymentID == x.PaymentID).FirstOrDefault();
                         if (pay != null)
                         {
                             if (pay.isActive == 0) { op.Status = "failed"; op.Message = "PaymentID is not active"; return op; }
