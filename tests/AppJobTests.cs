@@ -235,6 +235,8 @@ namespace PribeTec.INT.Tests
             JToken link = Data(new AppLink().createPaymentLink(u.Email, l));
             Assert.Equal(KeyModel.LINK_URL + Sec.Secure.Base64Encode((string)link["UUID"]), (string)link["PaymentURL"]);
             Assert.Equal("failed", new AppLink().createPaymentLink(u.Email, new tblT_PaymentLink { MerchantID = mid, PaymentID = btc, LinkType = "PWYW", isPriceRange = 1, PriceMinimum = 5, PriceMaximum = 1, Product = "Tip", ButtonToAction = "Pay" }).Status);
+            Row(db => db.tblM_Company_Merchant_Payment_Availability.First(p => p.MerchantID == mid && p.Symbol == "USDT").isActive = 1);
+            Assert.Equal("failed", new AppLink().createPaymentLink(NewUser().Email, new tblT_PaymentLink { MerchantID = mid, Currency = "USDT", LinkType = "Product", Price = 1, Product = "Tea", ButtonToAction = "Pay" }).Status);
 
             vw_PaymentLink v = new vw_PaymentLink { MerchantID = mid, UUID = (string)link["UUID"], PaymentLinkID = (string)link["PaymentLinkID"], PartnerReferenceID = l.PartnerReferenceID };
             Assert.Single(Data(new AppLink().getPaymentFilter(u.Email, new TransactionFilterModel { MerchantID = mid, Status = "created", LinkType = "product" })));

@@ -72,7 +72,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                 }
 
                 //get link type
-                if (x.LinkType != "all")
+                if (x.LinkType != null && x.LinkType != "all")
                 {
                     res = res.Where(p => p.LinkType.ToLower() == x.LinkType.ToLower()).ToList();
                 }
@@ -286,6 +286,11 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                 string mid = x.MerchantID;
                 string cid = getCompanyId(em);
+
+                if (!db.tblM_Company_Merchant.Any(p => p.MerchantID == mid && p.CompanyID == cid))
+                {
+                    op.Status = "failed"; op.Message = "Merchant is not found"; return op;
+                }
 
                 // Fails only when both are empty. One of PaymentID or Currency is enough to pass
                 // this check.
