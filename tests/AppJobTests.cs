@@ -255,6 +255,15 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
+        public void PaymentLinksMadeAtOnceGetDistinctIDs()
+        {
+            tblM_User u = NewUser();
+            string mid = AddMerchant(u), btc = PaymentID(mid, "BTC", 1);
+            string[] ids = Enumerable.Range(0, 8).AsParallel().WithDegreeOfParallelism(8).Select(i => (string)Data(new AppLink().createPaymentLink(u.Email, new tblT_PaymentLink { MerchantID = mid, PaymentID = btc, LinkType = "Product", Price = 1, Product = "Tea", ButtonToAction = "Pay" }))["PaymentLinkID"]).ToArray();
+            Assert.Equal(8, ids.Distinct().Count());
+        }
+
+        [Fact]
         public void MerchantUserCreatesAndBrowsesPayments()
         {
             tblM_User u = NewUser();

@@ -471,15 +471,19 @@ namespace PribeTec.INT.Script.Service.App.v1
                 x.Status = "created";
                 
                 // Counter row with ID 5 supplies the link number; it is incremented here and saved
-                // in the same SaveChanges as the new link. Value 42 gives PaymentLinkID
+                // in the same SaveChanges as the new link, under the shared lock so that two
+                // calls never read the same value. Value 42 gives PaymentLinkID
                 // "PLKQTO0000042". A missing row, or a null Value, throws and the request ends as
                 // "error".
-                var counter = db.tblM_Setting_Counter.Where(p => p.ID == 5L).FirstOrDefault(); counter.Value = counter.Value + 1;
-                x.DateCreated = DateTime.Now;
-                x.PaymentLinkID = "PLKQTO" + counter.Value.Value.ToString("0000000");
+                lock (Common.saveLock)
+                {
+                    var counter = db.tblM_Setting_Counter.Where(p => p.ID == 5L).FirstOrDefault(); counter.Value = counter.Value + 1;
+                    x.DateCreated = DateTime.Now;
+                    x.PaymentLinkID = "PLKQTO" + counter.Value.Value.ToString("0000000");
 
-                db.tblT_PaymentLink.Add(x);
-                db.SaveChanges();
+                    db.tblT_PaymentLink.Add(x);
+                    db.SaveChanges();
+                }
 
                 // Reads the stored link back through the view, so the response has the same shape
                 // as the detail and list calls.
