@@ -245,7 +245,7 @@ namespace PribeTec.INT.Script.Service.App.v1
         {
             try
             {
-                var mid = x.MerchantID;
+                var mid = x?.MerchantID;
                 var cid = getCompanyId(em);
 
                 if (x == null)
@@ -642,7 +642,7 @@ namespace PribeTec.INT.Script.Service.App.v1
         {
             try
             {
-                var mid = x.MerchantID;
+                var mid = x?.MerchantID;
                 var cid = getCompanyId(em);
 
                 if (x == null)
@@ -1020,7 +1020,7 @@ namespace PribeTec.INT.Script.Service.App.v1
         {
             try
             {
-                var mid = x.MerchantID;
+                var mid = x?.MerchantID;
                 var cid = getCompanyId(em);
 
                 if (x == null)
