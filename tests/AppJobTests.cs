@@ -163,6 +163,7 @@ namespace PribeTec.INT.Tests
             string ann = (string)Data(new AppCustomer().addCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerName = "Ann", CustomerEmail = "ann@test.local", InvoicePrefix = "ANN" }))["CustomerID"];
             Assert.Equal("success", new AppCustomer().addCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerName = "Bob", CustomerEmail = "bob@test.local", InvoicePrefix = "BOB" }).Status);
             Assert.Equal("failed", new AppCustomer().addCustomer(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerName = "Ann 2", CustomerEmail = "ann@test.local" }).Status);
+            Assert.Equal("failed", new AppCustomer().addCustomer(NewUser().Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerName = "Eve" }).Status);
 
             Assert.Equal(2, Data(new AppCustomer().getCustomerFilter(u.Email, new vw_Customer { MerchantID = mid, isActive = 1 })).Count());
             Assert.Equal("Ann", (string)Data(new AppCustomer().getCustomerDetail(u.Email, new tblM_Company_Merchant_Customer { MerchantID = mid, CustomerID = ann }))["CustomerName"]);
@@ -181,13 +182,15 @@ namespace PribeTec.INT.Tests
         public void MerchantUserManagesProducts()
         {
             tblM_User u = NewUser();
-            string mid = AddMerchant(u), btc = PaymentID(mid, "BTC", 0);
+            string mid = AddMerchant(u), btc = PaymentID(mid, "BTC", 1);
             JToken tea = Data(new AppProduct().addProduct(u.Email, new tblM_Company_Merchant_Product { MerchantID = mid, ProductName = "Tea", PaymentID = btc, Price = 2 }));
+            Assert.Equal("failed", new AppProduct().addProduct(NewUser().Email, new tblM_Company_Merchant_Product { MerchantID = mid, ProductName = "Eve", Currency = "USDT", Price = 1 }).Status);
             tblM_Company_Merchant_Product p = new tblM_Company_Merchant_Product { MerchantID = mid, ProductID = (string)tea["ProductID"], ProductName = "Green tea", PaymentID = btc, Price = 3 };
             Assert.Equal("BTC", (string)tea["Currency"]);
 
             Assert.Equal("Tea", (string)Data(new AppProduct().getProductFilter(u.Email, new vw_Product { MerchantID = mid, isActive = 1 })).Single()["ProductName"]);
             Assert.Equal("Tea", (string)Data(new AppProduct().getProductDetail(u.Email, p))["ProductName"]);
+            PaymentID(mid, "BTC", 0);
             Assert.Equal("failed", new AppProduct().updateProduct(u.Email, p).Status);
             PaymentID(mid, "BTC", 1);
             Assert.Equal("failed", new AppProduct().updateProduct(NewUser().Email, p).Status);
@@ -255,6 +258,8 @@ namespace PribeTec.INT.Tests
             JToken link = Data(new AppLink().createPaymentLink(u.Email, l));
             Assert.Equal(KeyModel.LINK_URL + Sec.Secure.Base64Encode((string)link["UUID"]), (string)link["PaymentURL"]);
             Assert.Equal("failed", new AppLink().createPaymentLink(u.Email, new tblT_PaymentLink { MerchantID = mid, PaymentID = btc, LinkType = "PWYW", isPriceRange = 1, PriceMinimum = 5, PriceMaximum = 1, Product = "Tip", ButtonToAction = "Pay" }).Status);
+            Row(db => db.tblM_Company_Merchant_Payment_Availability.First(p => p.MerchantID == mid && p.Symbol == "USDT").isActive = 1);
+            Assert.Equal("failed", new AppLink().createPaymentLink(NewUser().Email, new tblT_PaymentLink { MerchantID = mid, Currency = "USDT", LinkType = "Product", Price = 1, Product = "Tea", ButtonToAction = "Pay" }).Status);
 
             vw_PaymentLink v = new vw_PaymentLink { MerchantID = mid, UUID = (string)link["UUID"], PaymentLinkID = (string)link["PaymentLinkID"], PartnerReferenceID = l.PartnerReferenceID };
             Assert.Single(Data(new AppLink().getPaymentFilter(u.Email, new TransactionFilterModel { MerchantID = mid, Status = "created", LinkType = "product" })));
@@ -270,6 +275,15 @@ namespace PribeTec.INT.Tests
             Assert.Equal("failed", new AppLink().archivePaymentLink(u.Email, archive).Status);
             JToken stats = Data(new AppLink().getPaymentData(u.Email, new PaymentDataModel()));
             Assert.Equal(new[] { 0, 1, 1 }, new[] { (int)stats["PaymentOngoing"], (int)stats["PaymentArchived"], (int)stats["TrxCount"] });
+        }
+
+        [Fact]
+        public void PaymentLinksMadeAtOnceGetDistinctIDs()
+        {
+            tblM_User u = NewUser();
+            string mid = AddMerchant(u), btc = PaymentID(mid, "BTC", 1);
+            string[] ids = Enumerable.Range(0, 8).AsParallel().WithDegreeOfParallelism(8).Select(i => (string)Data(new AppLink().createPaymentLink(u.Email, new tblT_PaymentLink { MerchantID = mid, PaymentID = btc, LinkType = "Product", Price = 1, Product = "Tea", ButtonToAction = "Pay" }))["PaymentLinkID"]).ToArray();
+            Assert.Equal(8, ids.Distinct().Count());
         }
 
         [Fact]
