@@ -431,6 +431,48 @@ namespace PribeTec.INT.Tests
             Assert.Equal(5m, BalanceOf(btc));
         }
 
+        [Fact]
+        public void WithdrawalWithoutTokenRowNetworkFeeOrTotalIsRefusedAndStaysCancellable()
+        {
+            tblM_User u = NewUser("OWNER");
+            string mid = AddMerchant(u), btc = Balance(mid, "BTC", 5m);
+            tblM_Company_Merchant_Address a = new tblM_Company_Merchant_Address { AddressID = Guid.NewGuid().ToString(), CompanyID = u.CompanyID, MerchantID = mid, CoinID = "ETH", Coin = "eth", Address = "0xwhite", isActive = 1, DateCreated = DateTime.Now };
+            Add(a);
+            List<string> tokens = Row(db => db.tblM_Company_Merchant_Balance.Where(b => b.MerchantID == mid && b.CoinID == "ETH" && b.isToken == 1).Select(b => b.BalanceID).ToList());
+            tblM_Coin_ETH_Token noFee = new tblM_Coin_ETH_Token { TokenID = Guid.NewGuid().ToString(), Name = "No Fee", Symbol = "NOFEE", Coin = "ETH", Type = "ERC20", isActive = 1, FireblocksID = "NOFEE_ERC20" };
+            Add(noFee);
+            try
+            {
+                Row(db => db.tblM_Company_Merchant_Balance.Where(b => tokens.Contains(b.BalanceID)).ToList().Select(b => { b.Balance = 10; return b.TokenID = b.BalanceID == tokens[0] ? "NO-TOKEN" : noFee.TokenID; }).ToList());
+                Assert.Equal("failed", new AppWithdraw().createWithdrawal(u.Email, new tblT_Withdraw { MerchantID = mid, BalanceID = tokens[0], AddressID = a.AddressID, Amount = 1 }).Status);
+                Assert.Equal("failed", new AppWithdraw().createWithdrawal(u.Email, new tblT_Withdraw { MerchantID = mid, BalanceID = tokens[1], AddressID = a.AddressID, Amount = 1 }).Status);
+                Assert.Equal(10m, BalanceOf(tokens[1]));
+            }
+            finally
+            {
+                Row(db => db.tblM_Coin_ETH_Token.Remove(db.tblM_Coin_ETH_Token.Single(t => t.TokenID == noFee.TokenID)));
+            }
+
+            tblT_Withdraw w = new tblT_Withdraw { WithdrawID = Guid.NewGuid().ToString(), CompanyID = u.CompanyID, MerchantID = mid, BalanceID = btc, Amount = 2, Address = "bc1white", VendorAssetID = "BTC", Status = "created", isActive = 1 };
+            Add(w);
+            Assert.Equal("failed", new AppWithdraw().approveWithdrawal(u.Email, w).Status);
+            Assert.Equal("success", new AppWithdraw().cancelWithdrawal(u.Email, w).Status);
+            Assert.Equal(7m, BalanceOf(btc));
+        }
+
+        [Fact]
+        public void ParallelWithdrawalsDoNotOverdrawBalance()
+        {
+            tblM_User u = NewUser("SIGNER");
+            string mid = AddMerchant(u), btc = Balance(mid, "BTC", 3m);
+            tblM_Company_Merchant_Address a = new tblM_Company_Merchant_Address { AddressID = Guid.NewGuid().ToString(), CompanyID = u.CompanyID, MerchantID = mid, CoinID = "BTC", Coin = "btc", Address = "bc1white", isActive = 1, DateCreated = DateTime.Now };
+            Add(a);
+            Parallel(8, () => new AppWithdraw().createWithdrawal(u.Email, new tblT_Withdraw { MerchantID = mid, BalanceID = btc, AddressID = a.AddressID, Amount = 1 }));
+            Assert.Equal(0m, BalanceOf(btc));
+            List<string> ids = Row(db => db.tblT_Withdraw.Where(w => w.MerchantID == mid).Select(w => w.WithdrawID).ToList());
+            Assert.Equal(3, ids.Distinct().Count());
+        }
+
         /// <summary>
         /// A verified user with the given role (tblM_User_Role.RoleID or null), of a new company
         /// unless one is given.
@@ -503,6 +545,16 @@ namespace PribeTec.INT.Tests
             List<tblT_Invoice_Product> lines = new List<tblT_Invoice_Product> { new tblT_Invoice_Product { ProductID = prod, Quantity = 2 } };
             string id = (string)Data(new AppInvoice().createInvoice(u.Email, new tblT_Invoice { MerchantID = mid, CustomerID = cust, PaymentID = pay, PartnerReferenceID = Guid.NewGuid().ToString(), isFiatBase = 0, isDiscountFixed = 1, Discount = 0, TaxInPercentage = 10, Products = lines }))["InvoiceID"];
             return Row(db => db.tblT_Invoice.Single(x => x.InvoiceID == id));
+        }
+
+        /// <summary>
+        /// Runs f on n threads at once and waits for all of them.
+        /// </summary>
+        private static void Parallel(int n, Action f)
+        {
+            List<System.Threading.Thread> threads = Enumerable.Range(0, n).Select(i => new System.Threading.Thread(() => f())).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
         }
 
         private static JToken Data(OutputModel op)

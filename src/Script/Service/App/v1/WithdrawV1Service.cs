@@ -203,6 +203,9 @@ namespace PribeTec.INT.Script.Service.App.v1
                 var userf = db.vw_User.Where(p => p.UserID == uid).FirstOrDefault();
                 if (userf.Role=="Admin" || userf.Role=="Signer" || userf.Role=="Owner")
                 {
+                    // One withdrawal at a time from the balance check to the saved deduction and counter.
+                    lock (Common.saveLock)
+                    {
                     var balOwned = db.vw_Company_Merchant_Balance.Any(p => p.CompanyID == cid && p.MerchantID == x.MerchantID && p.BalanceID == x.BalanceID);
                     var balx = balOwned ? db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == x.BalanceID).FirstOrDefault() : null;
                     if (balx == null)
@@ -247,6 +250,12 @@ namespace PribeTec.INT.Script.Service.App.v1
                                     x.VendorName = "Fireblocks";
                                     x.VendorAssetID = tokenf.FireblocksID;
                                 }
+                                else
+                                {
+                                    op.Status = "failed";
+                                    op.Message = "Token is not found";
+                                    return op;
+                                }
                             }
                             else if (coinxf.ChainName.ToLower().ToLower() == "binance")
                             {
@@ -264,6 +273,12 @@ namespace PribeTec.INT.Script.Service.App.v1
                                     x.NetworkFee = tokenf.NetworkFee;
                                     x.VendorName = "Fireblocks";
                                     x.VendorAssetID = tokenf.FireblocksID;
+                                }
+                                else
+                                {
+                                    op.Status = "failed";
+                                    op.Message = "Token is not found";
+                                    return op;
                                 }
                             }
                             else if (coinxf.ChainName.ToLower() == "tron")
@@ -283,6 +298,12 @@ namespace PribeTec.INT.Script.Service.App.v1
                                     x.VendorName = "Fireblocks";
                                     x.VendorAssetID = tokenf.FireblocksID;
                                 }
+                                else
+                                {
+                                    op.Status = "failed";
+                                    op.Message = "Token is not found";
+                                    return op;
+                                }
                             }
                             else if (coinxf.ChainName.ToLower() == "solana")
                             {
@@ -301,6 +322,12 @@ namespace PribeTec.INT.Script.Service.App.v1
                                     x.NetworkFee = tokenf.NetworkFee;
                                     x.VendorName = "Fireblocks";
                                     x.VendorAssetID = tokenf.FireblocksID;
+                                }
+                                else
+                                {
+                                    op.Status = "failed";
+                                    op.Message = "Token is not found";
+                                    return op;
                                 }
                             }
                             else
@@ -324,6 +351,13 @@ namespace PribeTec.INT.Script.Service.App.v1
                         x.Commision = 0;
                         x.GasFee =0;
                         x.Total = x.Amount - x.Commision - x.GasFee - x.NetworkFee;
+
+                        if (x.Total == null)
+                        {
+                            op.Status = "failed";
+                            op.Message = "Network fee of " + x.Symbol + " is not set";
+                            return op;
+                        }
 
                         if (x.Total < 0)
                         {
@@ -391,6 +425,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                         op.Status = "failed";
                         op.Message = "Coin is not found";
+                    }
                     }
                 }
                 else
@@ -464,6 +499,12 @@ namespace PribeTec.INT.Script.Service.App.v1
                         var userf = db.vw_User.Where(p => p.UserID == uid).FirstOrDefault();
                         if (userf.Role == "Admin" || userf.Role == "Approver" || userf.Role == "Owner")
                         {
+                            if (data.Total == null)
+                            {
+                                op.Status = "failed";
+                                op.Message = "Total withdrawal is not set";
+                                return op;
+                            }
 
                             data.Status = "approved";
                             data.DateModified = DateTime.Now;
@@ -576,7 +617,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         balHistF.CommisionInPercentage = resux.CommisionInPercentage;
                         balHistF.NetworkFee = resux.NetworkFee;
                         balHistF.GasFee = 0;
-                        balxm.Balance = balxm.Balance + resux.Total + resux.NetworkFee;
+                        balxm.Balance = balxm.Balance + resux.Amount;
                         balHistF.Balance = balxm.Balance;
                         balHistF.BalanceHold = 0;
                         balHistF.CreatedDate = DateTime.Now;
