@@ -279,6 +279,40 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
+        public void PaymentOfUnknownTokenOrMerchantWithoutBalanceIsRefusedAndKeepsAddressFree()
+        {
+            tblM_User u = NewUser();
+            string mid = AddMerchant(u);
+            Pool("eth");
+            Func<int> free = () => Row(db => db.tblM_Address_Dynamic.Count(p => p.Coin == "eth" && p.isInUse == 0));
+            int before = free();
+            Assert.Equal("failed", new AppPayment().createPayment(u.Email, new tblT_Transaction { MerchantID = mid, CoinID = "eth", isToken = 1, TokenID = "NO-TOKEN", Amount = 10 }).Status);
+            Assert.Equal("error", new AppPayment().createPayment(u.Email, new tblT_Transaction { MerchantID = "no-balance", CoinID = "eth", isToken = 0, Amount = 10 }).Status);
+            Assert.Equal(before, free());
+        }
+
+        [Fact]
+        public void ParallelPaymentsGetDistinctIdsAndAddresses()
+        {
+            tblM_User u = NewUser();
+            string mid = AddMerchant(u);
+            for (int i = 0; i < 6; i++) Pool("sol");
+            Parallel(6, () => new AppPayment().createPayment(u.Email, new tblT_Transaction { MerchantID = mid, CoinID = "sol", isToken = 0, Amount = 1 }));
+            List<tblT_Transaction> made = Row(db => db.tblT_Transaction.Where(t => t.MerchantID == mid).ToList());
+            Assert.Equal(6, made.Select(t => t.TransactionID).Distinct().Count());
+            Assert.Equal(6, made.Select(t => t.AddressID).Distinct().Count());
+        }
+
+        [Fact]
+        public void InitialTransactionPaymentsSaveRemainingOfEveryTransaction()
+        {
+            tblT_Transaction open = new tblT_Transaction { TransactionID = Guid.NewGuid().ToString(), MerchantID = Guid.NewGuid().ToString(), Status = "created", Amount = 7, DateCreated = DateTime.Now };
+            Add(open);
+            new AppPayment().createInitialTransactionPayment();
+            Assert.Equal(7m, Row(db => db.tblT_Transaction.Single(t => t.TransactionID == open.TransactionID)).Remaining);
+        }
+
+        [Fact]
         public void MerchantUserCancelsOrAcceptsPayment()
         {
             tblM_User u = NewUser();

@@ -67,6 +67,12 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = token.FireblocksID;
                             }
+                            else
+                            {
+                                op.Status = "failed";
+                                op.Message = "Token is not found";
+                                return op;
+                            }
                         }
                         else if (xcoin.ChainName.ToLower() == "binance")
                         {
@@ -83,6 +89,12 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = token.FireblocksID;
+                            }
+                            else
+                            {
+                                op.Status = "failed";
+                                op.Message = "Token is not found";
+                                return op;
                             }
                         }
                         else if (xcoin.ChainName.ToLower() == "tron")
@@ -101,6 +113,12 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = token.FireblocksID;
                             }
+                            else
+                            {
+                                op.Status = "failed";
+                                op.Message = "Token is not found";
+                                return op;
+                            }
                         }
                         else if (xcoin.ChainName.ToLower() == "solana")
                         {
@@ -117,6 +135,12 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = token.FireblocksID;
+                            }
+                            else
+                            {
+                                op.Status = "failed";
+                                op.Message = "Token is not found";
+                                return op;
                             }
                         }
                         else
@@ -165,45 +189,48 @@ namespace PribeTec.INT.Script.Service.App.v1
                     x.Status = "created";
                     x.DateCreated = DateTime.Now;
 
-                    var address = db.tblM_Address_Dynamic.Where(p => p.Coin == xcoin.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0 && p.FireblocksWalletID != null).FirstOrDefault();
-
-                    if (address != null)
+                    // One payment at a time from the address and counter reads to the save of the transaction.
+                    lock (Common.saveLock)
                     {
-                        x.AddressID = address.AddressID;
-                        x.Address = address.Address;
+                        var address = db.tblM_Address_Dynamic.Where(p => p.Coin == xcoin.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0 && p.FireblocksWalletID != null).FirstOrDefault();
 
-                        address.isInUse = 1;
+                        if (address != null)
+                        {
+                            x.AddressID = address.AddressID;
+                            x.Address = address.Address;
+
+                            address.isInUse = 1;
+                        }
+                        else
+                        {
+                            op.Status = "failed";
+                            op.Message = "No address available";
+                            return op;
+                        }
+
+                        if (x.isToken == 0)
+                        {
+                            var cbalance = db.tblM_Company_Merchant_Balance.Where(p => p.CoinID == x.CoinID && p.CompanyID == cid && p.MerchantID == x.MerchantID).FirstOrDefault();
+                            x.BalanceID = cbalance.BalanceID;
+                        }
+                        else
+                        {
+                            var cbalance = db.tblM_Company_Merchant_Balance.Where(p => p.CoinID == x.CoinID && p.CompanyID == cid && p.MerchantID == x.MerchantID && p.TokenID == x.TokenID).FirstOrDefault();
+                            x.BalanceID = cbalance.BalanceID;
+                        }
+
+                        var counter = db.tblM_Setting_Counter.Where(p => p.ID == 1).FirstOrDefault();
+
+                        counter.Value = counter.Value + 1;
+
+                        x.TransactionID = "QRT-TRA-" + DateTime.Today.ToString("yyyyMMdd") + "-" + counter.Value.Value.ToString("0000000");
+
+                        var setExpiredPayment = db.tblM_Setting_Time.Where(p => p.Name == "Dynamic Address Transaction Time").FirstOrDefault();
+                        x.DateExpired = DateTime.Now.AddMinutes(Convert.ToDouble(setExpiredPayment.Value));
+
+                        db.tblT_Transaction.Add(x);
                         db.SaveChanges();
                     }
-                    else
-                    {
-                        op.Status = "failed";
-                        op.Message = "No address available";
-                        return op;
-                    }
-
-                    if (x.isToken == 0)
-                    {
-                        var cbalance = db.tblM_Company_Merchant_Balance.Where(p => p.CoinID == x.CoinID && p.CompanyID == cid && p.MerchantID == x.MerchantID).FirstOrDefault();
-                        x.BalanceID = cbalance.BalanceID;
-                    }
-                    else
-                    {
-                        var cbalance = db.tblM_Company_Merchant_Balance.Where(p => p.CoinID == x.CoinID && p.CompanyID == cid && p.MerchantID == x.MerchantID && p.TokenID == x.TokenID).FirstOrDefault();
-                        x.BalanceID = cbalance.BalanceID;
-                    }
-
-                    var counter = db.tblM_Setting_Counter.Where(p => p.ID == 1).FirstOrDefault();
-
-                    counter.Value = counter.Value + 1;
-
-                    x.TransactionID = "QRT-TRA-" + DateTime.Today.ToString("yyyyMMdd") + "-" + counter.Value.Value.ToString("0000000");
-
-                    var setExpiredPayment = db.tblM_Setting_Time.Where(p => p.Name == "Dynamic Address Transaction Time").FirstOrDefault();
-                    x.DateExpired = DateTime.Now.AddMinutes(Convert.ToDouble(setExpiredPayment.Value));
-
-                    db.tblT_Transaction.Add(x);
-                    db.SaveChanges();
 
                     var data = db.vw_Transaction.Where(p => p.TransactionID == x.TransactionID).FirstOrDefault();
                     op.Status = "success";
@@ -336,6 +363,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         db.SaveChanges();
                     }
                 }
+                db.SaveChanges();
             }
             catch (Exception)
             {
