@@ -313,6 +313,25 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
+        public void TronTokenCheckoutTakesNetworkTypeFromTronTokens()
+        {
+            tblM_User u = NewUser();
+            string mid = AddMerchant(u);
+            Pool("trx");
+            tblM_Coin_TRON_Token trx = new tblM_Coin_TRON_Token { TokenID = Guid.NewGuid().ToString(), Name = "Tron", Symbol = "TRX", Coin = "TRX", Type = "TRC20", isActive = 0 };
+            Add(trx);
+            try
+            {
+                JToken made = Data(new AppTransaction().createCheckoutPayment(u.Email, new tblT_Transaction { MerchantID = mid, Symbol = "TRX", isToken = 1, Amount = 10 }));
+                Assert.Equal("TRC20", (string)made["NetworkType"]);
+            }
+            finally
+            {
+                Row(db => db.tblM_Coin_TRON_Token.Remove(db.tblM_Coin_TRON_Token.Single(t => t.TokenID == trx.TokenID)));
+            }
+        }
+
+        [Fact]
         public void MerchantUserCancelsOrAcceptsPayment()
         {
             tblM_User u = NewUser();

@@ -186,11 +186,9 @@ namespace PribeTec.INT.Script.Service.App.v1
                         }
                     }
 
-                    // The "trx" branch reads the BSC token table, the same one the "bnb" branch
-                    // uses.
                     if (x.Symbol.ToLower() == "trx")
                     {
-                        var tokenTrx = db.tblM_Coin_BSC_Token.Where(p => p.Symbol == x.Symbol).FirstOrDefault();
+                        var tokenTrx = db.tblM_Coin_TRON_Token.Where(p => p.Symbol == x.Symbol).FirstOrDefault();
                         if (tokenTrx != null)
                         {
                             x.NetworkType = tokenTrx.Type;
@@ -229,48 +227,48 @@ namespace PribeTec.INT.Script.Service.App.v1
                 x.isPaid = 0;
                 x.Status = "created";
                 x.DateCreated = DateTime.Now;
-                // A deposit address is usable only when it is active, not in use and not frozen.
-                // Claiming it sets isInUse and saves at once, before the transaction row exists,
-                // so a failure later in this method leaves the address claimed with no transaction
-                // pointing at it.
-                var add = db.tblM_Address_Dynamic.Where(p => p.Coin == x.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0).FirstOrDefault();
-                if (add != null)
+                lock (Common.saveLock)
                 {
-                    x.AddressID = add.AddressID;
-                    x.Address = add.Address;
-                    add.isInUse = 1;
-                    db.SaveChanges();
-                }
-                else
-                {
-                    // When no free address is left for the coin, the first Deposit wallet for that
-                    // coin allowed to create addresses is asked for a new batch, and the same
-                    // query then runs again. If the wallet or the new address comes back null, the
-                    // dereference throws and the catch reports it as an error.
-                    var wallet = db.tblM_Wallet.Where(p => p.Coin == x.Symbol.ToLower() && p.Type == "Deposit" && p.isCanCreateAddress == 1).FirstOrDefault();
-                    Common.generateManyDynamicAddresses(wallet);
+                    // A deposit address is usable only when it is active, not in use and not frozen.
+                    // Claiming it sets isInUse, which is saved with the transaction row below, so a
+                    // failure later in this method leaves the address free.
+                    var add = db.tblM_Address_Dynamic.Where(p => p.Coin == x.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0).FirstOrDefault();
+                    if (add != null)
+                    {
+                        x.AddressID = add.AddressID;
+                        x.Address = add.Address;
+                        add.isInUse = 1;
+                    }
+                    else
+                    {
+                        // When no free address is left for the coin, the first Deposit wallet for that
+                        // coin allowed to create addresses is asked for a new batch, and the same
+                        // query then runs again. If the wallet or the new address comes back null, the
+                        // dereference throws and the catch reports it as an error.
+                        var wallet = db.tblM_Wallet.Where(p => p.Coin == x.Symbol.ToLower() && p.Type == "Deposit" && p.isCanCreateAddress == 1).FirstOrDefault();
+                        Common.generateManyDynamicAddresses(wallet);
 
-                    var addr = db.tblM_Address_Dynamic.Where(p => p.Coin == x.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0).FirstOrDefault();
-                    x.AddressID = addr.AddressID;
-                    x.Address = addr.Address;
-                    addr.isInUse = 1;
+                        var addr = db.tblM_Address_Dynamic.Where(p => p.Coin == x.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0).FirstOrDefault();
+                        x.AddressID = addr.AddressID;
+                        x.Address = addr.Address;
+                        addr.isInUse = 1;
+                    }
+                    // The counter row with ID 1 gives the running sequence for transaction IDs. It is
+                    // raised here and saved with the transaction, so the date prefix comes from the
+                    // day of creation while the sequence keeps counting across days.
+                    var co = db.tblM_Setting_Counter.Where(p => p.ID == 1).FirstOrDefault();
+                    co.Value = co.Value + 1;
+                    // The sequence is zero-padded to seven digits, so counter value 42 on a day
+                    // formatted as yyyyMMdd ends in "-0000042". A counter over 9999999 simply prints
+                    // more digits.
+                    x.TransactionID = "SOLRIRIA-TRA-" + DateTime.Today.ToString("yyyyMMdd") + "-" + co.Value.Value.ToString("0000000");
+                    // The expiry is read by setting name, not by ID, and its Value is taken as minutes
+                    // from now. With a Value of 30, a payment created at 10:00 expires at 10:30.
+                    var ti = db.tblM_Setting_Time.Where(p => p.Name == "Dynamic Address Transaction Time").FirstOrDefault();
+                    x.DateExpired = DateTime.Now.AddMinutes(Convert.ToDouble(ti.Value));
+                    db.tblT_Transaction.Add(x);
                     db.SaveChanges();
                 }
-                // The counter row with ID 1 gives the running sequence for transaction IDs. It is
-                // raised here and saved with the transaction, so the date prefix comes from the
-                // day of creation while the sequence keeps counting across days.
-                var co = db.tblM_Setting_Counter.Where(p => p.ID == 1).FirstOrDefault();
-                co.Value = co.Value + 1;
-                // The sequence is zero-padded to seven digits, so counter value 42 on a day
-                // formatted as yyyyMMdd ends in "-0000042". A counter over 9999999 simply prints
-                // more digits.
-                x.TransactionID = "SOLRIRIA-TRA-" + DateTime.Today.ToString("yyyyMMdd") + "-" + co.Value.Value.ToString("0000000");
-                // The expiry is read by setting name, not by ID, and its Value is taken as minutes
-                // from now. With a Value of 30, a payment created at 10:00 expires at 10:30.
-                var ti = db.tblM_Setting_Time.Where(p => p.Name == "Dynamic Address Transaction Time").FirstOrDefault();
-                x.DateExpired = DateTime.Now.AddMinutes(Convert.ToDouble(ti.Value));
-                db.tblT_Transaction.Add(x);
-                db.SaveChanges();
                 op.Status = "success";
                 op.Message = "Success create transaction";
                 op.Data = JsonConvert.SerializeObject(x);
