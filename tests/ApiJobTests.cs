@@ -337,12 +337,58 @@ namespace PribeTec.INT.Tests
             Assert.Equal("0xdef", (string)JObject.Parse(s.getTransferDetail(api.APIKey, pending).Data)["Address"]);
             Assert.Equal("failed", s.getTransferDetail(api.APIKey, new tblT_Transfer { TransferID = "none" }).Status);
             Assert.Equal("failed", s.retryTransfer(api.APIKey, pending).Status);
+            Balance(api.MerchantID, "BNB", 5); // the amount, but not the amount and its network fee
+            Assert.Equal("failed", new ApiTransfer().retryTransfer(api.APIKey, pending).Status);
             Balance(api.MerchantID, "BNB", 100);
             Assert.Equal("created", (string)JObject.Parse(new ApiTransfer().retryTransfer(api.APIKey, pending).Data)["Status"]);
             Assert.Equal(94.9995m, Balance(api.MerchantID, "BNB").Balance);
             Assert.Equal("failed", s.getTransferPendingList(api.APIKey).Status);
             new ApiTransfer().cancelTransfer(api.APIKey, pending);
             Assert.Equal(100m, Balance(api.MerchantID, "BNB").Balance);
+        }
+
+        [Fact]
+        public void PartnerCannotTransferTokenWithoutItsTokenRow()
+        {
+            tblM_Company_API api = Partner();
+            using (DBEntities db = TestData.Db())
+            {
+                db.tblM_Company_Merchant_Balance.Single(p => p.MerchantID == api.MerchantID && p.TokenID == "SOL_USDC").Balance = 100;
+                db.tblM_Company_Merchant_Balance.Add(new tblM_Company_Merchant_Balance { BalanceID = Guid.NewGuid().ToString(), CompanyID = api.CompanyID, MerchantID = api.MerchantID, CoinID = "ETH", isToken = 1, TokenID = "ETH_GONE", Balance = 100, isActive = 1 });
+                db.tblM_Coin_SOL_Token.Single(p => p.TokenID == "SOL_USDC").isActive = 0;
+                db.SaveChanges();
+            }
+            try
+            {
+                // An inactive token is refused, not sent as the chain's native coin.
+                Assert.Equal("failed", new ApiTransfer().createTransfer(api.APIKey, new tblT_Transfer { CoinID = "SOL", isToken = 1, TokenID = "SOL_USDC", Amount = 10, isFeeIncluded = 0, Address = "sol-addr", PartnerReferenceID = "inactive" }).Status);
+                // Liminal: a token with no row for its chain has no threshold.
+                OutputModel o = new ApiTransfer().createTransferLiminal(api.APIKey, new tblT_Transfer { CoinID = "ETH", isToken = 1, TokenID = "ETH_GONE", Amount = 10, isFeeIncluded = 0, Address = "0xabc", PartnerReferenceID = "gone" });
+                Assert.Equal(new[] { "failed", "Threshold is not found" }, new[] { o.Status, o.Message });
+                using (DBEntities db = TestData.Db())
+                {
+                    Assert.False(db.tblT_Transfer.Any(p => p.MerchantID == api.MerchantID));
+                }
+            }
+            finally
+            {
+                using (DBEntities db = TestData.Db())
+                {
+                    db.tblM_Coin_SOL_Token.Single(p => p.TokenID == "SOL_USDC").isActive = 1;
+                    db.SaveChanges();
+                }
+            }
+        }
+
+        [Fact]
+        public void PartnerConcurrentTransfersStayWithinBalance()
+        {
+            tblM_Company_API api = Partner();
+            Balance(api.MerchantID, "ETH", 3);
+            OutputModel[] o = new OutputModel[4];
+            System.Threading.Tasks.Parallel.For(0, o.Length, i => o[i] = new ApiTransfer().createTransfer(api.APIKey, new tblT_Transfer { CoinID = "ETH", isToken = 0, Amount = 2, isFeeIncluded = 0, Address = "0xabc", PartnerReferenceID = "race-" + i }));
+            Assert.Equal(new[] { "pending", "pending", "pending", "success" }, o.Select(p => p.Status).OrderBy(p => p).ToArray());
+            Assert.Equal(0.999m, Balance(api.MerchantID, "ETH").Balance);
         }
     }
 }

@@ -445,7 +445,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                     x.VendorName = "Fireblocks";
                     x.VendorAssetID = coinxx.FireblocksID;
 
-                    tblM_Company_Merchant_Payment_Availability avai = new tblM_Company_Merchant_Payment_Availability();
+                    tblM_Company_Merchant_Payment_Availability avai = null;
 
                     if (balxx.isToken == 1)
                     {
@@ -634,138 +634,142 @@ namespace PribeTec.INT.Script.Service.API.v1
                         return op;
                     }
 
-                    //generate id
-                    var counterx = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
-
-                    counterx.Value += 1;
-
-                    x.TransferID = "QRT-TRF-" + DateTime.Today.ToString("yyyyMMdd") + "-" + counterx.Value.Value.ToString("0000000");
-
-                    if (x.PartnerReferenceID == null || x.PartnerReferenceID == "")
+                    lock (Common.saveLock)
                     {
-                        x.PartnerReferenceID = Guid.NewGuid().ToString();
-                    }
-                    db.tblT_Transfer.Add(x);
-                    db.SaveChanges();
+                        //generate id
+                        var counterx = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
 
-                    decimal calc = 0;
+                        counterx.Value += 1;
 
-                    if(x.isFeeIncluded==1)
-                    {
-                        calc = x.Amount.Value;
-                    }
-                    else
-                    {
-                        calc = x.Amount.Value + x.NetworkFee.Value;
-                    }
+                        x.TransferID = "QRT-TRF-" + DateTime.Today.ToString("yyyyMMdd") + "-" + counterx.Value.Value.ToString("0000000");
 
-                    if(balxx.Balance < calc)
-                    {
-                        var tr = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
-                        tr.Status = "pending";
-                        tr.StatusMessage = "Transfer created but in pending status because your balance is not enough. Please topup your balance and re run this transfer by TransferID";
-
-                        db.SaveChanges();
-                        op.Status = "pending";
-                        op.Message = x.StatusMessage;
-                        op.Data = JsonConvert.SerializeObject(db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault(), Formatting.None);
-                        return op;
-                    }
-
-                    if (x.isNeedApproval == 0)
-                    {
-
-                        x.Status = "in progress";
-
-                        FBCreateTransactionRequestModel y = new FBCreateTransactionRequestModel();
-
-                        y.operation = "TRANSFER";
-
-                        y.externalTxId = x.TransferID;
-
-                        y.assetId = x.VendorAssetID;
-
-                        y.amount = x.Total.Value.ToString();
-
-                        y.treatAsGrossAmount = false;
-
-                        y.source = new FBCreateTransactionRequestModel.Source();
-                        y.source.type = "VAULT_ACCOUNT";
-                        y.source.subType = "Internal";
-
-                        y.source.id = "1";
-
-                        y.destination = new FBCreateTransactionRequestModel.Destination();
-                        y.destination.type = "ONE_TIME_ADDRESS";
-                        y.destination.oneTimeAddress = new FBCreateTransactionRequestModel.OneTimeAddress();
-                        y.destination.oneTimeAddress.address = x.Address;
-                        y.destination.oneTimeAddress.tag = y.externalTxId;
-
-                        var response = FireblocksService.transferAsset(y);
-
-                        if (response != null)
+                        if (x.PartnerReferenceID == null || x.PartnerReferenceID == "")
                         {
-                            var updx = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
-                            updx.Status = "in progress";
-                            updx.DateModified = DateTime.Now;
-                            updx.Param5 = "1";
-                            db.SaveChanges();
+                            x.PartnerReferenceID = Guid.NewGuid().ToString();
+                        }
+                        db.tblT_Transfer.Add(x);
+                        db.SaveChanges();
 
+                        decimal calc = 0;
+
+                        if(x.isFeeIncluded==1)
+                        {
+                            calc = x.Amount.Value;
                         }
                         else
                         {
-                            var updx = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
-                            updx.Status = "failed";
-                            updx.DateModified = DateTime.Now;
-                            db.SaveChanges();
-
-                            op.Status = "failed";
-                            op.Message = "Failed create transfer";
-                            return op;
-
+                            calc = x.Amount.Value + x.NetworkFee.Value;
                         }
-                    }
+
+                        db.Entry(balxx).Reload();
+                        if(balxx.Balance < calc)
+                        {
+                            var tr = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                            tr.Status = "pending";
+                            tr.StatusMessage = "Transfer created but in pending status because your balance is not enough. Please topup your balance and re run this transfer by TransferID";
+
+                            db.SaveChanges();
+                            op.Status = "pending";
+                            op.Message = x.StatusMessage;
+                            op.Data = JsonConvert.SerializeObject(db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault(), Formatting.None);
+                            return op;
+                        }
+
+                        if (x.isNeedApproval == 0)
+                        {
+
+                            x.Status = "in progress";
+
+                            FBCreateTransactionRequestModel y = new FBCreateTransactionRequestModel();
+
+                            y.operation = "TRANSFER";
+
+                            y.externalTxId = x.TransferID;
+
+                            y.assetId = x.VendorAssetID;
+
+                            y.amount = x.Total.Value.ToString();
+
+                            y.treatAsGrossAmount = false;
+
+                            y.source = new FBCreateTransactionRequestModel.Source();
+                            y.source.type = "VAULT_ACCOUNT";
+                            y.source.subType = "Internal";
+
+                            y.source.id = "1";
+
+                            y.destination = new FBCreateTransactionRequestModel.Destination();
+                            y.destination.type = "ONE_TIME_ADDRESS";
+                            y.destination.oneTimeAddress = new FBCreateTransactionRequestModel.OneTimeAddress();
+                            y.destination.oneTimeAddress.address = x.Address;
+                            y.destination.oneTimeAddress.tag = y.externalTxId;
+
+                            var response = FireblocksService.transferAsset(y);
+
+                            if (response != null)
+                            {
+                                var updx = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                                updx.Status = "in progress";
+                                updx.DateModified = DateTime.Now;
+                                updx.Param5 = "1";
+                                db.SaveChanges();
+
+                            }
+                            else
+                            {
+                                var updx = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                                updx.Status = "failed";
+                                updx.DateModified = DateTime.Now;
+                                db.SaveChanges();
+
+                                op.Status = "failed";
+                                op.Message = "Failed create transfer";
+                                return op;
+
+                            }
+                        }
 
                   
-                    var data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                        var data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
 
-                    var balcompx = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
+                        var balcompx = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
 
 
-                    tblH_User_Merchant_Balance z = new tblH_User_Merchant_Balance();
-                    z.TransactionID = data.TransferID;
-                    z.CompanyID = data.CompanyID;
-                    z.MerchantID = data.MerchantID;
-                    z.BalanceID = data.BalanceID;
-                    z.Type = "Transfer";
-                    z.BalancePrevious = balcompx.Balance;
-                    z.NetworkFee = data.NetworkFee;
-                    z.Amount = data.Amount;
-                    z.Commision = data.Commision;
-                    z.CommisionInPercentage = data.CommisionInPercentage;
-                    z.GasFee = 0;
+                        tblH_User_Merchant_Balance z = new tblH_User_Merchant_Balance();
+                        z.TransactionID = data.TransferID;
+                        z.CompanyID = data.CompanyID;
+                        z.MerchantID = data.MerchantID;
+                        z.BalanceID = data.BalanceID;
+                        z.Type = "Transfer";
+                        z.BalancePrevious = balcompx.Balance;
+                        z.NetworkFee = data.NetworkFee;
+                        z.Amount = data.Amount;
+                        z.Commision = data.Commision;
+                        z.CommisionInPercentage = data.CommisionInPercentage;
+                        z.GasFee = 0;
 
-                    if (data.isFeeIncluded == 0)
-                    {
+                        if (data.isFeeIncluded == 0)
+                        {
                        
 
-                        balcompx.Balance = balcompx.Balance - data.Amount - data.NetworkFee;
-                    }
-                    else
-                    {
+                            balcompx.Balance = balcompx.Balance - data.Amount - data.NetworkFee;
+                        }
+                        else
+                        {
                        
-                        balcompx.Balance = balcompx.Balance - data.Amount;
-                    }
+                            balcompx.Balance = balcompx.Balance - data.Amount;
+                        }
                
-                    z.Balance = balcompx.Balance;
-                    z.BalanceHold = 0;
-                    z.CreatedDate = DateTime.Now;
-                    db.tblH_User_Merchant_Balance.Add(z);
-                    db.SaveChanges();
+                        z.Balance = balcompx.Balance;
+                        z.BalanceHold = 0;
+                        z.CreatedDate = DateTime.Now;
+                        db.tblH_User_Merchant_Balance.Add(z);
+                        db.SaveChanges();
 
-                    op.Status = "success";
-                    op.Message = "Success create transfer";
-                    op.Data = JsonConvert.SerializeObject(data, Formatting.None);
+                        op.Status = "success";
+                        op.Message = "Success create transfer";
+                        op.Data = JsonConvert.SerializeObject(data, Formatting.None);
+                    }
                  
                 }
                 else
@@ -884,7 +888,7 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                 var currency = "";
                 var address = "";
-                var avai = new tblM_Company_Merchant_Payment_Availability();
+                tblM_Company_Merchant_Payment_Availability avai = null;
                 var balxx = new tblM_Company_Merchant_Balance();
 
                 if (x.isToken == 0)
@@ -928,7 +932,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 address = tokenxx.Address;
 
 
-                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
 
                             }
@@ -957,7 +961,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 address = tokenxx.Address;
 
 
-                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
 
                             }
@@ -987,7 +991,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 address = tokenxx.Address;
 
 
-                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
 
                             }
@@ -1016,7 +1020,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 address = tokenxx.Address;
 
 
-                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
 
                             }
@@ -1044,7 +1048,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 address = tokenxx.Address;
 
 
-                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
 
                             }
@@ -1072,7 +1076,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 address = tokenxx.Address;
 
 
-                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
 
                             }
@@ -1090,7 +1094,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         x.isToken = 0;
                         x.NetworkFee = coinxx.NetworkFee;
 
-                        avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
+                        avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
 
                     }
                     x.CommisionInPercentage = 0;
@@ -1793,7 +1797,7 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                         var checkBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == checkTransferx.BalanceID).FirstOrDefault().Balance;
 
-                        if(checkBalance < checkTransferx.Amount)
+                        if(checkBalance < checkTransferx.Amount + (checkTransferx.isFeeIncluded == 0 ? checkTransferx.NetworkFee : 0))
                         {
                             op.Status = "failed";
                             op.Message = "Your balance still not enough to retry transfer";
@@ -1974,7 +1978,7 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                         var checkBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == checkTransferx.BalanceID).FirstOrDefault().Balance;
 
-                        if (checkBalance < checkTransferx.Amount)
+                        if (checkBalance < checkTransferx.Amount + (checkTransferx.isFeeIncluded == 0 ? checkTransferx.NetworkFee : 0))
                         {
                             op.Status = "failed";
                             op.Message = "Your balance still not enough to retry transfer";
