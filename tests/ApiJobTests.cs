@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using PribeTec.INT.Model.Service;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 using ApiAddress = PribeTec.INT.Script.Service.API.v1.AddressV1Service;
@@ -186,6 +187,34 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
+        public void PartnerCreatesInvoicesNumberedFromCustomerSequence()
+        {
+            tblM_Company_API api = Partner();
+            string pay = Option(api.MerchantID, "TRX").PaymentID, prefix = "S" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            new ApiSetting().setPaymentStatus(api.APIKey, new tblM_Company_Merchant_Payment_Availability { PaymentID = pay, isActive = 1 });
+            tblM_Company_Merchant_Customer c = new tblM_Company_Merchant_Customer { CustomerID = Guid.NewGuid().ToString(), MerchantID = api.MerchantID, CustomerName = "C", CustomerEmail = Guid.NewGuid() + "@x.local", isActive = 1, isStaticAdress = 0, InvoicePrefix = prefix, InvoiceSequence = 100, InvoiceSequenceCount = 0 };
+            tblM_Company_Merchant_Product pr = new tblM_Company_Merchant_Product { ProductID = Guid.NewGuid().ToString(), MerchantID = api.MerchantID, ProductName = "P", Currency = "TRX", Price = 3, isActive = 1 };
+            using (DBEntities db = TestData.Db())
+            {
+                db.tblM_Company_Merchant_Customer.Add(c);
+                db.tblM_Company_Merchant_Product.Add(pr);
+                db.SaveChanges();
+            }
+            PoolAddress("trx");
+            PoolAddress("trx");
+            Func<string> create = () => (string)JObject.Parse(new ApiInvoice().createInvoice(api.APIKey, new tblT_Invoice { PaymentID = pay, CustomerID = c.CustomerID, PartnerReferenceID = Guid.NewGuid().ToString(), isDiscountFixed = 1, Discount = 0, isTaxFixed = 1, Tax = 0,
+                Products = new List<tblT_Invoice_Product> { new tblT_Invoice_Product { ProductID = pr.ProductID, Quantity = 2 } } }).Data)["InvoiceID"];
+            // Numbering goes on from the customer's starting sequence.
+            Assert.Equal(new[] { prefix + "00100", prefix + "00101" }, new[] { create(), create() });
+            using (DBEntities db = TestData.Db())
+            {
+                // A line sent without a price keeps the catalog price its subtotal was charged at.
+                Assert.Equal(new decimal?[] { 3m, 3m }, db.tblT_Invoice_Product.Where(p => p.ProductID == pr.ProductID).Select(p => p.Price).ToArray());
+                Assert.Equal(new decimal?[] { 6m, 6m }, db.tblT_Invoice.Where(p => p.CustomerID == c.CustomerID).Select(p => p.Subtotal).ToArray());
+            }
+        }
+
+        [Fact]
         public void PartnerCreatesPayment()
         {
             tblM_Company_API api = Partner();
@@ -201,6 +230,22 @@ namespace PribeTec.INT.Tests
                 // The answer tells the payer where to pay, how much and until when.
                 Assert.Equal(new object[] { a.Address, 200m, 199m, t.DateExpired }, new object[] { (string)paid["Address"], (decimal?)paid["Amount"], (decimal?)paid["Total"], (DateTime?)paid["DateExpired"] });
             }
+        }
+
+        [Fact]
+        public void PartnerPaymentThatFailsLeavesAddressFree()
+        {
+            tblM_Company_API api = Partner();
+            PoolAddress("sol");
+            using (DBEntities db = TestData.Db())
+            {
+                db.tblM_Company_Merchant_Balance.RemoveRange(db.tblM_Company_Merchant_Balance.Where(p => p.MerchantID == api.MerchantID && p.CoinID == "SOL"));
+                db.SaveChanges();
+            }
+            Func<int> inUse = () => { using (DBEntities db = TestData.Db()) return db.tblM_Address_Dynamic.Count(p => p.Coin == "sol" && p.isInUse == 1); };
+            int before = inUse();
+            Assert.Equal("error", new ApiPayment().createPayment(api.APIKey, new tblT_Transaction { CoinID = "SOL", isToken = 0, Amount = 1, PartnerReferenceID = "no-balance" }).Status);
+            Assert.Equal(before, inUse());
         }
 
         [Fact]

@@ -259,6 +259,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         if (x.Products[i].Price == null)
                         {
                             subtotal = subtotal + (aPr.Price.Value * x.Products[i].Quantity.Value);
+                            x.Products[i].Price = aPr.Price;
                         }
                         else
                         {
@@ -457,7 +458,6 @@ namespace PribeTec.INT.Script.Service.API.v1
                             x.AddressID = xAviableAddress.AddressID;
                             x.Address = xAviableAddress.Address;
                             xAviableAddress.isInUse = 1;
-                            db.SaveChanges();
                         }
                         else
                         {
@@ -468,7 +468,6 @@ namespace PribeTec.INT.Script.Service.API.v1
                             x.AddressID = xAviableAddressx.AddressID;
                             x.Address = xAviableAddressx.Address;
                             xAviableAddressx.isInUse = 1;
-                            db.SaveChanges();
                         }
 
                     }
@@ -516,7 +515,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         }
                         else
                         {
-                            x.InvoiceID = logincustomer.InvoicePrefix + (logincustomer.InvoiceSequenceCount.Value + 1).ToString("00000");
+                            x.InvoiceID = logincustomer.InvoicePrefix + (logincustomer.InvoiceSequence.Value + logincustomer.InvoiceSequenceCount.Value).ToString("00000");
                         }
                         logincustomer.InvoiceSequenceCount = logincustomer.InvoiceSequenceCount + 1;
                     }

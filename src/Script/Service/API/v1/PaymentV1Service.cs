@@ -290,10 +290,8 @@ namespace PribeTec.INT.Script.Service.API.v1
                         x.AddressID = addressDynamic.AddressID;
                         x.Address = addressDynamic.Address;
                         addressDynamic.isInUse = 1;
-                        // The address is marked in use and saved before the transaction row
-                        // exists. If a later step fails, the address stays marked in use with no
-                        // transaction linked to it.
-                        db.SaveChanges();
+                        // The address is saved as in use together with the transaction row, so a
+                        // later step that fails leaves it free.
                     }
                     else
                     {
