@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using PribeTec.INT.Model.Service;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 using ApiAddress = PribeTec.INT.Script.Service.API.v1.AddressV1Service;
@@ -189,6 +190,34 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
+        public void PartnerCreatesInvoicesNumberedFromCustomerSequence()
+        {
+            tblM_Company_API api = Partner();
+            string pay = Option(api.MerchantID, "TRX").PaymentID, prefix = "S" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            new ApiSetting().setPaymentStatus(api.APIKey, new tblM_Company_Merchant_Payment_Availability { PaymentID = pay, isActive = 1 });
+            tblM_Company_Merchant_Customer c = new tblM_Company_Merchant_Customer { CustomerID = Guid.NewGuid().ToString(), MerchantID = api.MerchantID, CustomerName = "C", CustomerEmail = Guid.NewGuid() + "@x.local", isActive = 1, isStaticAdress = 0, InvoicePrefix = prefix, InvoiceSequence = 100, InvoiceSequenceCount = 0 };
+            tblM_Company_Merchant_Product pr = new tblM_Company_Merchant_Product { ProductID = Guid.NewGuid().ToString(), MerchantID = api.MerchantID, ProductName = "P", Currency = "TRX", Price = 3, isActive = 1 };
+            using (DBEntities db = TestData.Db())
+            {
+                db.tblM_Company_Merchant_Customer.Add(c);
+                db.tblM_Company_Merchant_Product.Add(pr);
+                db.SaveChanges();
+            }
+            PoolAddress("trx");
+            PoolAddress("trx");
+            Func<string> create = () => (string)JObject.Parse(new ApiInvoice().createInvoice(api.APIKey, new tblT_Invoice { PaymentID = pay, CustomerID = c.CustomerID, PartnerReferenceID = Guid.NewGuid().ToString(), isDiscountFixed = 1, Discount = 0, isTaxFixed = 1, Tax = 0,
+                Products = new List<tblT_Invoice_Product> { new tblT_Invoice_Product { ProductID = pr.ProductID, Quantity = 2 } } }).Data)["InvoiceID"];
+            // Numbering goes on from the customer's starting sequence.
+            Assert.Equal(new[] { prefix + "00100", prefix + "00101" }, new[] { create(), create() });
+            using (DBEntities db = TestData.Db())
+            {
+                // A line sent without a price keeps the catalog price its subtotal was charged at.
+                Assert.Equal(new decimal?[] { 3m, 3m }, db.tblT_Invoice_Product.Where(p => p.ProductID == pr.ProductID).Select(p => p.Price).ToArray());
+                Assert.Equal(new decimal?[] { 6m, 6m }, db.tblT_Invoice.Where(p => p.CustomerID == c.CustomerID).Select(p => p.Subtotal).ToArray());
+            }
+        }
+
+        [Fact]
         public void PartnerCreatesPayment()
         {
             tblM_Company_API api = Partner();
@@ -204,6 +233,22 @@ namespace PribeTec.INT.Tests
                 // The answer tells the payer where to pay, how much and until when.
                 Assert.Equal(new object[] { a.Address, 200m, 199m, t.DateExpired }, new object[] { (string)paid["Address"], (decimal?)paid["Amount"], (decimal?)paid["Total"], (DateTime?)paid["DateExpired"] });
             }
+        }
+
+        [Fact]
+        public void PartnerPaymentThatFailsLeavesAddressFree()
+        {
+            tblM_Company_API api = Partner();
+            PoolAddress("sol");
+            using (DBEntities db = TestData.Db())
+            {
+                db.tblM_Company_Merchant_Balance.RemoveRange(db.tblM_Company_Merchant_Balance.Where(p => p.MerchantID == api.MerchantID && p.CoinID == "SOL"));
+                db.SaveChanges();
+            }
+            Func<int> inUse = () => { using (DBEntities db = TestData.Db()) return db.tblM_Address_Dynamic.Count(p => p.Coin == "sol" && p.isInUse == 1); };
+            int before = inUse();
+            Assert.Equal("error", new ApiPayment().createPayment(api.APIKey, new tblT_Transaction { CoinID = "SOL", isToken = 0, Amount = 1, PartnerReferenceID = "no-balance" }).Status);
+            Assert.Equal(before, inUse());
         }
 
         [Fact]
@@ -340,12 +385,58 @@ namespace PribeTec.INT.Tests
             Assert.Equal("0xdef", (string)JObject.Parse(s.getTransferDetail(api.APIKey, pending).Data)["Address"]);
             Assert.Equal("failed", s.getTransferDetail(api.APIKey, new tblT_Transfer { TransferID = "none" }).Status);
             Assert.Equal("failed", s.retryTransfer(api.APIKey, pending).Status);
+            Balance(api.MerchantID, "BNB", 5); // the amount, but not the amount and its network fee
+            Assert.Equal("failed", new ApiTransfer().retryTransfer(api.APIKey, pending).Status);
             Balance(api.MerchantID, "BNB", 100);
             Assert.Equal("created", (string)JObject.Parse(new ApiTransfer().retryTransfer(api.APIKey, pending).Data)["Status"]);
             Assert.Equal(94.9995m, Balance(api.MerchantID, "BNB").Balance);
             Assert.Equal("failed", s.getTransferPendingList(api.APIKey).Status);
             new ApiTransfer().cancelTransfer(api.APIKey, pending);
             Assert.Equal(100m, Balance(api.MerchantID, "BNB").Balance);
+        }
+
+        [Fact]
+        public void PartnerCannotTransferTokenWithoutItsTokenRow()
+        {
+            tblM_Company_API api = Partner();
+            using (DBEntities db = TestData.Db())
+            {
+                db.tblM_Company_Merchant_Balance.Single(p => p.MerchantID == api.MerchantID && p.TokenID == "SOL_USDC").Balance = 100;
+                db.tblM_Company_Merchant_Balance.Add(new tblM_Company_Merchant_Balance { BalanceID = Guid.NewGuid().ToString(), CompanyID = api.CompanyID, MerchantID = api.MerchantID, CoinID = "ETH", isToken = 1, TokenID = "ETH_GONE", Balance = 100, isActive = 1 });
+                db.tblM_Coin_SOL_Token.Single(p => p.TokenID == "SOL_USDC").isActive = 0;
+                db.SaveChanges();
+            }
+            try
+            {
+                // An inactive token is refused, not sent as the chain's native coin.
+                Assert.Equal("failed", new ApiTransfer().createTransfer(api.APIKey, new tblT_Transfer { CoinID = "SOL", isToken = 1, TokenID = "SOL_USDC", Amount = 10, isFeeIncluded = 0, Address = "sol-addr", PartnerReferenceID = "inactive" }).Status);
+                // Liminal: a token with no row for its chain has no threshold.
+                OutputModel o = new ApiTransfer().createTransferLiminal(api.APIKey, new tblT_Transfer { CoinID = "ETH", isToken = 1, TokenID = "ETH_GONE", Amount = 10, isFeeIncluded = 0, Address = "0xabc", PartnerReferenceID = "gone" });
+                Assert.Equal(new[] { "failed", "Threshold is not found" }, new[] { o.Status, o.Message });
+                using (DBEntities db = TestData.Db())
+                {
+                    Assert.False(db.tblT_Transfer.Any(p => p.MerchantID == api.MerchantID));
+                }
+            }
+            finally
+            {
+                using (DBEntities db = TestData.Db())
+                {
+                    db.tblM_Coin_SOL_Token.Single(p => p.TokenID == "SOL_USDC").isActive = 1;
+                    db.SaveChanges();
+                }
+            }
+        }
+
+        [Fact]
+        public void PartnerConcurrentTransfersStayWithinBalance()
+        {
+            tblM_Company_API api = Partner();
+            Balance(api.MerchantID, "ETH", 3);
+            OutputModel[] o = new OutputModel[4];
+            System.Threading.Tasks.Parallel.For(0, o.Length, i => o[i] = new ApiTransfer().createTransfer(api.APIKey, new tblT_Transfer { CoinID = "ETH", isToken = 0, Amount = 2, isFeeIncluded = 0, Address = "0xabc", PartnerReferenceID = "race-" + i }));
+            Assert.Equal(new[] { "pending", "pending", "pending", "success" }, o.Select(p => p.Status).OrderBy(p => p).ToArray());
+            Assert.Equal(0.999m, Balance(api.MerchantID, "ETH").Balance);
         }
     }
 }
