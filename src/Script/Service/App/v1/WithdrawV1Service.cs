@@ -206,226 +206,226 @@ namespace PribeTec.INT.Script.Service.App.v1
                     // One withdrawal at a time from the balance check to the saved deduction and counter.
                     lock (Common.saveLock)
                     {
-                    var balOwned = db.vw_Company_Merchant_Balance.Any(p => p.CompanyID == cid && p.MerchantID == x.MerchantID && p.BalanceID == x.BalanceID);
-                    var balx = balOwned ? db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == x.BalanceID).FirstOrDefault() : null;
-                    if (balx == null)
-                    {
-                        op.Status = "failed";
-                        op.Message = "No balance id found";
-                        return op;
-                    }
-                    if (x.Amount == null || x.Amount <= 0 || balx.Balance < x.Amount)
-                    {
-                        op.Status = "failed";
-                        op.Message = "Insufficient balance";
-                        return op;
-                    }
-
-                    var coinxf = db.tblM_Coin.Where(p => p.CoinID == balx.CoinID && p.FireblocksID!=null).FirstOrDefault();
-                    if (coinxf != null)
-                    {
-
-                        x.Coin = coinxf.ChainName;
-                        x.CoinImageURL = coinxf.ImageURL;
-                        x.NetworkFee = coinxf.NetworkFee;
-                        x.VendorName = "Fireblocks";
-                        x.VendorAssetID = coinxf.FireblocksID;
-                        if (balx.isToken == 1)
+                        var balOwned = db.vw_Company_Merchant_Balance.Any(p => p.CompanyID == cid && p.MerchantID == x.MerchantID && p.BalanceID == x.BalanceID);
+                        var balx = balOwned ? db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == x.BalanceID).FirstOrDefault() : null;
+                        if (balx == null)
                         {
-                            x.isToken = 1;
-                            if (coinxf.ChainName.ToLower().ToLower() == "ethereum")
+                            op.Status = "failed";
+                            op.Message = "No balance id found";
+                            return op;
+                        }
+                        if (x.Amount == null || x.Amount <= 0 || balx.Balance < x.Amount)
+                        {
+                            op.Status = "failed";
+                            op.Message = "Insufficient balance";
+                            return op;
+                        }
+
+                        var coinxf = db.tblM_Coin.Where(p => p.CoinID == balx.CoinID && p.FireblocksID!=null).FirstOrDefault();
+                        if (coinxf != null)
+                        {
+
+                            x.Coin = coinxf.ChainName;
+                            x.CoinImageURL = coinxf.ImageURL;
+                            x.NetworkFee = coinxf.NetworkFee;
+                            x.VendorName = "Fireblocks";
+                            x.VendorAssetID = coinxf.FireblocksID;
+                            if (balx.isToken == 1)
                             {
-                                var tokenf = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == balx.TokenID && p.FireblocksID != null).FirstOrDefault();
-                                if (tokenf != null)
+                                x.isToken = 1;
+                                if (coinxf.ChainName.ToLower().ToLower() == "ethereum")
                                 {
-                                    x.NetworkType = tokenf.Type;
-                                    x.Currency = tokenf.Symbol;
-                                    x.Token = tokenf.Name;
-                                    x.Symbol = tokenf.Symbol;
-                                    x.TokenImageURL = tokenf.ImageURL;
-                                    x.TokenID = tokenf.TokenID;
-                                    var coinf = db.tblM_Coin.Where(p => p.Symbol == tokenf.Coin).FirstOrDefault();
-                                    x.CoinID = coinf.CoinID;
-                                    x.NetworkFee = tokenf.NetworkFee;
-                                    x.VendorName = "Fireblocks";
-                                    x.VendorAssetID = tokenf.FireblocksID;
+                                    var tokenf = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == balx.TokenID && p.FireblocksID != null).FirstOrDefault();
+                                    if (tokenf != null)
+                                    {
+                                        x.NetworkType = tokenf.Type;
+                                        x.Currency = tokenf.Symbol;
+                                        x.Token = tokenf.Name;
+                                        x.Symbol = tokenf.Symbol;
+                                        x.TokenImageURL = tokenf.ImageURL;
+                                        x.TokenID = tokenf.TokenID;
+                                        var coinf = db.tblM_Coin.Where(p => p.Symbol == tokenf.Coin).FirstOrDefault();
+                                        x.CoinID = coinf.CoinID;
+                                        x.NetworkFee = tokenf.NetworkFee;
+                                        x.VendorName = "Fireblocks";
+                                        x.VendorAssetID = tokenf.FireblocksID;
+                                    }
+                                    else
+                                    {
+                                        op.Status = "failed";
+                                        op.Message = "Token is not found";
+                                        return op;
+                                    }
+                                }
+                                else if (coinxf.ChainName.ToLower().ToLower() == "binance")
+                                {
+                                    var tokenf = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == balx.TokenID && p.FireblocksID != null).FirstOrDefault();
+                                    if (tokenf != null)
+                                    {
+                                        x.NetworkType = tokenf.Type;
+                                        x.Currency = tokenf.Symbol;
+                                        x.Token = tokenf.Name;
+                                        x.Symbol = tokenf.Symbol;
+                                        x.TokenImageURL = tokenf.ImageURL;
+                                        x.TokenID = tokenf.TokenID;
+                                        var coinf = db.tblM_Coin.Where(p => p.Symbol == tokenf.Coin).FirstOrDefault();
+                                        x.CoinID = coinf.CoinID;
+                                        x.NetworkFee = tokenf.NetworkFee;
+                                        x.VendorName = "Fireblocks";
+                                        x.VendorAssetID = tokenf.FireblocksID;
+                                    }
+                                    else
+                                    {
+                                        op.Status = "failed";
+                                        op.Message = "Token is not found";
+                                        return op;
+                                    }
+                                }
+                                else if (coinxf.ChainName.ToLower() == "tron")
+                                {
+                                    var tokenf = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == balx.TokenID && p.FireblocksID != null).FirstOrDefault();
+                                    if (tokenf != null)
+                                    {
+                                        x.NetworkType = tokenf.Type;
+                                        x.Currency = tokenf.Symbol;
+                                        x.Token = tokenf.Name;
+                                        x.Symbol = tokenf.Symbol;
+                                        x.TokenImageURL = tokenf.ImageURL;
+                                        x.TokenID = tokenf.TokenID;
+                                        var coinf = db.tblM_Coin.Where(p => p.Network == "TRC20").FirstOrDefault();
+                                        x.CoinID = coinf.CoinID;
+                                        x.NetworkFee = tokenf.NetworkFee;
+                                        x.VendorName = "Fireblocks";
+                                        x.VendorAssetID = tokenf.FireblocksID;
+                                    }
+                                    else
+                                    {
+                                        op.Status = "failed";
+                                        op.Message = "Token is not found";
+                                        return op;
+                                    }
+                                }
+                                else if (coinxf.ChainName.ToLower() == "solana")
+                                {
+                                    //Solana - SPL
+                                    var tokenf = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == balx.TokenID && p.FireblocksID != null).FirstOrDefault();
+                                    if (tokenf != null)
+                                    {
+                                        x.NetworkType = tokenf.Type;
+                                        x.Currency = tokenf.Symbol;
+                                        x.Token = tokenf.Name;
+                                        x.Symbol = tokenf.Symbol;
+                                        x.TokenImageURL = tokenf.ImageURL;
+                                        x.TokenID = tokenf.TokenID;
+                                        var coinf = db.tblM_Coin.Where(p => p.Symbol == tokenf.Coin).FirstOrDefault();
+                                        x.CoinID = coinf.CoinID;
+                                        x.NetworkFee = tokenf.NetworkFee;
+                                        x.VendorName = "Fireblocks";
+                                        x.VendorAssetID = tokenf.FireblocksID;
+                                    }
+                                    else
+                                    {
+                                        op.Status = "failed";
+                                        op.Message = "Token is not found";
+                                        return op;
+                                    }
                                 }
                                 else
                                 {
                                     op.Status = "failed";
-                                    op.Message = "Token is not found";
-                                    return op;
-                                }
-                            }
-                            else if (coinxf.ChainName.ToLower().ToLower() == "binance")
-                            {
-                                var tokenf = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == balx.TokenID && p.FireblocksID != null).FirstOrDefault();
-                                if (tokenf != null)
-                                {
-                                    x.NetworkType = tokenf.Type;
-                                    x.Currency = tokenf.Symbol;
-                                    x.Token = tokenf.Name;
-                                    x.Symbol = tokenf.Symbol;
-                                    x.TokenImageURL = tokenf.ImageURL;
-                                    x.TokenID = tokenf.TokenID;
-                                    var coinf = db.tblM_Coin.Where(p => p.Symbol == tokenf.Coin).FirstOrDefault();
-                                    x.CoinID = coinf.CoinID;
-                                    x.NetworkFee = tokenf.NetworkFee;
-                                    x.VendorName = "Fireblocks";
-                                    x.VendorAssetID = tokenf.FireblocksID;
-                                }
-                                else
-                                {
-                                    op.Status = "failed";
-                                    op.Message = "Token is not found";
-                                    return op;
-                                }
-                            }
-                            else if (coinxf.ChainName.ToLower() == "tron")
-                            {
-                                var tokenf = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == balx.TokenID && p.FireblocksID != null).FirstOrDefault();
-                                if (tokenf != null)
-                                {
-                                    x.NetworkType = tokenf.Type;
-                                    x.Currency = tokenf.Symbol;
-                                    x.Token = tokenf.Name;
-                                    x.Symbol = tokenf.Symbol;
-                                    x.TokenImageURL = tokenf.ImageURL;
-                                    x.TokenID = tokenf.TokenID;
-                                    var coinf = db.tblM_Coin.Where(p => p.Network == "TRC20").FirstOrDefault();
-                                    x.CoinID = coinf.CoinID;
-                                    x.NetworkFee = tokenf.NetworkFee;
-                                    x.VendorName = "Fireblocks";
-                                    x.VendorAssetID = tokenf.FireblocksID;
-                                }
-                                else
-                                {
-                                    op.Status = "failed";
-                                    op.Message = "Token is not found";
-                                    return op;
-                                }
-                            }
-                            else if (coinxf.ChainName.ToLower() == "solana")
-                            {
-                                //Solana - SPL
-                                var tokenf = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == balx.TokenID && p.FireblocksID != null).FirstOrDefault();
-                                if (tokenf != null)
-                                {
-                                    x.NetworkType = tokenf.Type;
-                                    x.Currency = tokenf.Symbol;
-                                    x.Token = tokenf.Name;
-                                    x.Symbol = tokenf.Symbol;
-                                    x.TokenImageURL = tokenf.ImageURL;
-                                    x.TokenID = tokenf.TokenID;
-                                    var coinf = db.tblM_Coin.Where(p => p.Symbol == tokenf.Coin).FirstOrDefault();
-                                    x.CoinID = coinf.CoinID;
-                                    x.NetworkFee = tokenf.NetworkFee;
-                                    x.VendorName = "Fireblocks";
-                                    x.VendorAssetID = tokenf.FireblocksID;
-                                }
-                                else
-                                {
-                                    op.Status = "failed";
+                             
                                     op.Message = "Token is not found";
                                     return op;
                                 }
                             }
                             else
                             {
+                                x.Symbol = coinxf.Symbol;
+                                x.NetworkType = coinxf.Network;
+                                x.Currency = coinxf.Symbol;
+                                x.CoinID = coinxf.CoinID;
+                                x.isToken = 0;
+                            }
+
+                            x.CommisionInPercentage = 0;
+                            x.Commision = 0;
+                            x.GasFee =0;
+                            x.Total = x.Amount - x.Commision - x.GasFee - x.NetworkFee;
+
+                            if (x.Total == null)
+                            {
                                 op.Status = "failed";
-                             
-                                op.Message = "Token is not found";
+                                op.Message = "Network fee of " + x.Symbol + " is not set";
                                 return op;
                             }
+
+                            if (x.Total < 0)
+                            {
+                                op.Status = "failed";
+                                op.Message = "Your total withdrawal is less than " + x.Symbol + " " + (0);
+                                return op;
+                            }
+
+                            x.isActive = 1;
+                            x.isTransferred = 0;
+                            x.Status = "created";
+                            x.DateCreated = DateTime.Now;
+                            var addressOwned = db.vw_Company_Merchant_Address.Any(p => p.CompanyID == cid && p.MerchantID == x.MerchantID && p.AddressID == x.AddressID);
+                            var addressf = addressOwned ? db.tblM_Company_Merchant_Address.Where(p => p.AddressID == x.AddressID && p.isActive == 1).FirstOrDefault() : null;
+                            if (addressf != null)
+                            {
+                                x.AddressID = addressf.AddressID;
+                                x.Address = addressf.Address;
+                            }
+                            else
+                            {
+
+                                op.Status = "failed";
+                                op.Message = "Address is not found";
+                                return op;
+                            }
+                            var noCounterf = db.tblM_Setting_Counter.Where(p => p.ID == 2).FirstOrDefault();
+                            noCounterf.Value = noCounterf.Value + 1;
+                            x.WithdrawID = "QRT-WTD-" + DateTime.Today.ToString("yyyyMMdd") + "-" + noCounterf.Value.Value.ToString("0000000");
+                            x.CreatedBy = uid;
+                            x.PartnerReferenceID = Guid.NewGuid().ToString();
+                            db.tblT_Withdraw.Add(x);
+                            db.SaveChanges();
+
+                            var resux = db.vw_Withdraw.Where(p => p.WithdrawID == x.WithdrawID).FirstOrDefault();
+
+                            var balxm = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == resux.BalanceID).FirstOrDefault();
+                            var balHistF = new tblH_User_Merchant_Balance();
+                            balHistF.TransactionID = resux.WithdrawID;
+                            balHistF.CompanyID = resux.CompanyID;
+                            balHistF.MerchantID = resux.MerchantID;
+                            balHistF.BalanceID = resux.BalanceID;
+
+                            balHistF.Type = "Withdraw";
+                            balHistF.BalancePrevious = balxm.Balance;
+
+                            balHistF.Amount = resux.Amount;
+                            balHistF.Commision = resux.Commision;
+                            balHistF.CommisionInPercentage = resux.CommisionInPercentage;
+                            balHistF.GasFee = 0;
+                            balHistF.NetworkFee = x.NetworkFee;
+                            balxm.Balance = balxm.Balance - resux.Amount;
+                            balHistF.Balance = balxm.Balance;
+                            balHistF.BalanceHold = 0;
+                            balHistF.CreatedDate = DateTime.Now;
+                            db.tblH_User_Merchant_Balance.Add(balHistF);
+                            db.SaveChanges();
+
+                            op.Status = "success";
+                            op.Message = "Success create withdrawal";
+                            op.Data = JsonConvert.SerializeObject(resux);
                         }
                         else
                         {
-                            x.Symbol = coinxf.Symbol;
-                            x.NetworkType = coinxf.Network;
-                            x.Currency = coinxf.Symbol;
-                            x.CoinID = coinxf.CoinID;
-                            x.isToken = 0;
-                        }
-
-                        x.CommisionInPercentage = 0;
-                        x.Commision = 0;
-                        x.GasFee =0;
-                        x.Total = x.Amount - x.Commision - x.GasFee - x.NetworkFee;
-
-                        if (x.Total == null)
-                        {
-                            op.Status = "failed";
-                            op.Message = "Network fee of " + x.Symbol + " is not set";
-                            return op;
-                        }
-
-                        if (x.Total < 0)
-                        {
-                            op.Status = "failed";
-                            op.Message = "Your total withdrawal is less than " + x.Symbol + " " + (0);
-                            return op;
-                        }
-
-                        x.isActive = 1;
-                        x.isTransferred = 0;
-                        x.Status = "created";
-                        x.DateCreated = DateTime.Now;
-                        var addressOwned = db.vw_Company_Merchant_Address.Any(p => p.CompanyID == cid && p.MerchantID == x.MerchantID && p.AddressID == x.AddressID);
-                        var addressf = addressOwned ? db.tblM_Company_Merchant_Address.Where(p => p.AddressID == x.AddressID && p.isActive == 1).FirstOrDefault() : null;
-                        if (addressf != null)
-                        {
-                            x.AddressID = addressf.AddressID;
-                            x.Address = addressf.Address;
-                        }
-                        else
-                        {
 
                             op.Status = "failed";
-                            op.Message = "Address is not found";
-                            return op;
+                            op.Message = "Coin is not found";
                         }
-                        var noCounterf = db.tblM_Setting_Counter.Where(p => p.ID == 2).FirstOrDefault();
-                        noCounterf.Value = noCounterf.Value + 1;
-                        x.WithdrawID = "QRT-WTD-" + DateTime.Today.ToString("yyyyMMdd") + "-" + noCounterf.Value.Value.ToString("0000000");
-                        x.CreatedBy = uid;
-                        x.PartnerReferenceID = Guid.NewGuid().ToString();
-                        db.tblT_Withdraw.Add(x);
-                        db.SaveChanges();
-
-                        var resux = db.vw_Withdraw.Where(p => p.WithdrawID == x.WithdrawID).FirstOrDefault();
-
-                        var balxm = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == resux.BalanceID).FirstOrDefault();
-                        var balHistF = new tblH_User_Merchant_Balance();
-                        balHistF.TransactionID = resux.WithdrawID;
-                        balHistF.CompanyID = resux.CompanyID;
-                        balHistF.MerchantID = resux.MerchantID;
-                        balHistF.BalanceID = resux.BalanceID;
-
-                        balHistF.Type = "Withdraw";
-                        balHistF.BalancePrevious = balxm.Balance;
-
-                        balHistF.Amount = resux.Amount;
-                        balHistF.Commision = resux.Commision;
-                        balHistF.CommisionInPercentage = resux.CommisionInPercentage;
-                        balHistF.GasFee = 0;
-                        balHistF.NetworkFee = x.NetworkFee;
-                        balxm.Balance = balxm.Balance - resux.Amount;
-                        balHistF.Balance = balxm.Balance;
-                        balHistF.BalanceHold = 0;
-                        balHistF.CreatedDate = DateTime.Now;
-                        db.tblH_User_Merchant_Balance.Add(balHistF);
-                        db.SaveChanges();
-
-                        op.Status = "success";
-                        op.Message = "Success create withdrawal";
-                        op.Data = JsonConvert.SerializeObject(resux);
-                    }
-                    else
-                    {
-
-                        op.Status = "failed";
-                        op.Message = "Coin is not found";
-                    }
                     }
                 }
                 else
