@@ -221,6 +221,16 @@ namespace PribeTec.INT.Tests
             Add(new tblT_Invoice_Payment { InvoiceID = inv.InvoiceID, Amount = 5 });
             Assert.Single(Data(new AppInvoice().getInvoicePayment(u.Email, new vw_Invoice { InvoiceID = inv.InvoiceID }, null)));
             Assert.Equal("failed", new AppInvoice().getInvoiceDetail(NewUser().Email, new vw_Invoice { UUID = inv.UUID }).Status);
+
+            // A line sent without a price keeps the catalog price its subtotal was charged at.
+            tblT_Invoice_Product line = Row(db => db.tblT_Invoice_Product.Single(p => p.InvoiceID == inv.InvoiceID));
+            Assert.Equal(10m, line.Price);
+            // A customer's own numbering goes on from its starting sequence.
+            string prefix = "S" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            Row(db => { tblM_Company_Merchant_Customer c = db.tblM_Company_Merchant_Customer.Single(p => p.CustomerID == inv.CustomerID); c.InvoicePrefix = prefix; c.InvoiceSequence = 100; c.InvoiceSequenceCount = 1; return c; });
+            Pool("ada");
+            Assert.Equal(prefix + "00101", (string)Data(new AppInvoice().createInvoice(u.Email, new tblT_Invoice { MerchantID = mid, CustomerID = inv.CustomerID, PaymentID = inv.PaymentID, PartnerReferenceID = Guid.NewGuid().ToString(), isFiatBase = 0, isDiscountFixed = 1, Discount = 0, TaxInPercentage = 10,
+                Products = new List<tblT_Invoice_Product> { new tblT_Invoice_Product { ProductID = line.ProductID, Quantity = 1 } } }))["InvoiceID"]);
         }
 
         [Fact]

@@ -357,6 +357,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                     if (x.Products[cx].Price == null)
                     {
                         sub = sub + (pl.Price.Value * Convert.ToDecimal(x.Products[cx].Quantity.Value));
+                        x.Products[cx].Price = pl.Price;
                     }
                     else
                     {
@@ -551,7 +552,6 @@ namespace PribeTec.INT.Script.Service.App.v1
                             x.Address = adl.Address;
 
                             adl.isInUse = 1;
-                            db.SaveChanges();
                         }
                     }
                     else
@@ -581,7 +581,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                     }
                     else
                     {
-                        x.InvoiceID = cusm.InvoicePrefix + (cusm.InvoiceSequenceCount.Value + 1).ToString("00000");
+                        x.InvoiceID = cusm.InvoicePrefix + (cusm.InvoiceSequence.Value + cusm.InvoiceSequenceCount.Value).ToString("00000");
                     }
 
                     cusm.InvoiceSequenceCount = cusm.InvoiceSequenceCount + 1;
