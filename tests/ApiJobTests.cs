@@ -249,6 +249,23 @@ namespace PribeTec.INT.Tests
             int before = inUse();
             Assert.Equal("error", new ApiPayment().createPayment(api.APIKey, new tblT_Transaction { CoinID = "SOL", isToken = 0, Amount = 1, PartnerReferenceID = "no-balance" }).Status);
             Assert.Equal(before, inUse());
+            // A token the chain does not know is refused, not paid to with the coin's asset.
+            PoolAddress("eth");
+            Assert.Equal("failed", new ApiPayment().createPayment(api.APIKey, new tblT_Transaction { CoinID = "ETH", isToken = 1, TokenID = "NO-TOKEN", Amount = 1, PartnerReferenceID = "no-token" }).Status);
+        }
+
+        [Fact]
+        public void PartnerPaymentsMadeAtOnceGetDistinctIdsAndAddresses()
+        {
+            tblM_Company_API api = Partner();
+            for (int i = 0; i < 6; i++) PoolAddress("sol");
+            System.Threading.Tasks.Parallel.For(0, 6, i => new ApiPayment().createPayment(api.APIKey, new tblT_Transaction { CoinID = "SOL", isToken = 0, Amount = 1, PartnerReferenceID = "race-" + i }));
+            using (DBEntities db = TestData.Db())
+            {
+                List<tblT_Transaction> made = db.tblT_Transaction.Where(t => t.MerchantID == api.MerchantID).ToList();
+                Assert.Equal(6, made.Select(t => t.TransactionID).Distinct().Count());
+                Assert.Equal(6, made.Select(t => t.AddressID).Distinct().Count());
+            }
         }
 
         [Fact]

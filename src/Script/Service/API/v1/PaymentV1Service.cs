@@ -174,9 +174,8 @@ namespace PribeTec.INT.Script.Service.API.v1
                     x.VendorAssetID = xcoin.FireblocksID;
                     if (x.isToken == 1)
                     {
-                        // Token tables exist for these four chains only. Any other chain fails. A
-                        // token ID with no match on a supported chain still goes ahead with the
-                        // coin's asset ID and no token fields set.
+                        // Token tables exist for these four chains only. Any other chain fails, and
+                        // so does a token ID with no match on a supported chain.
                         if(xcoin.ChainName.ToLower() == "ethereum")
                         {
                             var getToken = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == x.TokenID && p.FireblocksID != null).FirstOrDefault();
@@ -189,6 +188,12 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 x.TokenImageURL = getToken.ImageURL;
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = getToken.FireblocksID;
+                            }
+                            else
+                            {
+                                op.Status = "failed";
+                                op.Message = "Token is not found";
+                                return op;
                             }
                         }
                         else if(xcoin.ChainName.ToLower() == "binance")
@@ -204,6 +209,12 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = getToken.FireblocksID;
                             }
+                            else
+                            {
+                                op.Status = "failed";
+                                op.Message = "Token is not found";
+                                return op;
+                            }
                         }
                         else if (xcoin.ChainName.ToLower() == "tron")
                         {
@@ -218,6 +229,12 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = getToken.FireblocksID;
                             }
+                            else
+                            {
+                                op.Status = "failed";
+                                op.Message = "Token is not found";
+                                return op;
+                            }
                         }
                         else if (xcoin.ChainName.ToLower() == "solana")
                         {
@@ -231,6 +248,12 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 x.TokenImageURL = getToken.ImageURL;
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = getToken.FireblocksID;
+                            }
+                            else
+                            {
+                                op.Status = "failed";
+                                op.Message = "Token is not found";
+                                return op;
                             }
                         }
                         else
@@ -282,57 +305,61 @@ namespace PribeTec.INT.Script.Service.API.v1
                     x.Status = "created";
                     x.DateCreated = DateTime.Now;
 
-                    // Takes the first active address for the coin that is neither in use nor
-                    // frozen. The coin's symbol is lowercased to match the stored value.
-                    var addressDynamic = db.tblM_Address_Dynamic.Where(p => p.Coin == xcoin.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0 && p.FireblocksWalletID != null).FirstOrDefault();
-                    if (addressDynamic != null)
+                    // One payment at a time from the address and counter reads to the save of the transaction.
+                    lock (Common.saveLock)
                     {
-                        x.AddressID = addressDynamic.AddressID;
-                        x.Address = addressDynamic.Address;
-                        addressDynamic.isInUse = 1;
-                        // The address is saved as in use together with the transaction row, so a
-                        // later step that fails leaves it free.
-                    }
-                    else
-                    {
-                        op.Status = "failed";
-                        op.Message = "No address available";
-                        return op;
-                    }
-                    if(x.isToken == 0)
-                    {
-                        var xxb = db.tblM_Company_Merchant_Balance.Where(p => p.CoinID == x.CoinID && p.CompanyID == cid && p.MerchantID == x.MerchantID).FirstOrDefault();
-                        // A missing balance row makes xxb null, and the exception lands in the
-                        // catch.
-                        x.BalanceID = xxb.BalanceID;
-                    }
-                    else
-                    {
-                        var xxb = db.tblM_Company_Merchant_Balance.Where(p => p.CoinID == x.CoinID && p.CompanyID == cid && p.MerchantID == x.MerchantID && p.TokenID == x.TokenID).FirstOrDefault();
-                        x.BalanceID = xxb.BalanceID;
-                    }
+                        // Takes the first active address for the coin that is neither in use nor
+                        // frozen. The coin's symbol is lowercased to match the stored value.
+                        var addressDynamic = db.tblM_Address_Dynamic.Where(p => p.Coin == xcoin.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0 && p.FireblocksWalletID != null).FirstOrDefault();
+                        if (addressDynamic != null)
+                        {
+                            x.AddressID = addressDynamic.AddressID;
+                            x.Address = addressDynamic.Address;
+                            addressDynamic.isInUse = 1;
+                            // The address is saved as in use together with the transaction row, so a
+                            // later step that fails leaves it free.
+                        }
+                        else
+                        {
+                            op.Status = "failed";
+                            op.Message = "No address available";
+                            return op;
+                        }
+                        if(x.isToken == 0)
+                        {
+                            var xxb = db.tblM_Company_Merchant_Balance.Where(p => p.CoinID == x.CoinID && p.CompanyID == cid && p.MerchantID == x.MerchantID).FirstOrDefault();
+                            // A missing balance row makes xxb null, and the exception lands in the
+                            // catch.
+                            x.BalanceID = xxb.BalanceID;
+                        }
+                        else
+                        {
+                            var xxb = db.tblM_Company_Merchant_Balance.Where(p => p.CoinID == x.CoinID && p.CompanyID == cid && p.MerchantID == x.MerchantID && p.TokenID == x.TokenID).FirstOrDefault();
+                            x.BalanceID = xxb.BalanceID;
+                        }
 
-                    // The shared counter is incremented and saved together with the new
-                    // transaction. The ID combines today's date with the counter padded to seven
-                    // digits, e.g. QRT-TRA-20240101-0000042.
-                    var xx = db.tblM_Setting_Counter.Where(p => p.ID == 1).FirstOrDefault();
-                    xx.Value = xx.Value + 1;
-                    x.TransactionID = "QRT-TRA-" + System.DateTime.Today.ToString("yyyyMMdd") + "-" + xx.Value.Value.ToString("0000000");
-                    x.NetworkFee = 0M;
+                        // The shared counter is incremented and saved together with the new
+                        // transaction. The ID combines today's date with the counter padded to seven
+                        // digits, e.g. QRT-TRA-20240101-0000042.
+                        var xx = db.tblM_Setting_Counter.Where(p => p.ID == 1).FirstOrDefault();
+                        xx.Value = xx.Value + 1;
+                        x.TransactionID = "QRT-TRA-" + System.DateTime.Today.ToString("yyyyMMdd") + "-" + xx.Value.Value.ToString("0000000");
+                        x.NetworkFee = 0M;
 
-                    // The expiry is now plus the minutes held in the "Dynamic Address Transaction
-                    // Time" setting.
-                    x.DateExpired = DateTime.Now.AddMinutes(Convert.ToDouble(db.tblM_Setting_Time.Where(p => p.Name == "Dynamic Address Transaction Time").FirstOrDefault().Value));
+                        // The expiry is now plus the minutes held in the "Dynamic Address Transaction
+                        // Time" setting.
+                        x.DateExpired = DateTime.Now.AddMinutes(Convert.ToDouble(db.tblM_Setting_Time.Where(p => p.Name == "Dynamic Address Transaction Time").FirstOrDefault().Value));
 
-                    // The earlier validation already rejects an empty PartnerReferenceID, so this
-                    // branch is never reached.
-                    if(x.PartnerReferenceID == null || x.PartnerReferenceID == "")
-                    {
-                        x.PartnerReferenceID = Guid.NewGuid().ToString();
+                        // The earlier validation already rejects an empty PartnerReferenceID, so this
+                        // branch is never reached.
+                        if(x.PartnerReferenceID == null || x.PartnerReferenceID == "")
+                        {
+                            x.PartnerReferenceID = Guid.NewGuid().ToString();
+                        }
+
+                        db.tblT_Transaction.Add(x);
+                        db.SaveChanges();
                     }
-
-                    db.tblT_Transaction.Add(x);
-                    db.SaveChanges();
 
                     // The response is read back from the view so it shows the stored row together
                     // with its payments.
