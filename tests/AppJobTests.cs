@@ -400,6 +400,8 @@ namespace PribeTec.INT.Tests
             Assert.Equal(500000m, BalanceOf(btc));
             new AppTransfer().cancelTransfer(u.Email, retry);
             Assert.Equal(2500000m, BalanceOf(btc));
+
+            Assert.Equal("pending", (string)Data(new AppTransfer().createTransferLiminal(u.Email, new tblT_Transfer { MerchantID = mid, BalanceID = btc, Address = held.Address, Amount = 9000000m }))["Status"]);
         }
 
         [Fact]

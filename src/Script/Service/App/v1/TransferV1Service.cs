@@ -593,6 +593,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
                         t1.Status = "pending";
                         t1.StatusMessage = "Transfer created but in pending status because your balance is not enough. Please topup your balance and re run this transfer by TransferID";
+                        db.SaveChanges();
 
                         op.Status = "pending";
                         op.Message = x.StatusMessage;
