@@ -467,7 +467,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.CoinID = coin.CoinID;
                                 TokenSymbol = x.Symbol;
                                 TokenAddress = t.Address;
-                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
                             }
@@ -488,7 +488,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.CoinID = coin.CoinID;
                                 TokenSymbol = x.Symbol;
                                 TokenAddress = t.Address;
-                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
                             }
@@ -509,7 +509,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.CoinID = coin.CoinID;
                                 TokenSymbol = x.Symbol;
                                 TokenAddress = t.Address;
-                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
                             }
@@ -530,7 +530,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.CoinID = coin.CoinID;
                                 TokenSymbol = x.Symbol;
                                 TokenAddress = t.Address;
-                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
                             }
@@ -550,7 +550,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         x.CoinID = ch.CoinID;
                         x.isToken = 0;
 
-                        mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
+                        mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
                     }
 
                     x.CommisionInPercentage = 0.0;
