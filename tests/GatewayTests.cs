@@ -199,6 +199,45 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
+        public void UserTransfersTheCustodyRefusesFail()
+        {
+            tblM_User u = TestData.NewMerchantUser(out tblM_Company_Merchant m, out _);
+            SetRole(u, "APPROVER");
+            TestData.NewMerchantUser(out tblM_Company_Merchant other, out _);
+            Offer(other, "ETH", 0, 0);
+            tblM_Wallet w = Wallet("ETH", "Withdrawal");
+            Stub(new JObject { { "walletId", w.LiminalWalletID }, { "balance", "0" } });
+            string coin = Offer(m, "ETH", 10, 12);
+            Offer(m, "ETH", 10, 0, "ETH_USDT");
+            string token;
+            using (DBEntities db = TestData.Db())
+                token = db.tblM_Company_Merchant_Balance.Single(b => b.MerchantID == m.MerchantID && b.isToken == 1).BalanceID;
+            Func<string, decimal, OutputModel> send = (balance, amount) => new AppTransfer().createTransfer(u.Email, new tblT_Transfer { MerchantID = m.MerchantID, BalanceID = balance, Amount = amount, Address = "0x00000000000000000000000000000000000000dd" });
+            Func<string, OutputModel, OutputModel> retry = (balance, made) => { SetBalance(balance, 100); return new AppTransfer().retryTransfer(u.Email, new tblT_Transfer { MerchantID = m.MerchantID, TransferID = (string)JObject.Parse(made.Data)["TransferID"] }); };
+            Func<string, decimal?> left = balance => { using (DBEntities db = TestData.Db()) return db.tblM_Company_Merchant_Balance.Single(b => b.BalanceID == balance).Balance; };
+            try
+            {
+                OutputModel held = send(coin, 10);
+                Assert.Equal(2m, left(coin));
+                Assert.Equal("failed", new AppTransfer().approveTransfer(u.Email, new tblT_Transfer { MerchantID = m.MerchantID, TransferID = (string)JObject.Parse(held.Data)["TransferID"] }).Status);
+                Assert.Equal(12m, left(coin));
+
+                SetBalance(coin, 3);
+                Assert.Equal("failed", retry(coin, send(coin, 5)).Status);
+                Assert.Equal(100m, left(coin));
+                Assert.Equal("failed", retry(token, send(token, 5)).Status);
+                Assert.Equal(100m, left(token));
+
+                Assert.Equal("failed", new AppTransfer().createTransferLiminal(u.Email, new tblT_Transfer { MerchantID = m.MerchantID, BalanceID = coin, Amount = 1, Address = "0x00000000000000000000000000000000000000dd" }).Status);
+                Assert.Equal(100m, left(coin));
+            }
+            finally
+            {
+                Stub(new JObject { { "walletId", w.LiminalWalletID }, { "balance", "1000" } });
+            }
+        }
+
+        [Fact]
         public void SignerWithdrawsAndApproverApproves()
         {
             tblM_User signer = TestData.NewMerchantUser(out tblM_Company_Merchant m, out _);

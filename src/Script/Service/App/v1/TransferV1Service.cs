@@ -28,6 +28,30 @@ namespace PribeTec.INT.Script.Service.App.v1
             string uid = db.tblM_User.Where(p => p.Email == em).FirstOrDefault().CompanyID;
             return uid;
         }
+        /// <summary>
+        /// Gives the merchant back the total of transfer t, taken from its balance at creation,
+        /// with a "Transfer Cancelled" history row as cancelTransfer writes; the caller saves.
+        /// </summary>
+        private void refundTransfer(tblT_Transfer t)
+        {
+            var bl = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == t.BalanceID).FirstOrDefault();
+            tblH_User_Merchant_Balance m = new tblH_User_Merchant_Balance();
+            m.TransactionID = t.TransferID;
+            m.CompanyID = t.CompanyID;
+            m.MerchantID = t.MerchantID;
+            m.BalanceID = t.BalanceID;
+            m.Type = "Transfer Cancelled";
+            m.BalancePrevious = bl.Balance;
+            m.Amount = t.Amount;
+            m.Commision = t.Commision;
+            m.CommisionInPercentage = t.CommisionInPercentage;
+            m.GasFee = 0;
+            bl.Balance = bl.Balance + t.Total;
+            m.Balance = bl.Balance;
+            m.BalanceHold = 0;
+            m.CreatedDate = DateTime.Now;
+            db.tblH_User_Merchant_Balance.Add(m);
+        }
         #endregion
         public OutputModel getTansferFilter(string em, TransactionFilterModel fil)
         {
@@ -626,7 +650,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                             var res = LiminalService.transferToken(tur);
 
-                            if (res != null)
+                            if (res != null && res.success)
                             {
                                 if (res.success)
                                 {
@@ -671,7 +695,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                             tur.transactions.recipientsData.recipients.Add(re);
 
                             var res = LiminalService.transferCoin(tur);
-                            if (res != null)
+                            if (res != null && res.success)
                             {
                                 if (res.success)
                                 {
@@ -839,7 +863,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                                     var res = LiminalService.transferToken(tur);
 
-                                    if (res != null)
+                                    if (res != null && res.success)
                                     {
                                         if (res.success)
                                         {
@@ -858,6 +882,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                         var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
                                         t1.Status = "failed";
                                         t1.DateModified = DateTime.Now;
+                                        refundTransfer(t1);
                                         db.SaveChanges();
 
                                         op.Status = "failed";
@@ -885,7 +910,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                     tur.transactions.recipientsData.recipients.Add(re);
 
                                     var res = LiminalService.transferCoin(tur);
-                                    if (res != null)
+                                    if (res != null && res.success)
                                     {
                                         if (res.success)
                                         {
@@ -904,6 +929,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                         var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
                                         t1.Status = "failed";
                                         t1.DateModified = DateTime.Now;
+                                        refundTransfer(t1);
                                         db.SaveChanges();
 
                                         op.Status = "failed";
@@ -1059,7 +1085,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                                 var res = LiminalService.transferToken(tur);
 
-                                if(res != null)
+                                if(res != null && res.success)
                                 {
                                     if (res.success)
                                     {
@@ -1072,6 +1098,17 @@ namespace PribeTec.INT.Script.Service.App.v1
                                         t1.Param5 = res.data.walletid;
                                         db.SaveChanges();
                                     }
+                                }
+                                else
+                                {
+                                    var t1 = db.tblT_Transfer.Where(p => p.TransferID == data.TransferID).FirstOrDefault();
+                                    t1.Status = "failed";
+                                    t1.DateModified = DateTime.Now;
+                                    db.SaveChanges();
+
+                                    op.Status = "failed";
+                                    op.Message = "Failed retry transfer";
+                                    return op;
                                 }
                             }
                             else
@@ -1094,7 +1131,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 tur.transactions.recipientsData.recipients.Add(re);
 
                                 var res = LiminalService.transferCoin(tur);
-                                if(res != null)
+                                if(res != null && res.success)
                                 {
                                     if (res.success)
                                     {
@@ -1107,6 +1144,17 @@ namespace PribeTec.INT.Script.Service.App.v1
                                         t1.Param5 = res.data.walletid;
                                         db.SaveChanges();
                                     }
+                                }
+                                else
+                                {
+                                    var t1 = db.tblT_Transfer.Where(p => p.TransferID == data.TransferID).FirstOrDefault();
+                                    t1.Status = "failed";
+                                    t1.DateModified = DateTime.Now;
+                                    db.SaveChanges();
+
+                                    op.Status = "failed";
+                                    op.Message = "Failed retry transfer";
+                                    return op;
                                 }
                             }
 
