@@ -402,6 +402,10 @@ namespace PribeTec.INT.Tests
             Assert.Equal(2500000m, BalanceOf(btc));
 
             Assert.Equal("pending", (string)Data(new AppTransfer().createTransferLiminal(u.Email, new tblT_Transfer { MerchantID = mid, BalanceID = btc, Address = held.Address, Amount = 9000000m }))["Status"]);
+
+            string unknown = Row(db => db.tblM_Company_Merchant_Balance.Add(new tblM_Company_Merchant_Balance { BalanceID = Guid.NewGuid().ToString(), CompanyID = u.CompanyID, MerchantID = mid, CoinID = "ETH", isToken = 1, TokenID = "NO_SUCH_TOKEN", Balance = 10m }).BalanceID);
+            Assert.Equal("failed", new AppTransfer().createTransfer(u.Email, new tblT_Transfer { MerchantID = mid, BalanceID = unknown, Address = held.Address, Amount = 1m }).Status);
+            Assert.Equal(10m, BalanceOf(unknown));
         }
 
         [Fact]

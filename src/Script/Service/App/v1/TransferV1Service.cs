@@ -205,7 +205,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                 string cid = getCompanyId(em);
                 x.CreatedBy = uid;
                 x.CompanyID = cid;
-                tblM_Company_Merchant_Payment_Availability mpa = new tblM_Company_Merchant_Payment_Availability();
+                tblM_Company_Merchant_Payment_Availability mpa = null;
                 var us1 = db.vw_User.Where(p => p.UserID == uid).FirstOrDefault();
 
                 tblM_Company_Merchant_Balance bal = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == x.BalanceID && p.CompanyID == cid).FirstOrDefault();
@@ -461,7 +461,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                 x.CompanyID = cid;
                 String TokenAddress = "";
                 String TokenSymbol = "";
-                tblM_Company_Merchant_Payment_Availability mpa = new tblM_Company_Merchant_Payment_Availability();
+                tblM_Company_Merchant_Payment_Availability mpa = null;
                 var us1 = db.vw_User.Where(p => p.UserID == uid).FirstOrDefault();
 
                 tblM_Company_Merchant_Balance bal = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == x.BalanceID && p.CompanyID == cid).FirstOrDefault();
