@@ -348,14 +348,17 @@ namespace PribeTec.INT.Script.Service.App.v1
                         op.Message = "Threshold is not found";
                         return op;
                     }
-                    var sc = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
-                    sc.Value = sc.Value + 1;
-                    x.TransferID = "QRT-TRF-"+DateTime.Today.ToString("yyyyMMdd")+"-"+sc.Value.Value.ToString("0000000");
-                    x.CreatedBy = uid;
-                    x.PartnerReferenceID = Guid.NewGuid().ToString();
+                    lock (Common.saveLock)
+                    {
+                        var sc = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
+                        sc.Value = sc.Value + 1;
+                        x.TransferID = "QRT-TRF-"+DateTime.Today.ToString("yyyyMMdd")+"-"+sc.Value.Value.ToString("0000000");
+                        x.CreatedBy = uid;
+                        x.PartnerReferenceID = Guid.NewGuid().ToString();
 
-                    db.tblT_Transfer.Add(x);
-                    db.SaveChanges();
+                        db.tblT_Transfer.Add(x);
+                        db.SaveChanges();
+                    }
                     if (bal.Balance < x.Amount)
                     {
                         var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
@@ -604,14 +607,17 @@ namespace PribeTec.INT.Script.Service.App.v1
                         op.Message = "Threshold is not found";
                         return op;
                     }
-                    var sc = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
-                    sc.Value = sc.Value + 1;
-                    x.TransferID = "QRT-TRF-"+DateTime.Today.ToString("yyyyMMdd")+"-"+sc.Value.Value.ToString("0000000");
-                    x.CreatedBy = uid;
-                    x.PartnerReferenceID = Guid.NewGuid().ToString();
+                    lock (Common.saveLock)
+                    {
+                        var sc = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
+                        sc.Value = sc.Value + 1;
+                        x.TransferID = "QRT-TRF-"+DateTime.Today.ToString("yyyyMMdd")+"-"+sc.Value.Value.ToString("0000000");
+                        x.CreatedBy = uid;
+                        x.PartnerReferenceID = Guid.NewGuid().ToString();
 
-                    db.tblT_Transfer.Add(x);
-                    db.SaveChanges();
+                        db.tblT_Transfer.Add(x);
+                        db.SaveChanges();
+                    }
                     if (bal.Balance < x.Amount)
                     {
                         var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
