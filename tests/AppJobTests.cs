@@ -409,6 +409,16 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
+        public void ConcurrentTransfersGetTheirOwnIDs()
+        {
+            tblM_User u = NewUser();
+            string mid = AddMerchant(u), btc = Balance(mid, "BTC", 1000m);
+            Parallel.For(0, 8, i => new AppTransfer().createTransfer(u.Email, new tblT_Transfer { MerchantID = mid, BalanceID = btc, Address = "bc1" + mid, Amount = 1m }));
+            string[] ids = Row(db => db.tblT_Transfer.Where(t => t.MerchantID == mid).Select(t => t.TransferID).ToArray());
+            Assert.Equal(8, ids.Distinct().Count());
+        }
+
+        [Fact]
         public void SignerWithdrawsToWhitelistedAddressAndCancels()
         {
             tblM_User u = NewUser("SIGNER");
