@@ -500,6 +500,22 @@ namespace PribeTec.INT.Tests
             Assert.Equal(500000m, BalanceOf(btc));
             new AppTransfer().cancelTransfer(u.Email, retry);
             Assert.Equal(2500000m, BalanceOf(btc));
+
+            Assert.Equal("pending", (string)Data(new AppTransfer().createTransferLiminal(u.Email, new tblT_Transfer { MerchantID = mid, BalanceID = btc, Address = held.Address, Amount = 9000000m }))["Status"]);
+
+            string unknown = Row(db => db.tblM_Company_Merchant_Balance.Add(new tblM_Company_Merchant_Balance { BalanceID = Guid.NewGuid().ToString(), CompanyID = u.CompanyID, MerchantID = mid, CoinID = "ETH", isToken = 1, TokenID = "NO_SUCH_TOKEN", Balance = 10m }).BalanceID);
+            Assert.Equal("failed", new AppTransfer().createTransfer(u.Email, new tblT_Transfer { MerchantID = mid, BalanceID = unknown, Address = held.Address, Amount = 1m }).Status);
+            Assert.Equal(10m, BalanceOf(unknown));
+        }
+
+        [Fact]
+        public void ConcurrentTransfersGetTheirOwnIDs()
+        {
+            tblM_User u = NewUser();
+            string mid = AddMerchant(u), btc = Balance(mid, "BTC", 1000m);
+            Parallel.For(0, 8, i => new AppTransfer().createTransfer(u.Email, new tblT_Transfer { MerchantID = mid, BalanceID = btc, Address = "bc1" + mid, Amount = 1m }));
+            string[] ids = Row(db => db.tblT_Transfer.Where(t => t.MerchantID == mid).Select(t => t.TransferID).ToArray());
+            Assert.Equal(8, ids.Distinct().Count());
         }
 
         [Fact]

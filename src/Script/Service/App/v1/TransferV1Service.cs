@@ -28,6 +28,30 @@ namespace PribeTec.INT.Script.Service.App.v1
             string uid = db.tblM_User.Where(p => p.Email == em).FirstOrDefault().CompanyID;
             return uid;
         }
+        /// <summary>
+        /// Gives the merchant back the total of transfer t, taken from its balance at creation,
+        /// with a "Transfer Cancelled" history row as cancelTransfer writes; the caller saves.
+        /// </summary>
+        private void refundTransfer(tblT_Transfer t)
+        {
+            var bl = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == t.BalanceID).FirstOrDefault();
+            tblH_User_Merchant_Balance m = new tblH_User_Merchant_Balance();
+            m.TransactionID = t.TransferID;
+            m.CompanyID = t.CompanyID;
+            m.MerchantID = t.MerchantID;
+            m.BalanceID = t.BalanceID;
+            m.Type = "Transfer Cancelled";
+            m.BalancePrevious = bl.Balance;
+            m.Amount = t.Amount;
+            m.Commision = t.Commision;
+            m.CommisionInPercentage = t.CommisionInPercentage;
+            m.GasFee = 0;
+            bl.Balance = bl.Balance + t.Total;
+            m.Balance = bl.Balance;
+            m.BalanceHold = 0;
+            m.CreatedDate = DateTime.Now;
+            db.tblH_User_Merchant_Balance.Add(m);
+        }
         #endregion
         public OutputModel getTansferFilter(string em, TransactionFilterModel fil)
         {
@@ -181,7 +205,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                 string cid = getCompanyId(em);
                 x.CreatedBy = uid;
                 x.CompanyID = cid;
-                tblM_Company_Merchant_Payment_Availability mpa = new tblM_Company_Merchant_Payment_Availability();
+                tblM_Company_Merchant_Payment_Availability mpa = null;
                 var us1 = db.vw_User.Where(p => p.UserID == uid).FirstOrDefault();
 
                 tblM_Company_Merchant_Balance bal = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == x.BalanceID && p.CompanyID == cid).FirstOrDefault();
@@ -324,14 +348,17 @@ namespace PribeTec.INT.Script.Service.App.v1
                         op.Message = "Threshold is not found";
                         return op;
                     }
-                    var sc = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
-                    sc.Value = sc.Value + 1;
-                    x.TransferID = "QRT-TRF-"+DateTime.Today.ToString("yyyyMMdd")+"-"+sc.Value.Value.ToString("0000000");
-                    x.CreatedBy = uid;
-                    x.PartnerReferenceID = Guid.NewGuid().ToString();
+                    lock (Common.saveLock)
+                    {
+                        var sc = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
+                        sc.Value = sc.Value + 1;
+                        x.TransferID = "QRT-TRF-"+DateTime.Today.ToString("yyyyMMdd")+"-"+sc.Value.Value.ToString("0000000");
+                        x.CreatedBy = uid;
+                        x.PartnerReferenceID = Guid.NewGuid().ToString();
 
-                    db.tblT_Transfer.Add(x);
-                    db.SaveChanges();
+                        db.tblT_Transfer.Add(x);
+                        db.SaveChanges();
+                    }
                     if (bal.Balance < x.Amount)
                     {
                         var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
@@ -437,7 +464,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                 x.CompanyID = cid;
                 String TokenAddress = "";
                 String TokenSymbol = "";
-                tblM_Company_Merchant_Payment_Availability mpa = new tblM_Company_Merchant_Payment_Availability();
+                tblM_Company_Merchant_Payment_Availability mpa = null;
                 var us1 = db.vw_User.Where(p => p.UserID == uid).FirstOrDefault();
 
                 tblM_Company_Merchant_Balance bal = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == x.BalanceID && p.CompanyID == cid).FirstOrDefault();
@@ -467,7 +494,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.CoinID = coin.CoinID;
                                 TokenSymbol = x.Symbol;
                                 TokenAddress = t.Address;
-                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
                             }
@@ -488,7 +515,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.CoinID = coin.CoinID;
                                 TokenSymbol = x.Symbol;
                                 TokenAddress = t.Address;
-                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
                             }
@@ -509,7 +536,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.CoinID = coin.CoinID;
                                 TokenSymbol = x.Symbol;
                                 TokenAddress = t.Address;
-                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
                             }
@@ -530,7 +557,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 x.CoinID = coin.CoinID;
                                 TokenSymbol = x.Symbol;
                                 TokenAddress = t.Address;
-                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                                mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
                             }
@@ -550,7 +577,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         x.CoinID = ch.CoinID;
                         x.isToken = 0;
 
-                        mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
+                        mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
                     }
 
                     x.CommisionInPercentage = 0.0;
@@ -580,19 +607,23 @@ namespace PribeTec.INT.Script.Service.App.v1
                         op.Message = "Threshold is not found";
                         return op;
                     }
-                    var sc = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
-                    sc.Value = sc.Value + 1;
-                    x.TransferID = "QRT-TRF-"+DateTime.Today.ToString("yyyyMMdd")+"-"+sc.Value.Value.ToString("0000000");
-                    x.CreatedBy = uid;
-                    x.PartnerReferenceID = Guid.NewGuid().ToString();
+                    lock (Common.saveLock)
+                    {
+                        var sc = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
+                        sc.Value = sc.Value + 1;
+                        x.TransferID = "QRT-TRF-"+DateTime.Today.ToString("yyyyMMdd")+"-"+sc.Value.Value.ToString("0000000");
+                        x.CreatedBy = uid;
+                        x.PartnerReferenceID = Guid.NewGuid().ToString();
 
-                    db.tblT_Transfer.Add(x);
-                    db.SaveChanges();
+                        db.tblT_Transfer.Add(x);
+                        db.SaveChanges();
+                    }
                     if (bal.Balance < x.Amount)
                     {
                         var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
                         t1.Status = "pending";
                         t1.StatusMessage = "Transfer created but in pending status because your balance is not enough. Please topup your balance and re run this transfer by TransferID";
+                        db.SaveChanges();
 
                         op.Status = "pending";
                         op.Message = x.StatusMessage;
@@ -625,7 +656,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                             var res = LiminalService.transferToken(tur);
 
-                            if (res != null)
+                            if (res != null && res.success)
                             {
                                 if (res.success)
                                 {
@@ -670,7 +701,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                             tur.transactions.recipientsData.recipients.Add(re);
 
                             var res = LiminalService.transferCoin(tur);
-                            if (res != null)
+                            if (res != null && res.success)
                             {
                                 if (res.success)
                                 {
@@ -838,7 +869,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                                     var res = LiminalService.transferToken(tur);
 
-                                    if (res != null)
+                                    if (res != null && res.success)
                                     {
                                         if (res.success)
                                         {
@@ -857,6 +888,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                         var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
                                         t1.Status = "failed";
                                         t1.DateModified = DateTime.Now;
+                                        refundTransfer(t1);
                                         db.SaveChanges();
 
                                         op.Status = "failed";
@@ -884,7 +916,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                     tur.transactions.recipientsData.recipients.Add(re);
 
                                     var res = LiminalService.transferCoin(tur);
-                                    if (res != null)
+                                    if (res != null && res.success)
                                     {
                                         if (res.success)
                                         {
@@ -903,6 +935,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                         var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
                                         t1.Status = "failed";
                                         t1.DateModified = DateTime.Now;
+                                        refundTransfer(t1);
                                         db.SaveChanges();
 
                                         op.Status = "failed";
@@ -1058,7 +1091,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                                 var res = LiminalService.transferToken(tur);
 
-                                if(res != null)
+                                if(res != null && res.success)
                                 {
                                     if (res.success)
                                     {
@@ -1071,6 +1104,17 @@ namespace PribeTec.INT.Script.Service.App.v1
                                         t1.Param5 = res.data.walletid;
                                         db.SaveChanges();
                                     }
+                                }
+                                else
+                                {
+                                    var t1 = db.tblT_Transfer.Where(p => p.TransferID == data.TransferID).FirstOrDefault();
+                                    t1.Status = "failed";
+                                    t1.DateModified = DateTime.Now;
+                                    db.SaveChanges();
+
+                                    op.Status = "failed";
+                                    op.Message = "Failed retry transfer";
+                                    return op;
                                 }
                             }
                             else
@@ -1093,7 +1137,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 tur.transactions.recipientsData.recipients.Add(re);
 
                                 var res = LiminalService.transferCoin(tur);
-                                if(res != null)
+                                if(res != null && res.success)
                                 {
                                     if (res.success)
                                     {
@@ -1106,6 +1150,17 @@ namespace PribeTec.INT.Script.Service.App.v1
                                         t1.Param5 = res.data.walletid;
                                         db.SaveChanges();
                                     }
+                                }
+                                else
+                                {
+                                    var t1 = db.tblT_Transfer.Where(p => p.TransferID == data.TransferID).FirstOrDefault();
+                                    t1.Status = "failed";
+                                    t1.DateModified = DateTime.Now;
+                                    db.SaveChanges();
+
+                                    op.Status = "failed";
+                                    op.Message = "Failed retry transfer";
+                                    return op;
                                 }
                             }
 
