@@ -509,13 +509,17 @@ namespace PribeTec.INT.Tests
         }
 
         [Fact]
-        public void ConcurrentTransfersGetTheirOwnIDs()
+        public void ConcurrentTransfersGetTheirOwnIDsAndStayWithinBalance()
         {
             tblM_User u = NewUser();
-            string mid = AddMerchant(u), btc = Balance(mid, "BTC", 1000m);
-            Parallel.For(0, 8, i => new AppTransfer().createTransfer(u.Email, new tblT_Transfer { MerchantID = mid, BalanceID = btc, Address = "bc1" + mid, Amount = 1m }));
+            string mid = AddMerchant(u), btc = Balance(mid, "BTC", 5m);
+            Parallel(8, () => new AppTransfer().createTransfer(u.Email, new tblT_Transfer { MerchantID = mid, BalanceID = btc, Address = "bc1" + mid, Amount = 1m }));
             string[] ids = Row(db => db.tblT_Transfer.Where(t => t.MerchantID == mid).Select(t => t.TransferID).ToArray());
             Assert.Equal(8, ids.Distinct().Count());
+            // Each transfer that was not left pending took its total from the balance, which stays covered.
+            decimal? taken = Row(db => db.tblT_Transfer.Where(t => t.MerchantID == mid && t.Status != "pending").Sum(t => t.Total));
+            Assert.Equal(5m - taken, BalanceOf(btc));
+            Assert.True(BalanceOf(btc) >= 0);
         }
 
         [Fact]

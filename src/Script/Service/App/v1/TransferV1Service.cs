@@ -358,86 +358,87 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                         db.tblT_Transfer.Add(x);
                         db.SaveChanges();
-                    }
-                    if (bal.Balance < x.Amount)
-                    {
-                        var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
-                        t1.Status = "pending";
-                        t1.StatusMessage = "Transfer created but in pending status because your balance is not enough. Please topup your balance and re run this transfer by TransferID";
-                        db.SaveChanges();
-
-                        op.Status = "pending";
-                        op.Message = x.StatusMessage;
-                        op.Data = JsonConvert.SerializeObject(db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault());
-                        return op;
-                    }
-
-
-                    if (x.isNeedApproval == 0)
-                    {
-                        x.Status = "in progress";
-                        FBCreateTransactionRequestModel r = new FBCreateTransactionRequestModel();
-                        r.operation = "TRANSFER";
-                        r.externalTxId = x.TransferID;
-                        r.assetId = x.VendorAssetID;
-                        r.amount = x.Amount.Value.ToString(); 
-                        r.treatAsGrossAmount = false;
-                        r.source = new FBCreateTransactionRequestModel.Source();
-                        r.source.type = "VAULT_ACCOUNT";
-                        r.source.subType = "Internal";
-                        r.source.id = "1";
-                        r.destination = new FBCreateTransactionRequestModel.Destination();
-                        r.destination.type = "ONE_TIME_ADDRESS";
-                        r.destination.oneTimeAddress = new FBCreateTransactionRequestModel.OneTimeAddress();
-                        r.destination.oneTimeAddress.address = x.Address;
-                        r.destination.oneTimeAddress.tag = r.externalTxId;
-                        
-                        var res = FireblocksService.transferAsset(r);
-
-                        if (res != null)
+                        db.Entry(bal).Reload();
+                        if (bal.Balance < x.Amount)
                         {
                             var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
-                            t1.Status = "in progress";
-                            t1.DateModified = DateTime.Now;
-                            t1.Param5 = "1";
-                            db.SaveChanges();
-                        }
-                        else
-                        {
-                            var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
-                            t1.Status = "failed";
-                            t1.DateModified = DateTime.Now;
+                            t1.Status = "pending";
+                            t1.StatusMessage = "Transfer created but in pending status because your balance is not enough. Please topup your balance and re run this transfer by TransferID";
                             db.SaveChanges();
 
-                            op.Status = "failed";
-                            op.Message = "Failed create transfer";
+                            op.Status = "pending";
+                            op.Message = x.StatusMessage;
+                            op.Data = JsonConvert.SerializeObject(db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault());
                             return op;
                         }
+
+
+                        if (x.isNeedApproval == 0)
+                        {
+                            x.Status = "in progress";
+                            FBCreateTransactionRequestModel r = new FBCreateTransactionRequestModel();
+                            r.operation = "TRANSFER";
+                            r.externalTxId = x.TransferID;
+                            r.assetId = x.VendorAssetID;
+                            r.amount = x.Amount.Value.ToString(); 
+                            r.treatAsGrossAmount = false;
+                            r.source = new FBCreateTransactionRequestModel.Source();
+                            r.source.type = "VAULT_ACCOUNT";
+                            r.source.subType = "Internal";
+                            r.source.id = "1";
+                            r.destination = new FBCreateTransactionRequestModel.Destination();
+                            r.destination.type = "ONE_TIME_ADDRESS";
+                            r.destination.oneTimeAddress = new FBCreateTransactionRequestModel.OneTimeAddress();
+                            r.destination.oneTimeAddress.address = x.Address;
+                            r.destination.oneTimeAddress.tag = r.externalTxId;
+                        
+                            var res = FireblocksService.transferAsset(r);
+
+                            if (res != null)
+                            {
+                                var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                                t1.Status = "in progress";
+                                t1.DateModified = DateTime.Now;
+                                t1.Param5 = "1";
+                                db.SaveChanges();
+                            }
+                            else
+                            {
+                                var t1 = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                                t1.Status = "failed";
+                                t1.DateModified = DateTime.Now;
+                                db.SaveChanges();
+
+                                op.Status = "failed";
+                                op.Message = "Failed create transfer";
+                                return op;
+                            }
+                        }
+                        var tr = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
+                        var bl = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == tr.BalanceID).FirstOrDefault();
+                        tblH_User_Merchant_Balance m = new tblH_User_Merchant_Balance();
+                        m.TransactionID = tr.TransferID;
+                        m.CompanyID = tr.CompanyID;
+                        m.MerchantID = tr.MerchantID;
+                        m.BalanceID = tr.BalanceID;
+                        m.Type = "Transfer";
+                        m.BalancePrevious = bl.Balance;
+                        m.Amount = tr.Amount;
+                        m.Commision = tr.Commision;
+                        m.CommisionInPercentage = tr.CommisionInPercentage;
+                        m.GasFee = 0;
+                        bl.Balance = bl.Balance - tr.Total;
+                        m.Balance = bl.Balance;
+                        m.BalanceHold = 0;
+                        m.CreatedDate = DateTime.Now;
+
+                        db.tblH_User_Merchant_Balance.Add(m);
+                        db.SaveChanges();
+
+                        op.Status = "success";
+                        op.Message = "Success create transfer";
+                        op.Data = JsonConvert.SerializeObject(tr, Formatting.None);
                     }
-                    var tr = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
-                    var bl = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == tr.BalanceID).FirstOrDefault();
-                    tblH_User_Merchant_Balance m = new tblH_User_Merchant_Balance();
-                    m.TransactionID = tr.TransferID;
-                    m.CompanyID = tr.CompanyID;
-                    m.MerchantID = tr.MerchantID;
-                    m.BalanceID = tr.BalanceID;
-                    m.Type = "Transfer";
-                    m.BalancePrevious = bl.Balance;
-                    m.Amount = tr.Amount;
-                    m.Commision = tr.Commision;
-                    m.CommisionInPercentage = tr.CommisionInPercentage;
-                    m.GasFee = 0;
-                    bl.Balance = bl.Balance - tr.Total;
-                    m.Balance = bl.Balance;
-                    m.BalanceHold = 0;
-                    m.CreatedDate = DateTime.Now;
-
-                    db.tblH_User_Merchant_Balance.Add(m);
-                    db.SaveChanges();
-
-                    op.Status = "success";
-                    op.Message = "Success create transfer";
-                    op.Data = JsonConvert.SerializeObject(tr, Formatting.None);
                 }
                 else
                 {
