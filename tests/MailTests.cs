@@ -5,7 +5,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
+using ApiBalance = PribeTec.INT.Script.Service.API.v1.BalanceV1Service;
 using ApiInvoice = PribeTec.INT.Script.Service.API.v1.InvoiceV1Service;
+using ApiMaster = PribeTec.INT.Script.Service.API.v1.MasterV1Service;
 using AppAddress = PribeTec.INT.Script.Service.App.v1.AddressV1Service;
 using AppInvoice = PribeTec.INT.Script.Service.App.v1.InvoiceV1Service;
 using AppSetting = PribeTec.INT.Script.Service.App.v1.SettingV1Service;
@@ -48,6 +50,10 @@ namespace PribeTec.INT.Tests
             {
                 Assert.Null(db.tblM_Company_API.Single(p => p.MerchantID == m.MerchantID).APIKey);
             }
+            // The deleted key's row is not reached by calls that send no key at all.
+            Assert.Equal("error", new ApiMaster().getToken(null, "erc20").Status);
+            Assert.Equal("error", new ApiBalance().getBalanceFilter(null, new BalanceFilterModel()).Status);
+            Assert.False(new Script.Security().validateAPI(null, null));
         }
 
         [Fact]

@@ -114,8 +114,8 @@ namespace PribeTec.INT.Script
             try
             {
                 // Both keys are compared exactly as passed, with no conversion, and only active
-                // API rows match.
-                tblM_Company_API d = db.tblM_Company_API.Where(p => p.APIKey == apikey && p.SecretKey == seckey && p.isActive == 1).FirstOrDefault();
+                // API rows that still hold a key match.
+                tblM_Company_API d = db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == apikey && p.SecretKey == seckey && p.isActive == 1).FirstOrDefault();
                 if (d != null)
                 {
                     return true;

@@ -24,11 +24,11 @@ namespace PribeTec.INT.Script.Service.API.v1
         /// </summary>
         private string getMerchantId(string key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().MerchantID;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
         }
         private string getCompanyId(string key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().CompanyID;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().CompanyID;
         }
         /// <summary>
         /// CoinID "all" returns every static address of the merchant, and any other value is

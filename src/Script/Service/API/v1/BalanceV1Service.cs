@@ -12,11 +12,11 @@ namespace PribeTec.INT.Script.Service.API.v1
         OutputModel op = new OutputModel();
         private string getMerchantId(string key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().MerchantID;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
         }
         private string getCompanyId(string key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().CompanyID;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().CompanyID;
         }
         public void viewBalanceModel(tblM_Company_Merchant_Balance x)
         {

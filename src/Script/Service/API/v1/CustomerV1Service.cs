@@ -19,11 +19,11 @@ namespace PribeTec.INT.Script.Service.API.v1
         /// </summary>
         string getMerchantId(string key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().MerchantID; 
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID; 
         }
         string getCompanyId(string key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().CompanyID;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().CompanyID;
         }
         public Model.Service.OutputModel getCustomerFilter(string em, tblM_Company_Merchant_Customer x)
         {

@@ -20,11 +20,11 @@ namespace PribeTec.INT.Script.Service.API.v1
         OutputModel op = new OutputModel();
         private String getMerchantId(String key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().MerchantID;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
         }
         private String getCompanyId(String key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().CompanyID;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().CompanyID;
         }
         public OutputModel getInvoiceFilter(String em, Model.Service.TransactionFilterModel x)
         {

@@ -20,13 +20,13 @@ namespace PribeTec.INT.Script.Service.API.v1
         PribeTec.INT.Model.Service.OutputModel op = new PribeTec.INT.Model.Service.OutputModel();
 
         /// <summary>
-        /// Resolves the merchant from the API key. FirstOrDefault returns null for an unknown key,
-        /// so reading MerchantID then throws and the caller's catch turns it into an "error"
-        /// result.
+        /// Resolves the merchant from the API key. FirstOrDefault returns null for an unknown or
+        /// missing key (a deleted key's row holds null and matches none), so reading MerchantID
+        /// then throws and the caller's catch turns it into an "error" result.
         /// </summary>
         private string getMerchantId(String key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().MerchantID;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
         }
 
 

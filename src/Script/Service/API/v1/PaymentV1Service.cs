@@ -22,12 +22,12 @@ namespace PribeTec.INT.Script.Service.API.v1
 
         private string getMerchantId(String key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().MerchantID;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
         }
 
         private string getCompanyId(String key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().CompanyID;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().CompanyID;
         }
 
         public PribeTec.INT.Model.Service.OutputModel cancelPayment(string em, tblT_Transaction x)

@@ -26,7 +26,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                 // An unknown key makes FirstOrDefault return null, and reading MerchantID then
                 // throws NullReferenceException, which each public method reports as Status
                 // "error".
-                var z = db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().MerchantID;
+                var z = db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
                 return z;
             }
             catch (Exception x)
@@ -39,7 +39,7 @@ namespace PribeTec.INT.Script.Service.API.v1
         {
             try
             {
-                var z = db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().CompanyID;
+                var z = db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().CompanyID;
                 return z;
             }
             catch (Exception x)

@@ -19,11 +19,11 @@ namespace PribeTec.INT.Script.Service.API.v1
 
         string getMerchantId(String key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().MerchantID;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
         }
         string getCompanyId(String key)
         {
-            return db.tblM_Company_API.Where(p => p.APIKey == key).FirstOrDefault().CompanyID;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().CompanyID;
         }
 
         public OutputModel getTransferFilter(string em, TransactionFilterModel x)
