@@ -9,8 +9,7 @@ namespace PribeTec.INT
         public string Coin { get; set; }
         public string Address { get; set; }
         /// <summary>
-        /// isActive is a nullable long here, whereas the address tables use int, so comparisons
-        /// need matching types.
+        /// isActive is a nullable long here, whereas the address tables use int.
         /// </summary>
         public Nullable<long> isActive { get; set; }
         public Nullable<System.DateTime> DateCreated { get; set; }

@@ -28,7 +28,7 @@ namespace PribeTec.INT
         public string TokenImageURL { get; set; }
         public string FireblocksAssetID { get; set; }
         /// <summary>
-        /// Among the per-coin merchant shapes, only this one carries a FireblocksWalletID.
+        /// Unlike the balance and threshold rows, this one carries a FireblocksWalletID.
         /// </summary>
         public string FireblocksWalletID { get; set; }
     }

@@ -26,8 +26,8 @@ namespace PribeTec.INT
         public int? isCanCreateAddress { get; set; }
         public string Type { get; set; }
         /// <summary>
-        /// isActive is a long? here but an int? on the other shapes, so code that reads flags
-        /// generically must accept both widths.
+        /// isActive is a long? here, as on vw_Wallet and the Fireblocks asset tables, but an int? on
+        /// most other shapes, so code that reads flags generically must accept both widths.
         /// </summary>
         public long? isActive { get; set; }
         public DateTime? DateCreated { get; set; }

@@ -24,8 +24,6 @@ namespace PribeTec.INT.Script.Service
 
         public static tblT_Transaction_Webhook webhook(tblT_Transaction data, string url, string key)
         {
-            DBEntities dbL = new DBEntities(KeyModel.DB_CONNECTION_STRING);
-
             var webhookdata = new tblT_Transaction_Webhook();
 
             try
@@ -67,11 +65,7 @@ namespace PribeTec.INT.Script.Service
                     transaction.PartnerReferenceID = data.PartnerReferenceID;
                     transaction.ReceiptURL = data.ReceiptURL;
 
-                    var dataPayload = JsonConvert.SerializeObject(transaction);
-
-                    webhookdata.Data = dataPayload;
-
-                    var json = JsonConvert.SerializeObject(data);
+                    webhookdata.Data = JsonConvert.SerializeObject(transaction);
 
                     using HttpClient client = new HttpClient();
                     client.Timeout = new TimeSpan(0, 0, 5);
@@ -123,8 +117,6 @@ namespace PribeTec.INT.Script.Service
 
         public static tblT_Transaction_Webhook webhookTransfer(tblT_Transfer data, string url, string key)
         {
-            DBEntities dbL = new DBEntities(KeyModel.DB_CONNECTION_STRING);
-
             var webhookdata = new tblT_Transaction_Webhook();
 
             try
@@ -165,11 +157,7 @@ namespace PribeTec.INT.Script.Service
                     transaction.PartnerReferenceID = data.PartnerReferenceID;
                     transaction.ReceiptURL = data.ReceiptURL;
 
-                    var dataPayload = JsonConvert.SerializeObject(transaction);
-
-                    webhookdata.Data = dataPayload;
-
-                    var json = JsonConvert.SerializeObject(data);
+                    webhookdata.Data = JsonConvert.SerializeObject(transaction);
 
                     using HttpClient client = new HttpClient();
                     client.Timeout = new TimeSpan(0, 0, 5);

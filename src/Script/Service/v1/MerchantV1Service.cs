@@ -27,7 +27,6 @@ namespace PribeTec.INT.Script.Service.v1
         {
             try
             {
-                var usr = getUserId(em);
                 var cid = getCompanyId(em);
 
                 var li = db.tblM_Company_Merchant.Where(p => p.CompanyID == cid).OrderByDescending(p=>p.DateCreated).ToList();
@@ -131,7 +130,6 @@ namespace PribeTec.INT.Script.Service.v1
         {
             try
             {
-                var usr = getUserId(em);
                 var cid = getCompanyId(em);
 
                 var mer = db.tblM_Company_Merchant.Where(p => p.MerchantID == adm.MerchantID && p.CompanyID == cid).FirstOrDefault();
