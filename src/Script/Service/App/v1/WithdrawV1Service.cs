@@ -207,48 +207,48 @@ namespace PribeTec.INT.Script.Service.App.v1
                     lock (Common.saveLock)
                     {
                         var balOwned = db.vw_Company_Merchant_Balance.Any(p => p.CompanyID == cid && p.MerchantID == x.MerchantID && p.BalanceID == x.BalanceID);
-                        var balx = balOwned ? db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == x.BalanceID).FirstOrDefault() : null;
-                        if (balx == null)
+                        var balance = balOwned ? db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == x.BalanceID).FirstOrDefault() : null;
+                        if (balance == null)
                         {
                             op.Status = "failed";
                             op.Message = "No balance id found";
                             return op;
                         }
-                        if (x.Amount == null || x.Amount <= 0 || balx.Balance < x.Amount)
+                        if (x.Amount == null || x.Amount <= 0 || balance.Balance < x.Amount)
                         {
                             op.Status = "failed";
                             op.Message = "Insufficient balance";
                             return op;
                         }
 
-                        var coinxf = db.tblM_Coin.Where(p => p.CoinID == balx.CoinID && p.FireblocksID!=null).FirstOrDefault();
-                        if (coinxf != null)
+                        var coin = db.tblM_Coin.Where(p => p.CoinID == balance.CoinID && p.FireblocksID!=null).FirstOrDefault();
+                        if (coin != null)
                         {
 
-                            x.Coin = coinxf.ChainName;
-                            x.CoinImageURL = coinxf.ImageURL;
-                            x.NetworkFee = coinxf.NetworkFee;
+                            x.Coin = coin.ChainName;
+                            x.CoinImageURL = coin.ImageURL;
+                            x.NetworkFee = coin.NetworkFee;
                             x.VendorName = "Fireblocks";
-                            x.VendorAssetID = coinxf.FireblocksID;
-                            if (balx.isToken == 1)
+                            x.VendorAssetID = coin.FireblocksID;
+                            if (balance.isToken == 1)
                             {
                                 x.isToken = 1;
-                                if (coinxf.ChainName.ToLower().ToLower() == "ethereum")
+                                if (coin.ChainName.ToLower() == "ethereum")
                                 {
-                                    var tokenf = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == balx.TokenID && p.FireblocksID != null).FirstOrDefault();
-                                    if (tokenf != null)
+                                    var token = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == balance.TokenID && p.FireblocksID != null).FirstOrDefault();
+                                    if (token != null)
                                     {
-                                        x.NetworkType = tokenf.Type;
-                                        x.Currency = tokenf.Symbol;
-                                        x.Token = tokenf.Name;
-                                        x.Symbol = tokenf.Symbol;
-                                        x.TokenImageURL = tokenf.ImageURL;
-                                        x.TokenID = tokenf.TokenID;
-                                        var coinf = db.tblM_Coin.Where(p => p.Symbol == tokenf.Coin).FirstOrDefault();
-                                        x.CoinID = coinf.CoinID;
-                                        x.NetworkFee = tokenf.NetworkFee;
+                                        x.NetworkType = token.Type;
+                                        x.Currency = token.Symbol;
+                                        x.Token = token.Name;
+                                        x.Symbol = token.Symbol;
+                                        x.TokenImageURL = token.ImageURL;
+                                        x.TokenID = token.TokenID;
+                                        var tokenCoin = db.tblM_Coin.Where(p => p.Symbol == token.Coin).FirstOrDefault();
+                                        x.CoinID = tokenCoin.CoinID;
+                                        x.NetworkFee = token.NetworkFee;
                                         x.VendorName = "Fireblocks";
-                                        x.VendorAssetID = tokenf.FireblocksID;
+                                        x.VendorAssetID = token.FireblocksID;
                                     }
                                     else
                                     {
@@ -257,22 +257,22 @@ namespace PribeTec.INT.Script.Service.App.v1
                                         return op;
                                     }
                                 }
-                                else if (coinxf.ChainName.ToLower().ToLower() == "binance")
+                                else if (coin.ChainName.ToLower() == "binance")
                                 {
-                                    var tokenf = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == balx.TokenID && p.FireblocksID != null).FirstOrDefault();
-                                    if (tokenf != null)
+                                    var token = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == balance.TokenID && p.FireblocksID != null).FirstOrDefault();
+                                    if (token != null)
                                     {
-                                        x.NetworkType = tokenf.Type;
-                                        x.Currency = tokenf.Symbol;
-                                        x.Token = tokenf.Name;
-                                        x.Symbol = tokenf.Symbol;
-                                        x.TokenImageURL = tokenf.ImageURL;
-                                        x.TokenID = tokenf.TokenID;
-                                        var coinf = db.tblM_Coin.Where(p => p.Symbol == tokenf.Coin).FirstOrDefault();
-                                        x.CoinID = coinf.CoinID;
-                                        x.NetworkFee = tokenf.NetworkFee;
+                                        x.NetworkType = token.Type;
+                                        x.Currency = token.Symbol;
+                                        x.Token = token.Name;
+                                        x.Symbol = token.Symbol;
+                                        x.TokenImageURL = token.ImageURL;
+                                        x.TokenID = token.TokenID;
+                                        var tokenCoin = db.tblM_Coin.Where(p => p.Symbol == token.Coin).FirstOrDefault();
+                                        x.CoinID = tokenCoin.CoinID;
+                                        x.NetworkFee = token.NetworkFee;
                                         x.VendorName = "Fireblocks";
-                                        x.VendorAssetID = tokenf.FireblocksID;
+                                        x.VendorAssetID = token.FireblocksID;
                                     }
                                     else
                                     {
@@ -281,22 +281,22 @@ namespace PribeTec.INT.Script.Service.App.v1
                                         return op;
                                     }
                                 }
-                                else if (coinxf.ChainName.ToLower() == "tron")
+                                else if (coin.ChainName.ToLower() == "tron")
                                 {
-                                    var tokenf = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == balx.TokenID && p.FireblocksID != null).FirstOrDefault();
-                                    if (tokenf != null)
+                                    var token = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == balance.TokenID && p.FireblocksID != null).FirstOrDefault();
+                                    if (token != null)
                                     {
-                                        x.NetworkType = tokenf.Type;
-                                        x.Currency = tokenf.Symbol;
-                                        x.Token = tokenf.Name;
-                                        x.Symbol = tokenf.Symbol;
-                                        x.TokenImageURL = tokenf.ImageURL;
-                                        x.TokenID = tokenf.TokenID;
-                                        var coinf = db.tblM_Coin.Where(p => p.Network == "TRC20").FirstOrDefault();
-                                        x.CoinID = coinf.CoinID;
-                                        x.NetworkFee = tokenf.NetworkFee;
+                                        x.NetworkType = token.Type;
+                                        x.Currency = token.Symbol;
+                                        x.Token = token.Name;
+                                        x.Symbol = token.Symbol;
+                                        x.TokenImageURL = token.ImageURL;
+                                        x.TokenID = token.TokenID;
+                                        var tokenCoin = db.tblM_Coin.Where(p => p.Network == "TRC20").FirstOrDefault();
+                                        x.CoinID = tokenCoin.CoinID;
+                                        x.NetworkFee = token.NetworkFee;
                                         x.VendorName = "Fireblocks";
-                                        x.VendorAssetID = tokenf.FireblocksID;
+                                        x.VendorAssetID = token.FireblocksID;
                                     }
                                     else
                                     {
@@ -305,23 +305,23 @@ namespace PribeTec.INT.Script.Service.App.v1
                                         return op;
                                     }
                                 }
-                                else if (coinxf.ChainName.ToLower() == "solana")
+                                else if (coin.ChainName.ToLower() == "solana")
                                 {
                                     //Solana - SPL
-                                    var tokenf = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == balx.TokenID && p.FireblocksID != null).FirstOrDefault();
-                                    if (tokenf != null)
+                                    var token = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == balance.TokenID && p.FireblocksID != null).FirstOrDefault();
+                                    if (token != null)
                                     {
-                                        x.NetworkType = tokenf.Type;
-                                        x.Currency = tokenf.Symbol;
-                                        x.Token = tokenf.Name;
-                                        x.Symbol = tokenf.Symbol;
-                                        x.TokenImageURL = tokenf.ImageURL;
-                                        x.TokenID = tokenf.TokenID;
-                                        var coinf = db.tblM_Coin.Where(p => p.Symbol == tokenf.Coin).FirstOrDefault();
-                                        x.CoinID = coinf.CoinID;
-                                        x.NetworkFee = tokenf.NetworkFee;
+                                        x.NetworkType = token.Type;
+                                        x.Currency = token.Symbol;
+                                        x.Token = token.Name;
+                                        x.Symbol = token.Symbol;
+                                        x.TokenImageURL = token.ImageURL;
+                                        x.TokenID = token.TokenID;
+                                        var tokenCoin = db.tblM_Coin.Where(p => p.Symbol == token.Coin).FirstOrDefault();
+                                        x.CoinID = tokenCoin.CoinID;
+                                        x.NetworkFee = token.NetworkFee;
                                         x.VendorName = "Fireblocks";
-                                        x.VendorAssetID = tokenf.FireblocksID;
+                                        x.VendorAssetID = token.FireblocksID;
                                     }
                                     else
                                     {
@@ -340,10 +340,10 @@ namespace PribeTec.INT.Script.Service.App.v1
                             }
                             else
                             {
-                                x.Symbol = coinxf.Symbol;
-                                x.NetworkType = coinxf.Network;
-                                x.Currency = coinxf.Symbol;
-                                x.CoinID = coinxf.CoinID;
+                                x.Symbol = coin.Symbol;
+                                x.NetworkType = coin.Network;
+                                x.Currency = coin.Symbol;
+                                x.CoinID = coin.CoinID;
                                 x.isToken = 0;
                             }
 
@@ -371,11 +371,11 @@ namespace PribeTec.INT.Script.Service.App.v1
                             x.Status = "created";
                             x.DateCreated = DateTime.Now;
                             var addressOwned = db.vw_Company_Merchant_Address.Any(p => p.CompanyID == cid && p.MerchantID == x.MerchantID && p.AddressID == x.AddressID);
-                            var addressf = addressOwned ? db.tblM_Company_Merchant_Address.Where(p => p.AddressID == x.AddressID && p.isActive == 1).FirstOrDefault() : null;
-                            if (addressf != null)
+                            var address = addressOwned ? db.tblM_Company_Merchant_Address.Where(p => p.AddressID == x.AddressID && p.isActive == 1).FirstOrDefault() : null;
+                            if (address != null)
                             {
-                                x.AddressID = addressf.AddressID;
-                                x.Address = addressf.Address;
+                                x.AddressID = address.AddressID;
+                                x.Address = address.Address;
                             }
                             else
                             {
@@ -384,41 +384,41 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 op.Message = "Address is not found";
                                 return op;
                             }
-                            var noCounterf = db.tblM_Setting_Counter.Where(p => p.ID == 2).FirstOrDefault();
-                            noCounterf.Value = noCounterf.Value + 1;
-                            x.WithdrawID = "QRT-WTD-" + DateTime.Today.ToString("yyyyMMdd") + "-" + noCounterf.Value.Value.ToString("0000000");
+                            var counter = db.tblM_Setting_Counter.Where(p => p.ID == 2).FirstOrDefault();
+                            counter.Value = counter.Value + 1;
+                            x.WithdrawID = "QRT-WTD-" + DateTime.Today.ToString("yyyyMMdd") + "-" + counter.Value.Value.ToString("0000000");
                             x.CreatedBy = uid;
                             x.PartnerReferenceID = Guid.NewGuid().ToString();
                             db.tblT_Withdraw.Add(x);
                             db.SaveChanges();
 
-                            var resux = db.vw_Withdraw.Where(p => p.WithdrawID == x.WithdrawID).FirstOrDefault();
+                            var withdraw = db.vw_Withdraw.Where(p => p.WithdrawID == x.WithdrawID).FirstOrDefault();
 
-                            var balxm = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == resux.BalanceID).FirstOrDefault();
-                            var balHistF = new tblH_User_Merchant_Balance();
-                            balHistF.TransactionID = resux.WithdrawID;
-                            balHistF.CompanyID = resux.CompanyID;
-                            balHistF.MerchantID = resux.MerchantID;
-                            balHistF.BalanceID = resux.BalanceID;
+                            var merchantBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == withdraw.BalanceID).FirstOrDefault();
+                            var balanceHistory = new tblH_User_Merchant_Balance();
+                            balanceHistory.TransactionID = withdraw.WithdrawID;
+                            balanceHistory.CompanyID = withdraw.CompanyID;
+                            balanceHistory.MerchantID = withdraw.MerchantID;
+                            balanceHistory.BalanceID = withdraw.BalanceID;
 
-                            balHistF.Type = "Withdraw";
-                            balHistF.BalancePrevious = balxm.Balance;
+                            balanceHistory.Type = "Withdraw";
+                            balanceHistory.BalancePrevious = merchantBalance.Balance;
 
-                            balHistF.Amount = resux.Amount;
-                            balHistF.Commision = resux.Commision;
-                            balHistF.CommisionInPercentage = resux.CommisionInPercentage;
-                            balHistF.GasFee = 0;
-                            balHistF.NetworkFee = x.NetworkFee;
-                            balxm.Balance = balxm.Balance - resux.Amount;
-                            balHistF.Balance = balxm.Balance;
-                            balHistF.BalanceHold = 0;
-                            balHistF.CreatedDate = DateTime.Now;
-                            db.tblH_User_Merchant_Balance.Add(balHistF);
+                            balanceHistory.Amount = withdraw.Amount;
+                            balanceHistory.Commision = withdraw.Commision;
+                            balanceHistory.CommisionInPercentage = withdraw.CommisionInPercentage;
+                            balanceHistory.GasFee = 0;
+                            balanceHistory.NetworkFee = x.NetworkFee;
+                            merchantBalance.Balance = merchantBalance.Balance - withdraw.Amount;
+                            balanceHistory.Balance = merchantBalance.Balance;
+                            balanceHistory.BalanceHold = 0;
+                            balanceHistory.CreatedDate = DateTime.Now;
+                            db.tblH_User_Merchant_Balance.Add(balanceHistory);
                             db.SaveChanges();
 
                             op.Status = "success";
                             op.Message = "Success create withdrawal";
-                            op.Data = JsonConvert.SerializeObject(resux);
+                            op.Data = JsonConvert.SerializeObject(withdraw);
                         }
                         else
                         {
@@ -528,23 +528,23 @@ namespace PribeTec.INT.Script.Service.App.v1
                             modelTr.destination.oneTimeAddress = new FBCreateTransactionRequestModel.OneTimeAddress();
                             modelTr.destination.oneTimeAddress.address = data.Address;
                             modelTr.destination.oneTimeAddress.tag = modelTr.externalTxId;
-                            var zdmaf = FireblocksService.transferAsset(modelTr);
-                            if (zdmaf != null)
+                            var transferResult = FireblocksService.transferAsset(modelTr);
+                            if (transferResult != null)
                             {
-                                var dataxz = db.tblT_Withdraw.Where(p => p.WithdrawID == data.WithdrawID).FirstOrDefault();
-                                dataxz.Status = "in progress";
-                                dataxz.DateModified = DateTime.Now;
-                                dataxz.PartnerReferenceID = zdmaf.id;
-                                dataxz.VendorReferenceID = zdmaf.id;
-                                dataxz.Param5 = "1";
+                                var saved = db.tblT_Withdraw.Where(p => p.WithdrawID == data.WithdrawID).FirstOrDefault();
+                                saved.Status = "in progress";
+                                saved.DateModified = DateTime.Now;
+                                saved.PartnerReferenceID = transferResult.id;
+                                saved.VendorReferenceID = transferResult.id;
+                                saved.Param5 = "1";
                                 db.SaveChanges();
 
                             }
                             else
                             {
-                                var dataxz = db.tblT_Withdraw.Where(p => p.WithdrawID == data.WithdrawID).FirstOrDefault();
-                                dataxz.Status = "in queue";
-                                dataxz.DateModified = DateTime.Now;
+                                var saved = db.tblT_Withdraw.Where(p => p.WithdrawID == data.WithdrawID).FirstOrDefault();
+                                saved.Status = "in queue";
+                                saved.DateModified = DateTime.Now;
                                 db.SaveChanges();
                             }
 
@@ -600,28 +600,28 @@ namespace PribeTec.INT.Script.Service.App.v1
                         data.isActive = 0;
                         db.SaveChanges();
 
-                        var resux = db.vw_Withdraw.Where(p => p.WithdrawID == x.WithdrawID).FirstOrDefault();
+                        var withdraw = db.vw_Withdraw.Where(p => p.WithdrawID == x.WithdrawID).FirstOrDefault();
 
-                        var balxm = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == resux.BalanceID).FirstOrDefault();
-                        var balHistF = new tblH_User_Merchant_Balance();
-                        balHistF.TransactionID = resux.WithdrawID;
-                        balHistF.CompanyID = resux.CompanyID;
-                        balHistF.MerchantID = resux.MerchantID;
-                        balHistF.BalanceID = resux.BalanceID;
+                        var merchantBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == withdraw.BalanceID).FirstOrDefault();
+                        var balanceHistory = new tblH_User_Merchant_Balance();
+                        balanceHistory.TransactionID = withdraw.WithdrawID;
+                        balanceHistory.CompanyID = withdraw.CompanyID;
+                        balanceHistory.MerchantID = withdraw.MerchantID;
+                        balanceHistory.BalanceID = withdraw.BalanceID;
 
-                        balHistF.Type = "Withdraw Cancelled";
-                        balHistF.BalancePrevious = balxm.Balance;   
+                        balanceHistory.Type = "Withdraw Cancelled";
+                        balanceHistory.BalancePrevious = merchantBalance.Balance;
 
-                        balHistF.Amount = resux.Amount;
-                        balHistF.Commision = resux.Commision;
-                        balHistF.CommisionInPercentage = resux.CommisionInPercentage;
-                        balHistF.NetworkFee = resux.NetworkFee;
-                        balHistF.GasFee = 0;
-                        balxm.Balance = balxm.Balance + resux.Amount;
-                        balHistF.Balance = balxm.Balance;
-                        balHistF.BalanceHold = 0;
-                        balHistF.CreatedDate = DateTime.Now;
-                        db.tblH_User_Merchant_Balance.Add(balHistF);
+                        balanceHistory.Amount = withdraw.Amount;
+                        balanceHistory.Commision = withdraw.Commision;
+                        balanceHistory.CommisionInPercentage = withdraw.CommisionInPercentage;
+                        balanceHistory.NetworkFee = withdraw.NetworkFee;
+                        balanceHistory.GasFee = 0;
+                        merchantBalance.Balance = merchantBalance.Balance + withdraw.Amount;
+                        balanceHistory.Balance = merchantBalance.Balance;
+                        balanceHistory.BalanceHold = 0;
+                        balanceHistory.CreatedDate = DateTime.Now;
+                        db.tblH_User_Merchant_Balance.Add(balanceHistory);
                         db.SaveChanges();
 
                         op.Status = "success";
