@@ -41,13 +41,13 @@ namespace PribeTec.INT.Script.Service.App.v1
                     return op;
                 }
 
-                var wComponent = db.tblM_Setting_Counter.Where(p => p.ID == 6).FirstOrDefault();
-                wComponent.Value = wComponent.Value + 1;
+                var counter = db.tblM_Setting_Counter.Where(p => p.ID == 6).FirstOrDefault();
+                counter.Value = counter.Value + 1;
 
                 db.SaveChanges();
 
                 var rs = new FBCreateVaultRequestModel();
-                rs.name = KeyModel.DORLEVEL_STATIC_VAULT_NAME + wComponent.Value.Value.ToString("00000");
+                rs.name = KeyModel.DORLEVEL_STATIC_VAULT_NAME + counter.Value.Value.ToString("00000");
                 rs.hiddenOnUI = false;
                 rs.customerRefId = Guid.NewGuid().ToString();
                 rs.autoFuel = true;
@@ -116,11 +116,11 @@ namespace PribeTec.INT.Script.Service.App.v1
                             var existingCoin = db.tblM_Coin_BSC_Token.Where(p => p.isActive == 1 && p.FireblocksID != null).ToList();
                             for (int c = 0; c < existingCoin.Count; c++)
                             {
-                                var bsc = new FBCreateVaultWalletRequestModel();
-                                var addr = existingCoin[c].FireblocksID;
-                                bsc.eosAccountName = wallet.WalletID;
+                                var tokenReq = new FBCreateVaultWalletRequestModel();
+                                var assetId = existingCoin[c].FireblocksID;
+                                tokenReq.eosAccountName = wallet.WalletID;
 
-                                FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
+                                FireblocksService.createVaultAddressByAsset(tokenReq, wallet.FireblocksWalletID, assetId);
                             }
                         }
 
@@ -129,11 +129,11 @@ namespace PribeTec.INT.Script.Service.App.v1
                             var existingCoin = db.tblM_Coin_ETH_Token.Where(p => p.isActive == 1 && p.FireblocksID != null).ToList();
                             for (int c = 0; c < existingCoin.Count; c++)
                             {
-                                var bsc = new FBCreateVaultWalletRequestModel();
-                                var addr = existingCoin[c].FireblocksID;
-                                bsc.eosAccountName = wallet.WalletID;
+                                var tokenReq = new FBCreateVaultWalletRequestModel();
+                                var assetId = existingCoin[c].FireblocksID;
+                                tokenReq.eosAccountName = wallet.WalletID;
 
-                                FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
+                                FireblocksService.createVaultAddressByAsset(tokenReq, wallet.FireblocksWalletID, assetId);
                             }
                         }
 
@@ -142,11 +142,11 @@ namespace PribeTec.INT.Script.Service.App.v1
                             var coinObj = db.tblM_Coin_TRON_Token.Where(p => p.isActive == 1 && p.FireblocksID != null).ToList();
                             for (int c = 0; c < coinObj.Count; c++)
                             {
-                                var bsc = new FBCreateVaultWalletRequestModel();
-                                var addr = coinObj[c].FireblocksID;
-                                bsc.eosAccountName = wallet.WalletID;
+                                var tokenReq = new FBCreateVaultWalletRequestModel();
+                                var assetId = coinObj[c].FireblocksID;
+                                tokenReq.eosAccountName = wallet.WalletID;
 
-                                FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
+                                FireblocksService.createVaultAddressByAsset(tokenReq, wallet.FireblocksWalletID, assetId);
                             }
                         }
 
@@ -155,11 +155,11 @@ namespace PribeTec.INT.Script.Service.App.v1
                             var coinObj = db.tblM_Coin_SOL_Token.Where(p => p.isActive == 1 && p.FireblocksID != null).ToList();
                             for (int c = 0; c < coinObj.Count; c++)
                             {
-                                var bsc = new FBCreateVaultWalletRequestModel();
-                                var addr = coinObj[c].FireblocksID;
-                                bsc.eosAccountName = wallet.WalletID;
+                                var tokenReq = new FBCreateVaultWalletRequestModel();
+                                var assetId = coinObj[c].FireblocksID;
+                                tokenReq.eosAccountName = wallet.WalletID;
 
-                                FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
+                                FireblocksService.createVaultAddressByAsset(tokenReq, wallet.FireblocksWalletID, assetId);
                             }
                         }
 
@@ -200,13 +200,13 @@ namespace PribeTec.INT.Script.Service.App.v1
                     return op;
                 }
 
-                var wComponent = db.tblM_Setting_Counter.Where(p => p.ID == 6).FirstOrDefault();
-                wComponent.Value = wComponent.Value + 1;
+                var counter = db.tblM_Setting_Counter.Where(p => p.ID == 6).FirstOrDefault();
+                counter.Value = counter.Value + 1;
 
                 db.SaveChanges();
 
                 var rs = new FBCreateVaultRequestModel();
-                rs.name = KeyModel.DORLEVEL_STATIC_VAULT_NAME + wComponent.Value.Value.ToString("00000");
+                rs.name = KeyModel.DORLEVEL_STATIC_VAULT_NAME + counter.Value.Value.ToString("00000");
                 rs.hiddenOnUI = false;
                 rs.customerRefId = Guid.NewGuid().ToString();
                 rs.autoFuel = true;
@@ -275,11 +275,11 @@ namespace PribeTec.INT.Script.Service.App.v1
                             var existingCoin = db.tblM_Coin_BSC_Token.Where(p => p.isActive == 1 && p.FireblocksID != null).ToList();
                             for (int c = 0; c < existingCoin.Count; c++)
                             {
-                                var bsc = new FBCreateVaultWalletRequestModel();
-                                var addr = existingCoin[c].FireblocksID;
-                                bsc.eosAccountName = wallet.WalletID;
+                                var tokenReq = new FBCreateVaultWalletRequestModel();
+                                var assetId = existingCoin[c].FireblocksID;
+                                tokenReq.eosAccountName = wallet.WalletID;
 
-                                FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
+                                FireblocksService.createVaultAddressByAsset(tokenReq, wallet.FireblocksWalletID, assetId);
                             }
                         }
 
@@ -288,11 +288,11 @@ namespace PribeTec.INT.Script.Service.App.v1
                             var existingCoin = db.tblM_Coin_ETH_Token.Where(p => p.isActive == 1 && p.FireblocksID != null).ToList();
                             for (int c = 0; c < existingCoin.Count; c++)
                             {
-                                var bsc = new FBCreateVaultWalletRequestModel();
-                                var addr = existingCoin[c].FireblocksID;
-                                bsc.eosAccountName = wallet.WalletID;
+                                var tokenReq = new FBCreateVaultWalletRequestModel();
+                                var assetId = existingCoin[c].FireblocksID;
+                                tokenReq.eosAccountName = wallet.WalletID;
 
-                                FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
+                                FireblocksService.createVaultAddressByAsset(tokenReq, wallet.FireblocksWalletID, assetId);
                             }
                         }
 
@@ -301,11 +301,11 @@ namespace PribeTec.INT.Script.Service.App.v1
                             var coinObj = db.tblM_Coin_TRON_Token.Where(p => p.isActive == 1 && p.FireblocksID != null).ToList();
                             for (int c = 0; c < coinObj.Count; c++)
                             {
-                                var bsc = new FBCreateVaultWalletRequestModel();
-                                var addr = coinObj[c].FireblocksID;
-                                bsc.eosAccountName = wallet.WalletID;
+                                var tokenReq = new FBCreateVaultWalletRequestModel();
+                                var assetId = coinObj[c].FireblocksID;
+                                tokenReq.eosAccountName = wallet.WalletID;
 
-                                FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
+                                FireblocksService.createVaultAddressByAsset(tokenReq, wallet.FireblocksWalletID, assetId);
                             }
                         }
 
@@ -314,11 +314,11 @@ namespace PribeTec.INT.Script.Service.App.v1
                             var coinObj = db.tblM_Coin_SOL_Token.Where(p => p.isActive == 1 && p.FireblocksID != null).ToList();
                             for (int c = 0; c < coinObj.Count; c++)
                             {
-                                var bsc = new FBCreateVaultWalletRequestModel();
-                                var addr = coinObj[c].FireblocksID;
-                                bsc.eosAccountName = wallet.WalletID;
+                                var tokenReq = new FBCreateVaultWalletRequestModel();
+                                var assetId = coinObj[c].FireblocksID;
+                                tokenReq.eosAccountName = wallet.WalletID;
 
-                                FireblocksService.createVaultAddressByAsset(bsc, wallet.FireblocksWalletID, addr);
+                                FireblocksService.createVaultAddressByAsset(tokenReq, wallet.FireblocksWalletID, assetId);
                             }
                         }
 
