@@ -140,10 +140,10 @@ namespace PribeTec.INT.Script.Service.App.v1
                     commission.CompanyID = adm.CompanyID;
                     commission.MerchantID = adm.MerchantID;
                     // The default commission is read from tblM_Setting_Time row ID 3. If that row
-                    // is missing, ven is null and the call reports an error, although the merchant
-                    // and its generated rows are already saved.
-                    var ven = db.tblM_Setting_Time.Where(p => p.ID == 3).FirstOrDefault();
-                    commission.Commission = ven.Value;
+                    // is missing, defaultCommission is null and the call reports an error, although
+                    // the merchant and its generated rows are already saved.
+                    var defaultCommission = db.tblM_Setting_Time.Where(p => p.ID == 3).FirstOrDefault();
+                    commission.Commission = defaultCommission.Value;
                     commission.DateCreated = DateTime.Now;
                     db.tblM_Company_Merchant_Commission.Add(commission);
 

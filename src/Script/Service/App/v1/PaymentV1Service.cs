@@ -167,10 +167,10 @@ namespace PribeTec.INT.Script.Service.App.v1
                     }
                     else
                     {
-                        var companyCommission = db.tblM_Setting_Time.Where(p => p.ID == 3).FirstOrDefault();
-                        if (companyCommission != null)
+                        var defaultCommission = db.tblM_Setting_Time.Where(p => p.ID == 3).FirstOrDefault();
+                        if (defaultCommission != null)
                         {
-                            x.CommisionInPercentage = companyCommission.Value;
+                            x.CommisionInPercentage = defaultCommission.Value;
                         }
                         else
                         {
@@ -300,7 +300,7 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                         var dtp = db.vw_Transaction.Where(p => p.MerchantID == mid && p.TransactionID == x.TransactionID).FirstOrDefault();
 
-                        var expiredTransaction = db.tblM_Setting_Time.Where(p => p.ID == 1).FirstOrDefault();
+                        var freezeTime = db.tblM_Setting_Time.Where(p => p.ID == 1).FirstOrDefault();
 
                         var address = db.tblM_Address_Dynamic.Where(p => p.AddressID == data.AddressID).FirstOrDefault();
 
@@ -308,7 +308,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         {
                             address.isInUse = 0;
                             address.isFreeze = 1;
-                            address.DateFreezeRelease = DateTime.Now.AddMinutes(Convert.ToDouble(expiredTransaction.Value));
+                            address.DateFreezeRelease = DateTime.Now.AddMinutes(Convert.ToDouble(freezeTime.Value));
 
                             db.SaveChanges();
                         }
