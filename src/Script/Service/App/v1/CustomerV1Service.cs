@@ -18,13 +18,11 @@ namespace PribeTec.INT.Script.Service.App.v1
 
         string getUserId(string em)
         {
-            var user = db.tblM_User.Where(p => p.Email == em).FirstOrDefault().UserID;
-            return user;
+            return db.tblM_User.Where(p => p.Email == em).FirstOrDefault().UserID;
         }
         string getCompanyId(string em)
         {
-            var company = db.tblM_User.Where(p => p.Email == em).FirstOrDefault().CompanyID;
-            return company;
+            return db.tblM_User.Where(p => p.Email == em).FirstOrDefault().CompanyID;
         }
         bool isCompanyCustomer(string cid, string mid, string custid)
         {

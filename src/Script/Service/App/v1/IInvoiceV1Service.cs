@@ -50,8 +50,8 @@ namespace PribeTec.INT.Script.Service.App.v1
         void resendEmailInvoice(string invid);
 
         /// <summary>
-        /// A Transaction contract declares an operation with the same name, but each contract keeps
-        /// its own name.
+        /// The Payment contract declares an operation with the same name, taking a tblT_Transaction;
+        /// each contract keeps its own name.
         /// </summary>
         [OperationContract]
         OutputModel acceptPartiallyPaid(string em, tblT_Invoice x);

@@ -15,16 +15,12 @@ namespace PribeTec.INT.Script.Service.App.v1
 
         private string getUserId(string em)
         {
-            string uid = db.tblM_User.Where(p => p.Email == em).FirstOrDefault().UserID;
-
-            return uid;
+            return db.tblM_User.Where(p => p.Email == em).FirstOrDefault().UserID;
         }
 
         private string getCompanyId(string em)
         {
-            string uid = db.tblM_User.Where(p => p.Email == em).FirstOrDefault().CompanyID;
-
-            return uid;
+            return db.tblM_User.Where(p => p.Email == em).FirstOrDefault().CompanyID;
         }
 
         public OutputModel getPaymentAvailabilityFilter(string em, PaymentAvailabilityFilterModel fil)

@@ -24,13 +24,11 @@ namespace PribeTec.INT.Script.Service.App.v1
         /// </summary>
         private string getUserId(string em)
         {
-            var uid = db.tblM_User.Where(p => p.Email == em).FirstOrDefault().UserID;
-            return uid;
+            return db.tblM_User.Where(p => p.Email == em).FirstOrDefault().UserID;
         }
         private string getCompanyId(string em)
         {
-            var cid = db.tblM_User.Where(p => p.Email == em).FirstOrDefault().CompanyID;
-            return cid;
+            return db.tblM_User.Where(p => p.Email == em).FirstOrDefault().CompanyID;
         }
 
         public OutputModel getTransactionFilter(string em, TransactionFilterModel fil)
@@ -573,7 +571,6 @@ namespace PribeTec.INT.Script.Service.App.v1
             {
                 var uid = getUserId(em);
                 var cid = getCompanyId(em);
-                DateTime DATETIME = Convert.ToDateTime("1/1/0001 12:00:00 AM");
                 // Webhook logs are filtered on DateSent, with the same date-range defaults as the
                 // transaction lists.
                 var k = db.tblT_Transaction_Webhook.Where(p => p.CompanyID == cid).OrderByDescending(p => p.DateSent).ToList();

@@ -20,13 +20,11 @@ namespace PribeTec.INT.Script.Service.App.v1
         #region "Private Function"
         private string getUserId(string em)
         {
-            string uid = db.tblM_User.Where(p => p.Email == em).FirstOrDefault().UserID;
-            return uid;
+            return db.tblM_User.Where(p => p.Email == em).FirstOrDefault().UserID;
         }
         private string getCompanyId(string em)
         {
-            string uid = db.tblM_User.Where(p => p.Email == em).FirstOrDefault().CompanyID;
-            return uid;
+            return db.tblM_User.Where(p => p.Email == em).FirstOrDefault().CompanyID;
         }
         /// <summary>
         /// Gives the merchant back the total of transfer t, taken from its balance at creation,
@@ -59,7 +57,6 @@ namespace PribeTec.INT.Script.Service.App.v1
             {
                 string uid = getUserId(em);
                 string cid = getCompanyId(em);
-                DateTime nullDate = Convert.ToDateTime("1/1/0001 12:00:00 AM");
                 List<vw_Transfer> d = db.vw_Transfer.Where(p => p.CompanyID == cid).OrderByDescending(p=>p.DateCreated).ToList();
                 if(fil.MerchantID != "all")
                 {
@@ -206,7 +203,6 @@ namespace PribeTec.INT.Script.Service.App.v1
                 x.CreatedBy = uid;
                 x.CompanyID = cid;
                 tblM_Company_Merchant_Payment_Availability mpa = null;
-                var us1 = db.vw_User.Where(p => p.UserID == uid).FirstOrDefault();
 
                 tblM_Company_Merchant_Balance bal = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == x.BalanceID && p.CompanyID == cid).FirstOrDefault();
                 tblM_Coin ch = db.tblM_Coin.Where(p => p.CoinID == bal.CoinID && p.FireblocksID != null).FirstOrDefault();
@@ -233,8 +229,6 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                                 var coin = db.tblM_Coin.Where(p => p.Symbol == t.Coin).FirstOrDefault();
                                 x.CoinID = coin.CoinID;
-                                string net = x.Symbol;
-                                string add = t.Address;
                                 mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
@@ -254,8 +248,6 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                                 var coin = db.tblM_Coin.Where(p => p.Symbol == t.Coin).FirstOrDefault();
                                 x.CoinID = coin.CoinID;
-                                string net = x.Symbol;
-                                string add = t.Address;
                                 mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
@@ -275,8 +267,6 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                                 var coin = db.tblM_Coin.Where(p => p.Symbol == t.Coin).FirstOrDefault();
                                 x.CoinID = coin.CoinID;
-                                string net = x.Symbol;
-                                string add = t.Address;
                                 mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
@@ -296,8 +286,6 @@ namespace PribeTec.INT.Script.Service.App.v1
 
                                 var coin = db.tblM_Coin.Where(p => p.Symbol == t.Coin).FirstOrDefault();
                                 x.CoinID = coin.CoinID;
-                                string net = x.Symbol;
-                                string add = t.Address;
                                 mpa = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == x.MerchantID && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                                 x.VendorName = "Fireblocks";
                                 x.VendorAssetID = t.FireblocksID;
@@ -466,7 +454,6 @@ namespace PribeTec.INT.Script.Service.App.v1
                 String TokenAddress = "";
                 String TokenSymbol = "";
                 tblM_Company_Merchant_Payment_Availability mpa = null;
-                var us1 = db.vw_User.Where(p => p.UserID == uid).FirstOrDefault();
 
                 tblM_Company_Merchant_Balance bal = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == x.BalanceID && p.CompanyID == cid).FirstOrDefault();
                 tblM_Coin ch = db.tblM_Coin.Where(p => p.CoinID == bal.CoinID && p.FireblocksID != null).FirstOrDefault();
@@ -905,7 +892,6 @@ namespace PribeTec.INT.Script.Service.App.v1
                                     tur.transactions = new TransferUsingCoinRequest.Transactions();
                                     tur.transactions.recipientsData = new TransferUsingCoinRequest.RecipientsData();
                                     tur.transactions.recipientsData.recipients = new List<TransferUsingCoinRequest.Recipient>();
-                                    var Coin = db.tblM_Coin.Where(p => p.CoinID == data.CoinID).FirstOrDefault();
                                     var lw = db.vw_Wallet.Where(p => p.CoinID == data.CoinID && p.Type == "Withdrawal").FirstOrDefault();
                                     tur.wallet.allToken = true;
                                     tur.wallet.walletId = Convert.ToInt32(lw.LiminalWalletID);
@@ -1126,7 +1112,6 @@ namespace PribeTec.INT.Script.Service.App.v1
                                 tur.transactions = new TransferUsingCoinRequest.Transactions();
                                 tur.transactions.recipientsData = new TransferUsingCoinRequest.RecipientsData();
                                 tur.transactions.recipientsData.recipients = new List<TransferUsingCoinRequest.Recipient>();
-                                var Coin = db.tblM_Coin.Where(p => p.CoinID == data.CoinID).FirstOrDefault();
                                 var lw = db.vw_Wallet.Where(p => p.CoinID == data.CoinID && p.Type == "Withdrawal").FirstOrDefault();
                                 tur.wallet.allToken = true;
                                 tur.wallet.walletId = Convert.ToInt32(lw.LiminalWalletID);
