@@ -317,19 +317,19 @@ namespace PribeTec.INT.Script.Service.App.v1
                     return op;
                 }
 
-                bool flc = true;
-                string plcg = "";
+                bool allFound = true;
+                string missingProductId = "";
                 for (int cc = 0; cc < x.Products.Count; cc++)
                 {
                     string pidc = x.Products[cc].ProductID;
-                    if (flc == true)
+                    if (allFound == true)
                     {
                         tblM_Company_Merchant_Product plc = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == mid && p.ProductID == pidc && p.isActive == 1).FirstOrDefault();
                         if (plc == null)
                         {
-                            flc = false;
+                            allFound = false;
                         }
-                        plcg = pidc;
+                        missingProductId = pidc;
                     }
 
                     if (x.Products[cc].Quantity == null || x.Products[cc].Quantity < 1)
@@ -340,10 +340,10 @@ namespace PribeTec.INT.Script.Service.App.v1
                     }
                 }
 
-                if(flc == false)
+                if(allFound == false)
                 {
                     op.Status = "failed";
-                    op.Message = "ProductID : " + plcg + " is not found";
+                    op.Message = "ProductID : " + missingProductId + " is not found";
                     return op;
                 }
 
@@ -779,21 +779,21 @@ namespace PribeTec.INT.Script.Service.App.v1
             {
                 GenerateSingleAddressRequest single = new GenerateSingleAddressRequest();
 
-                GenerateSingleAddressRequest.Wallet aa = new GenerateSingleAddressRequest.Wallet();
-                aa.coin = coin.Symbol.ToLower();
-                aa.walletId = Convert.ToInt32(lim.LiminalWalletID);
-                aa.allToken = true;
+                GenerateSingleAddressRequest.Wallet wallet = new GenerateSingleAddressRequest.Wallet();
+                wallet.coin = coin.Symbol.ToLower();
+                wallet.walletId = Convert.ToInt32(lim.LiminalWalletID);
+                wallet.allToken = true;
 
-                single.wallet = aa;
+                single.wallet = wallet;
 
                 var pth = db.tblM_Setting_Address_Path.Where(p => p.LiminalWalletID == lim.LiminalWalletID && p.Coin == coin.Symbol.ToLower()).FirstOrDefault();
                 if (pth == null)
                 {
-                    tblM_Setting_Address_Path factsadd = new tblM_Setting_Address_Path();
-                    factsadd.Coin = coin.Symbol.ToLower();
-                    factsadd.LatestPathIndex = 0;
-                    factsadd.LiminalWalletID = lim.LiminalWalletID;
-                    db.tblM_Setting_Address_Path.Add(factsadd);
+                    tblM_Setting_Address_Path newPath = new tblM_Setting_Address_Path();
+                    newPath.Coin = coin.Symbol.ToLower();
+                    newPath.LatestPathIndex = 0;
+                    newPath.LiminalWalletID = lim.LiminalWalletID;
+                    db.tblM_Setting_Address_Path.Add(newPath);
                     db.SaveChanges();
 
                     single.path = 0;
@@ -819,8 +819,8 @@ namespace PribeTec.INT.Script.Service.App.v1
                         custaddr.AddressType = "Deposit";
                         custaddr.Address = gen.data.address;
                         custaddr.Fullpath = gen.data.path;
-                        var ath = custaddr.Fullpath.Split('/');
-                        custaddr.Path = Convert.ToInt32(ath[2]);
+                        var pathParts = custaddr.Fullpath.Split('/');
+                        custaddr.Path = Convert.ToInt32(pathParts[2]);
                         custaddr.DateCreated = DateTime.Now;
                         custaddr.isActive = 1;
                         db.tblM_Company_Merchant_Customer_Address.Add(custaddr);
