@@ -4,8 +4,8 @@ using System.ServiceModel;
 namespace PribeTec.INT.Script.Service.App.v1
 {
     /// <summary>
-    /// Registration, login and password reset run without the em argument that the rest of the
-    /// operations take.
+    /// Registration, login, password reset, the invited-user calls and the caller's own profile
+    /// calls run without the em argument that the other operations take.
     /// </summary>
     [ServiceContract]
     public interface IUserV1Service

@@ -570,28 +570,28 @@ namespace PribeTec.INT.Script.Service.App.v1
                     z.MerchantID = x.MerchantID;
 
                     #region Generate Data
-                    string[] a0 = Guid.NewGuid().ToString().Split('-');
+                    string[] keyParts = Guid.NewGuid().ToString().Split('-');
 
                     z.APIKey = "";
 
-                    foreach (var ab in a0)
+                    foreach (var part in keyParts)
                     {
-                        z.APIKey = z.APIKey + ab;
+                        z.APIKey = z.APIKey + part;
                     }
 
-                    string[] a1 = Guid.NewGuid().ToString().Split('-');
-                    string[] a2 = Guid.NewGuid().ToString().Split('-');
+                    string[] secretPartsFirst = Guid.NewGuid().ToString().Split('-');
+                    string[] secretPartsSecond = Guid.NewGuid().ToString().Split('-');
 
                     z.SecretKey = "";
 
-                    foreach (var ab in a1)
+                    foreach (var part in secretPartsFirst)
                     {
-                        z.SecretKey = z.SecretKey + ab;
+                        z.SecretKey = z.SecretKey + part;
                     }
 
-                    foreach (var ab in a2)
+                    foreach (var part in secretPartsSecond)
                     {
-                        z.SecretKey = z.SecretKey + ab;
+                        z.SecretKey = z.SecretKey + part;
                     }
 
                     z.SecretKey = Secure.EncryptDB(z.SecretKey);
@@ -612,28 +612,28 @@ namespace PribeTec.INT.Script.Service.App.v1
                 }
                 else
                 {
-                    string[] a0 = Guid.NewGuid().ToString().Split('-');
+                    string[] keyParts = Guid.NewGuid().ToString().Split('-');
 
                     o.APIKey = "";
 
-                    foreach (var ab in a0)
+                    foreach (var part in keyParts)
                     {
-                        o.APIKey = o.APIKey + ab;
+                        o.APIKey = o.APIKey + part;
                     }
 
-                    string[] a1 = Guid.NewGuid().ToString().Split('-');
-                    string[] a2 = Guid.NewGuid().ToString().Split('-');
+                    string[] secretPartsFirst = Guid.NewGuid().ToString().Split('-');
+                    string[] secretPartsSecond = Guid.NewGuid().ToString().Split('-');
 
                     o.SecretKey = "";
 
-                    foreach (var ab in a1)
+                    foreach (var part in secretPartsFirst)
                     {
-                        o.SecretKey = o.SecretKey + ab;
+                        o.SecretKey = o.SecretKey + part;
                     }
 
-                    foreach (var ab in a2)
+                    foreach (var part in secretPartsSecond)
                     {
-                        o.SecretKey = o.SecretKey + ab;
+                        o.SecretKey = o.SecretKey + part;
                     }
 
                     o.SecretKey = Secure.EncryptDB(o.SecretKey);

@@ -627,11 +627,11 @@ namespace PribeTec.INT.Script.Service.App.v1
                 var data = db.tblT_Transaction_Webhook.Where(p => p.CompanyID == cid && p.WebhookID == fil.WebhookID).FirstOrDefault();
                 if (data != null)
                 {
-                    var coh = db.tblM_Company_Merchant.Where(p => p.MerchantID == data.MerchantID).FirstOrDefault();
+                    var merchant = db.tblM_Company_Merchant.Where(p => p.MerchantID == data.MerchantID).FirstOrDefault();
 
                     // A callback address is required. Without one nothing is sent and nothing is
                     // logged.
-                    if (!string.IsNullOrEmpty(coh.CallbackURL))
+                    if (!string.IsNullOrEmpty(merchant.CallbackURL))
                     {
                         // Deposit and Receive webhooks look up tblT_Transaction. Transfer webhooks
                         // use the same TransactionID value as a TransferID in tblT_Transfer. Any
@@ -642,7 +642,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                             // The merchant's signing key goes to the builder so the receiver can
                             // check the notification. The row it returns is logged like any other
                             // send.
-                            var webhook = WebhookService.webhook(tran, coh.CallbackURL, coh.CallbackSigningKey);
+                            var webhook = WebhookService.webhook(tran, merchant.CallbackURL, merchant.CallbackSigningKey);
                             db.tblT_Transaction_Webhook.Add(webhook);
                             db.SaveChanges();
                             op.Message = "Success resend webhook with transaction id : " + data.TransactionID;
@@ -652,7 +652,7 @@ namespace PribeTec.INT.Script.Service.App.v1
                         else if (data.PaymentType == "Transfer")
                         {
                             var tran = db.tblT_Transfer.Where(p => p.TransferID == data.TransactionID).FirstOrDefault();
-                            var webhook = WebhookService.webhookTransfer(tran, coh.CallbackURL, coh.CallbackSigningKey);
+                            var webhook = WebhookService.webhookTransfer(tran, merchant.CallbackURL, merchant.CallbackSigningKey);
                             db.tblT_Transaction_Webhook.Add(webhook);
                             db.SaveChanges();
                             op.Message = "Success resend webhook with transaction id : " + data.TransactionID;
