@@ -71,9 +71,8 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                     }
                     else
                     {
-                        // The next start is one past the last recorded index. A brand new row is
-                        // stored as -1 and the batch starts at 0, so index 0 is requested whether
-                        // or not the row already existed.
+                        // The next start is one past the last recorded index, so a row still at
+                        // -1 (no address stored yet) starts at 0, as a brand new row does.
                         path.startIndex = Convert.ToInt32(getAddressPath.LatestPathIndex) + 1;
                         path.endIndex = path.startIndex + 100;
                     }

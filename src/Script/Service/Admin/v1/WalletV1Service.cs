@@ -66,8 +66,8 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                             WalletDataRequest dr = new WalletDataRequest();
                             WalletDataRequest.Wallet drw = new WalletDataRequest.Wallet();
                             drw.allToken = true;
-                            // The provider's wallet id is stored as a string but sent back as an
-                            // integer, so a non-numeric id throws here and the call reports
+                            // The provider's wallet id is stored as a long but sent back as an
+                            // int, so an id beyond the int range throws here and the call reports
                             // "error" after the row is already saved.
                             drw.walletId = Convert.ToInt32(wt.LiminalWalletID);
                             drw.coin = wt.Coin;
@@ -170,8 +170,8 @@ namespace PribeTec.INT.Script.Service.Admin.v1
                             WalletDataRequest dr = new WalletDataRequest();
                             WalletDataRequest.Wallet drw = new WalletDataRequest.Wallet();
                             drw.allToken = true;
-                            // A non-numeric provider id throws here, after the row is already
-                            // saved.
+                            // A provider id beyond the int range throws here, after the row is
+                            // already saved.
                             drw.walletId = Convert.ToInt32(wt.LiminalWalletID);
                             drw.coin = wt.Coin;
                             dr.wallet = drw;
