@@ -47,8 +47,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                 String mid = getMerchantId(em);
                 String cid = getCompanyId(em);
 
-                var data = new List<vw_Transfer>();
-                data = db.vw_Transfer.Where(p => p.CompanyID == cid && p.MerchantID == mid).OrderByDescending(p => p.DateCreated).ToList();
+                var data = db.vw_Transfer.Where(p => p.CompanyID == cid && p.MerchantID == mid).OrderByDescending(p => p.DateCreated).ToList();
 
                 //filter accordingly
 
@@ -192,18 +191,18 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                         if (coin.ChainName.ToLower() == "ethereum")
                         {
-                            var dataxx = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == x.TokenID).FirstOrDefault();
+                            var token = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == x.TokenID).FirstOrDefault();
 
-                            if (dataxx != null)
+                            if (token != null)
                             {
-                                x.Type = dataxx.Type;
-                                x.Token = dataxx.Name;
-                                x.Symbol = dataxx.Symbol;
-                                x.TokenID = dataxx.TokenID;
-                                var coinxx = db.tblM_Coin.Where(p => p.Symbol == dataxx.Coin).FirstOrDefault();
-                                x.CoinID = coinxx.CoinID;
+                                x.Type = token.Type;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenID = token.TokenID;
+                                var tokenCoin = db.tblM_Coin.Where(p => p.Symbol == token.Coin).FirstOrDefault();
+                                x.CoinID = tokenCoin.CoinID;
 
-                                x.NetworkFee = dataxx.NetworkFee;
+                                x.NetworkFee = token.NetworkFee;
 
 
 
@@ -212,17 +211,17 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                         if (coin.ChainName.ToLower() == "binance")
                         {
-                            var dataxx = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == x.TokenID).FirstOrDefault();
+                            var token = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == x.TokenID).FirstOrDefault();
 
-                            if (dataxx != null)
+                            if (token != null)
                             {
-                                x.Type = dataxx.Type;
-                                x.Token = dataxx.Name;
-                                x.Symbol = dataxx.Symbol;
-                                x.TokenID = dataxx.TokenID;
-                                var coinxx = db.tblM_Coin.Where(p => p.Symbol == dataxx.Coin).FirstOrDefault();
-                                x.CoinID = coinxx.CoinID;
-                                x.NetworkFee = dataxx.NetworkFee;
+                                x.Type = token.Type;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenID = token.TokenID;
+                                var tokenCoin = db.tblM_Coin.Where(p => p.Symbol == token.Coin).FirstOrDefault();
+                                x.CoinID = tokenCoin.CoinID;
+                                x.NetworkFee = token.NetworkFee;
 
 
                             }
@@ -230,17 +229,17 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                         if (coin.ChainName.ToLower() == "tron")
                         {
-                            var dataxx = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == x.TokenID).FirstOrDefault();
+                            var token = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == x.TokenID).FirstOrDefault();
 
-                            if (dataxx != null)
+                            if (token != null)
                             {
-                                x.Type = dataxx.Type;
-                                x.Token = dataxx.Name;
-                                x.Symbol = dataxx.Symbol;
-                                x.TokenID = dataxx.TokenID;
-                                var coinxx = db.tblM_Coin.Where(p => p.Symbol == dataxx.Coin).FirstOrDefault();
-                                x.CoinID = coinxx.CoinID;
-                                x.NetworkFee = dataxx.NetworkFee;
+                                x.Type = token.Type;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenID = token.TokenID;
+                                var tokenCoin = db.tblM_Coin.Where(p => p.Symbol == token.Coin).FirstOrDefault();
+                                x.CoinID = tokenCoin.CoinID;
+                                x.NetworkFee = token.NetworkFee;
 
 
                             }
@@ -248,17 +247,17 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                         if (coin.ChainName.ToLower() == "solana")
                         {
-                            var dataxx = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == x.TokenID).FirstOrDefault();
+                            var token = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == x.TokenID).FirstOrDefault();
 
-                            if (dataxx != null)
+                            if (token != null)
                             {
-                                x.Type = dataxx.Type;
-                                x.Token = dataxx.Name;
-                                x.Symbol = dataxx.Symbol;
-                                x.TokenID = dataxx.TokenID;
-                                var coinxx = db.tblM_Coin.Where(p => p.Symbol == dataxx.Coin).FirstOrDefault();
-                                x.CoinID = coinxx.CoinID;
-                                x.NetworkFee = dataxx.NetworkFee;
+                                x.Type = token.Type;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenID = token.TokenID;
+                                var tokenCoin = db.tblM_Coin.Where(p => p.Symbol == token.Coin).FirstOrDefault();
+                                x.CoinID = tokenCoin.CoinID;
+                                x.NetworkFee = token.NetworkFee;
 
 
                             }
@@ -266,33 +265,33 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                         if (coin.ChainName.ToLower() == "cardano")
                         {
-                            var dataxx = db.tblM_Coin_CARDANO_Token.Where(p => p.TokenID == x.TokenID).FirstOrDefault();
+                            var token = db.tblM_Coin_CARDANO_Token.Where(p => p.TokenID == x.TokenID).FirstOrDefault();
 
-                            if (dataxx != null)
+                            if (token != null)
                             {
-                                x.Type = dataxx.Type;
-                                x.Token = dataxx.Name;
-                                x.Symbol = dataxx.Symbol;
-                                x.TokenID = dataxx.TokenID;
-                                var coinxx = db.tblM_Coin.Where(p => p.Symbol == dataxx.Coin).FirstOrDefault();
-                                x.CoinID = coinxx.CoinID;
-                                x.NetworkFee = dataxx.NetworkFee;
+                                x.Type = token.Type;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenID = token.TokenID;
+                                var tokenCoin = db.tblM_Coin.Where(p => p.Symbol == token.Coin).FirstOrDefault();
+                                x.CoinID = tokenCoin.CoinID;
+                                x.NetworkFee = token.NetworkFee;
                             }
                         }
 
                         if (coin.ChainName.ToLower() == "polygon")
                         {
-                            var dataxx = db.tblM_Coin_POLYGON_Token.Where(p => p.TokenID == x.TokenID).FirstOrDefault();
+                            var token = db.tblM_Coin_POLYGON_Token.Where(p => p.TokenID == x.TokenID).FirstOrDefault();
 
-                            if (dataxx != null)
+                            if (token != null)
                             {
-                                x.Type = dataxx.Type;
-                                x.Token = dataxx.Name;
-                                x.Symbol = dataxx.Symbol;
-                                x.TokenID = dataxx.TokenID;
-                                var coinxx = db.tblM_Coin.Where(p => p.Symbol == dataxx.Coin).FirstOrDefault();
-                                x.CoinID = coinxx.CoinID;
-                                x.NetworkFee = dataxx.NetworkFee;
+                                x.Type = token.Type;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenID = token.TokenID;
+                                var tokenCoin = db.tblM_Coin.Where(p => p.Symbol == token.Coin).FirstOrDefault();
+                                x.CoinID = tokenCoin.CoinID;
+                                x.NetworkFee = token.NetworkFee;
                             }
                         }
 
@@ -426,136 +425,136 @@ namespace PribeTec.INT.Script.Service.API.v1
 
 
                 x.CompanyID = cid;
-                var balxx = new tblM_Company_Merchant_Balance();
+                tblM_Company_Merchant_Balance balance;
 
                 if (x.isToken == 0)
                 {
-                    balxx = db.tblM_Company_Merchant_Balance.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
+                    balance = db.tblM_Company_Merchant_Balance.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
                 }
                 else
                 {
-                    balxx = db.tblM_Company_Merchant_Balance.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                    balance = db.tblM_Company_Merchant_Balance.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                 }
-                var coinxx = db.tblM_Coin.Where(p => p.CoinID == balxx.CoinID && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
+                var coin = db.tblM_Coin.Where(p => p.CoinID == balance.CoinID && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
 
-                if (coinxx != null)
+                if (coin != null)
                 {
-                    x.Coin = coinxx.ChainName;
-                    x.CoinImageURL = coinxx.ImageURL;
+                    x.Coin = coin.ChainName;
+                    x.CoinImageURL = coin.ImageURL;
                     x.VendorName = "Fireblocks";
-                    x.VendorAssetID = coinxx.FireblocksID;
+                    x.VendorAssetID = coin.FireblocksID;
 
                     tblM_Company_Merchant_Payment_Availability avai = null;
 
-                    if (balxx.isToken == 1)
+                    if (balance.isToken == 1)
                     {
                         x.isToken = 1;
 
-                        if (coinxx.ChainName.ToLower() == "ethereum")
+                        if (coin.ChainName.ToLower() == "ethereum")
                         {
-                            var tokenxx = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == balxx.TokenID && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
+                            var token = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == balance.TokenID && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
 
-                            if (tokenxx != null)
+                            if (token != null)
                             {
 
-                                x.NetworkType = tokenxx.Type;
-                                x.Currency = tokenxx.Symbol;
-                                x.Token = tokenxx.Name;
-                                x.Symbol = tokenxx.Symbol;
-                                x.TokenImageURL = tokenxx.ImageURL;
-                                x.TokenID = tokenxx.TokenID;
-                                var coinZZ = db.tblM_Coin.Where(p => p.CoinID == coinxx.CoinID).FirstOrDefault();
+                                x.NetworkType = token.Type;
+                                x.Currency = token.Symbol;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenImageURL = token.ImageURL;
+                                x.TokenID = token.TokenID;
+                                var chainCoin = db.tblM_Coin.Where(p => p.CoinID == coin.CoinID).FirstOrDefault();
 
 
 
-                                x.CoinID = coinZZ.CoinID;
+                                x.CoinID = chainCoin.CoinID;
 
 
-                                x.NetworkFee = tokenxx.NetworkFee;
+                                x.NetworkFee = token.NetworkFee;
 
 
                                 avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
                                 x.VendorName = "Fireblocks";
-                                x.VendorAssetID = tokenxx.FireblocksID;
+                                x.VendorAssetID = token.FireblocksID;
                             }
                         }
-                        else if (coinxx.ChainName.ToLower() == "binance")
+                        else if (coin.ChainName.ToLower() == "binance")
                         {
-                            var tokenxx = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == balxx.TokenID && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
+                            var token = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == balance.TokenID && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
 
-                            if (tokenxx != null)
+                            if (token != null)
                             {
 
-                                x.NetworkType = tokenxx.Type;
-                                x.Currency = tokenxx.Symbol;
-                                x.Token = tokenxx.Name;
-                                x.Symbol = tokenxx.Symbol;
-                                x.TokenImageURL = tokenxx.ImageURL;
-                                x.TokenID = tokenxx.TokenID;
-                                var coinZZ = db.tblM_Coin.Where(p => p.CoinID == coinxx.CoinID).FirstOrDefault();
+                                x.NetworkType = token.Type;
+                                x.Currency = token.Symbol;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenImageURL = token.ImageURL;
+                                x.TokenID = token.TokenID;
+                                var chainCoin = db.tblM_Coin.Where(p => p.CoinID == coin.CoinID).FirstOrDefault();
 
 
-                                x.CoinID = coinZZ.CoinID;
-                                x.NetworkFee = tokenxx.NetworkFee;
+                                x.CoinID = chainCoin.CoinID;
+                                x.NetworkFee = token.NetworkFee;
 
 
                                 avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
                                 x.VendorName = "Fireblocks";
-                                x.VendorAssetID = tokenxx.FireblocksID;
+                                x.VendorAssetID = token.FireblocksID;
                             }
                         }
-                        else if (coinxx.ChainName.ToLower() == "tron")
+                        else if (coin.ChainName.ToLower() == "tron")
                         {
-                            var tokenxx = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == balxx.TokenID && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
+                            var token = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == balance.TokenID && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
 
-                            if (tokenxx != null)
+                            if (token != null)
                             {
 
-                                x.NetworkType = tokenxx.Type;
-                                x.Currency = tokenxx.Symbol;
-                                x.Token = tokenxx.Name;
-                                x.Symbol = tokenxx.Symbol;
-                                x.TokenImageURL = tokenxx.ImageURL;
-                                x.TokenID = tokenxx.TokenID;
-                                var coinZZ = db.tblM_Coin.Where(p => p.CoinID == coinxx.CoinID).FirstOrDefault();
+                                x.NetworkType = token.Type;
+                                x.Currency = token.Symbol;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenImageURL = token.ImageURL;
+                                x.TokenID = token.TokenID;
+                                var chainCoin = db.tblM_Coin.Where(p => p.CoinID == coin.CoinID).FirstOrDefault();
 
-                                x.CoinID = coinZZ.CoinID;
-                                x.NetworkFee = tokenxx.NetworkFee;
+                                x.CoinID = chainCoin.CoinID;
+                                x.NetworkFee = token.NetworkFee;
 
 
                                 avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
                                 x.VendorName = "Fireblocks";
-                                x.VendorAssetID = tokenxx.FireblocksID;
+                                x.VendorAssetID = token.FireblocksID;
                             }
                         }
-                        else if (coinxx.ChainName.ToLower() == "solana")
+                        else if (coin.ChainName.ToLower() == "solana")
                         {
-                            var tokenxx = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == balxx.TokenID && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
+                            var token = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == balance.TokenID && p.isActive == 1 && p.FireblocksID != null).FirstOrDefault();
 
-                            if (tokenxx != null)
+                            if (token != null)
                             {
 
-                                x.NetworkType = tokenxx.Type;
-                                x.Currency = tokenxx.Symbol;
-                                x.Token = tokenxx.Name;
-                                x.Symbol = tokenxx.Symbol;
-                                x.TokenImageURL = tokenxx.ImageURL;
-                                x.TokenID = tokenxx.TokenID;
-                                var coinZZ = db.tblM_Coin.Where(p => p.CoinID == coinxx.CoinID).FirstOrDefault();
+                                x.NetworkType = token.Type;
+                                x.Currency = token.Symbol;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenImageURL = token.ImageURL;
+                                x.TokenID = token.TokenID;
+                                var chainCoin = db.tblM_Coin.Where(p => p.CoinID == coin.CoinID).FirstOrDefault();
 
 
-                                x.CoinID = coinZZ.CoinID;
+                                x.CoinID = chainCoin.CoinID;
 
-                                x.NetworkFee = tokenxx.NetworkFee;
+                                x.NetworkFee = token.NetworkFee;
 
 
                                 avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
 
                                 x.VendorName = "Fireblocks";
-                                x.VendorAssetID = tokenxx.FireblocksID;
+                                x.VendorAssetID = token.FireblocksID;
                             }
                         }
                         else
@@ -571,13 +570,13 @@ namespace PribeTec.INT.Script.Service.API.v1
                     else
                     {
 
-                        x.Symbol = coinxx.Symbol;
-                        x.NetworkType = coinxx.Network;
-                        x.Currency = coinxx.Symbol;
-                        x.CoinID = coinxx.CoinID;
+                        x.Symbol = coin.Symbol;
+                        x.NetworkType = coin.Network;
+                        x.Currency = coin.Symbol;
+                        x.CoinID = coin.CoinID;
 
                         x.isToken = 0;
-                        x.NetworkFee = coinxx.NetworkFee;
+                        x.NetworkFee = coin.NetworkFee;
 
                         avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
 
@@ -604,7 +603,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                     x.Status = "created";
                     x.DateCreated = DateTime.Now;
                     x.isTransferred = 0;
-                    x.BalanceID = balxx.BalanceID;
+                    x.BalanceID = balance.BalanceID;
                     x.MerchantID = mid;
 
                     if (avai != null)
@@ -637,11 +636,11 @@ namespace PribeTec.INT.Script.Service.API.v1
                     lock (Common.saveLock)
                     {
                         //generate id
-                        var counterx = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
+                        var counter = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
 
-                        counterx.Value += 1;
+                        counter.Value += 1;
 
-                        x.TransferID = "QRT-TRF-" + DateTime.Today.ToString("yyyyMMdd") + "-" + counterx.Value.Value.ToString("0000000");
+                        x.TransferID = "QRT-TRF-" + DateTime.Today.ToString("yyyyMMdd") + "-" + counter.Value.Value.ToString("0000000");
 
                         if (x.PartnerReferenceID == null || x.PartnerReferenceID == "")
                         {
@@ -661,8 +660,8 @@ namespace PribeTec.INT.Script.Service.API.v1
                             calc = x.Amount.Value + x.NetworkFee.Value;
                         }
 
-                        db.Entry(balxx).Reload();
-                        if(balxx.Balance < calc)
+                        db.Entry(balance).Reload();
+                        if(balance.Balance < calc)
                         {
                             var tr = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
                             tr.Status = "pending";
@@ -732,7 +731,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                   
                         var data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
 
-                        var balcompx = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
+                        var merchantBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
 
 
                         tblH_User_Merchant_Balance z = new tblH_User_Merchant_Balance();
@@ -741,7 +740,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         z.MerchantID = data.MerchantID;
                         z.BalanceID = data.BalanceID;
                         z.Type = "Transfer";
-                        z.BalancePrevious = balcompx.Balance;
+                        z.BalancePrevious = merchantBalance.Balance;
                         z.NetworkFee = data.NetworkFee;
                         z.Amount = data.Amount;
                         z.Commision = data.Commision;
@@ -752,15 +751,15 @@ namespace PribeTec.INT.Script.Service.API.v1
                         {
                        
 
-                            balcompx.Balance = balcompx.Balance - data.Amount - data.NetworkFee;
+                            merchantBalance.Balance = merchantBalance.Balance - data.Amount - data.NetworkFee;
                         }
                         else
                         {
                        
-                            balcompx.Balance = balcompx.Balance - data.Amount;
+                            merchantBalance.Balance = merchantBalance.Balance - data.Amount;
                         }
                
-                        z.Balance = balcompx.Balance;
+                        z.Balance = merchantBalance.Balance;
                         z.BalanceHold = 0;
                         z.CreatedDate = DateTime.Now;
                         db.tblH_User_Merchant_Balance.Add(z);
@@ -889,47 +888,47 @@ namespace PribeTec.INT.Script.Service.API.v1
                 var currency = "";
                 var address = "";
                 tblM_Company_Merchant_Payment_Availability avai = null;
-                var balxx = new tblM_Company_Merchant_Balance();
+                tblM_Company_Merchant_Balance balance;
 
                 if (x.isToken == 0)
                 {
-                    balxx = db.tblM_Company_Merchant_Balance.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
+                    balance = db.tblM_Company_Merchant_Balance.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
                 }
                 else
                 {
-                    balxx = db.tblM_Company_Merchant_Balance.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
+                    balance = db.tblM_Company_Merchant_Balance.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
                 }
-                var coinxx = db.tblM_Coin.Where(p => p.CoinID == balxx.CoinID).FirstOrDefault();
+                var coin = db.tblM_Coin.Where(p => p.CoinID == balance.CoinID).FirstOrDefault();
 
-                if (coinxx != null)
+                if (coin != null)
                 {
-                    x.Coin = coinxx.ChainName;
-                    x.CoinImageURL = coinxx.ImageURL;
+                    x.Coin = coin.ChainName;
+                    x.CoinImageURL = coin.ImageURL;
 
-                    if (balxx.isToken == 1)
+                    if (balance.isToken == 1)
                     {
                         x.isToken = 1;
 
-                        if (coinxx.ChainName.ToLower() == "ethereum")
+                        if (coin.ChainName.ToLower() == "ethereum")
                         {
-                            var tokenxx = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == balxx.TokenID).FirstOrDefault();
+                            var token = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == balance.TokenID).FirstOrDefault();
 
-                            if (tokenxx != null)
+                            if (token != null)
                             {
 
-                                x.NetworkType = tokenxx.Type;
-                                x.Currency = tokenxx.Symbol;
-                                x.Token = tokenxx.Name;
-                                x.Symbol = tokenxx.Symbol;
-                                x.TokenImageURL = tokenxx.ImageURL;
-                                x.TokenID = tokenxx.TokenID;
-                                var coinZZ = db.tblM_Coin.Where(p => p.CoinID == coinxx.CoinID).FirstOrDefault();
+                                x.NetworkType = token.Type;
+                                x.Currency = token.Symbol;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenImageURL = token.ImageURL;
+                                x.TokenID = token.TokenID;
+                                var chainCoin = db.tblM_Coin.Where(p => p.CoinID == coin.CoinID).FirstOrDefault();
 
-                                x.CoinID = coinZZ.CoinID;
-                                x.NetworkFee = tokenxx.NetworkFee;
+                                x.CoinID = chainCoin.CoinID;
+                                x.NetworkFee = token.NetworkFee;
 
                                 currency = x.Symbol;
-                                address = tokenxx.Address;
+                                address = token.Address;
 
 
                                 avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
@@ -938,27 +937,27 @@ namespace PribeTec.INT.Script.Service.API.v1
                             }
                         }
 
-                        if (coinxx.ChainName.ToLower() == "binance")
+                        if (coin.ChainName.ToLower() == "binance")
                         {
-                            var tokenxx = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == balxx.TokenID).FirstOrDefault();
+                            var token = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == balance.TokenID).FirstOrDefault();
 
-                            if (tokenxx != null)
+                            if (token != null)
                             {
 
-                                x.NetworkType = tokenxx.Type;
-                                x.Currency = tokenxx.Symbol;
-                                x.Token = tokenxx.Name;
-                                x.Symbol = tokenxx.Symbol;
-                                x.TokenImageURL = tokenxx.ImageURL;
-                                x.TokenID = tokenxx.TokenID;
-                                var coinZZ = db.tblM_Coin.Where(p => p.CoinID == coinxx.CoinID).FirstOrDefault();
+                                x.NetworkType = token.Type;
+                                x.Currency = token.Symbol;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenImageURL = token.ImageURL;
+                                x.TokenID = token.TokenID;
+                                var chainCoin = db.tblM_Coin.Where(p => p.CoinID == coin.CoinID).FirstOrDefault();
 
-                                x.CoinID = coinZZ.CoinID;
-                                x.NetworkFee = tokenxx.NetworkFee;
+                                x.CoinID = chainCoin.CoinID;
+                                x.NetworkFee = token.NetworkFee;
 
 
                                 currency = x.Symbol;
-                                address = tokenxx.Address;
+                                address = token.Address;
 
 
                                 avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
@@ -967,28 +966,28 @@ namespace PribeTec.INT.Script.Service.API.v1
                             }
                         }
 
-                        if (coinxx.ChainName.ToLower() == "tron")
+                        if (coin.ChainName.ToLower() == "tron")
                         {
-                            var tokenxx = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == balxx.TokenID).FirstOrDefault();
+                            var token = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == balance.TokenID).FirstOrDefault();
 
-                            if (tokenxx != null)
+                            if (token != null)
                             {
 
-                                x.NetworkType = tokenxx.Type;
-                                x.Currency = tokenxx.Symbol;
-                                x.Token = tokenxx.Name;
-                                x.Symbol = tokenxx.Symbol;
-                                x.TokenImageURL = tokenxx.ImageURL;
-                                x.TokenID = tokenxx.TokenID;
-                                var coinZZ = db.tblM_Coin.Where(p => p.CoinID == coinxx.CoinID).FirstOrDefault();
+                                x.NetworkType = token.Type;
+                                x.Currency = token.Symbol;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenImageURL = token.ImageURL;
+                                x.TokenID = token.TokenID;
+                                var chainCoin = db.tblM_Coin.Where(p => p.CoinID == coin.CoinID).FirstOrDefault();
 
 
-                                x.CoinID = coinZZ.CoinID;
+                                x.CoinID = chainCoin.CoinID;
 
-                                x.NetworkFee = tokenxx.NetworkFee;
+                                x.NetworkFee = token.NetworkFee;
 
                                 currency = x.Symbol;
-                                address = tokenxx.Address;
+                                address = token.Address;
 
 
                                 avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
@@ -997,27 +996,27 @@ namespace PribeTec.INT.Script.Service.API.v1
                             }
                         }
 
-                        if (coinxx.ChainName.ToLower() == "solana")
+                        if (coin.ChainName.ToLower() == "solana")
                         {
-                            var tokenxx = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == balxx.TokenID).FirstOrDefault();
+                            var token = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == balance.TokenID).FirstOrDefault();
 
-                            if (tokenxx != null)
+                            if (token != null)
                             {
 
-                                x.NetworkType = tokenxx.Type;
-                                x.Currency = tokenxx.Symbol;
-                                x.Token = tokenxx.Name;
-                                x.Symbol = tokenxx.Symbol;
-                                x.TokenImageURL = tokenxx.ImageURL;
-                                x.TokenID = tokenxx.TokenID;
-                                var coinZZ = db.tblM_Coin.Where(p => p.CoinID == coinxx.CoinID).FirstOrDefault();
+                                x.NetworkType = token.Type;
+                                x.Currency = token.Symbol;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenImageURL = token.ImageURL;
+                                x.TokenID = token.TokenID;
+                                var chainCoin = db.tblM_Coin.Where(p => p.CoinID == coin.CoinID).FirstOrDefault();
 
-                                x.CoinID = coinZZ.CoinID;
+                                x.CoinID = chainCoin.CoinID;
 
-                                x.NetworkFee = tokenxx.NetworkFee;
+                                x.NetworkFee = token.NetworkFee;
 
                                 currency = x.Symbol;
-                                address = tokenxx.Address;
+                                address = token.Address;
 
 
                                 avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
@@ -1026,26 +1025,26 @@ namespace PribeTec.INT.Script.Service.API.v1
                             }
                         }
 
-                        if (coinxx.ChainName.ToLower() == "cardano")
+                        if (coin.ChainName.ToLower() == "cardano")
                         {
-                            var tokenxx = db.tblM_Coin_CARDANO_Token.Where(p => p.TokenID == balxx.TokenID).FirstOrDefault();
+                            var token = db.tblM_Coin_CARDANO_Token.Where(p => p.TokenID == balance.TokenID).FirstOrDefault();
 
-                            if (tokenxx != null)
+                            if (token != null)
                             {
 
-                                x.NetworkType = tokenxx.Type;
-                                x.Currency = tokenxx.Symbol;
-                                x.Token = tokenxx.Name;
-                                x.Symbol = tokenxx.Symbol;
-                                x.TokenImageURL = tokenxx.ImageURL;
-                                x.TokenID = tokenxx.TokenID;
-                                var coinZZ = db.tblM_Coin.Where(p => p.CoinID == coinxx.CoinID).FirstOrDefault();
+                                x.NetworkType = token.Type;
+                                x.Currency = token.Symbol;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenImageURL = token.ImageURL;
+                                x.TokenID = token.TokenID;
+                                var chainCoin = db.tblM_Coin.Where(p => p.CoinID == coin.CoinID).FirstOrDefault();
 
-                                x.CoinID = coinZZ.CoinID;
-                                x.NetworkFee = tokenxx.NetworkFee;
+                                x.CoinID = chainCoin.CoinID;
+                                x.NetworkFee = token.NetworkFee;
 
                                 currency = x.Symbol;
-                                address = tokenxx.Address;
+                                address = token.Address;
 
 
                                 avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
@@ -1054,26 +1053,26 @@ namespace PribeTec.INT.Script.Service.API.v1
                             }
                         }
 
-                        if (coinxx.ChainName.ToLower() == "polygon")
+                        if (coin.ChainName.ToLower() == "polygon")
                         {
-                            var tokenxx = db.tblM_Coin_POLYGON_Token.Where(p => p.TokenID == balxx.TokenID).FirstOrDefault();
+                            var token = db.tblM_Coin_POLYGON_Token.Where(p => p.TokenID == balance.TokenID).FirstOrDefault();
 
-                            if (tokenxx != null)
+                            if (token != null)
                             {
 
-                                x.NetworkType = tokenxx.Type;
-                                x.Currency = tokenxx.Symbol;
-                                x.Token = tokenxx.Name;
-                                x.Symbol = tokenxx.Symbol;
-                                x.TokenImageURL = tokenxx.ImageURL;
-                                x.TokenID = tokenxx.TokenID;
-                                var coinZZ = db.tblM_Coin.Where(p => p.CoinID == coinxx.CoinID).FirstOrDefault();
+                                x.NetworkType = token.Type;
+                                x.Currency = token.Symbol;
+                                x.Token = token.Name;
+                                x.Symbol = token.Symbol;
+                                x.TokenImageURL = token.ImageURL;
+                                x.TokenID = token.TokenID;
+                                var chainCoin = db.tblM_Coin.Where(p => p.CoinID == coin.CoinID).FirstOrDefault();
 
-                                x.CoinID = coinZZ.CoinID;
-                                x.NetworkFee = tokenxx.NetworkFee;
+                                x.CoinID = chainCoin.CoinID;
+                                x.NetworkFee = token.NetworkFee;
 
                                 currency = x.Symbol;
-                                address = tokenxx.Address;
+                                address = token.Address;
 
 
                                 avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 1 && p.TokenID == x.TokenID).FirstOrDefault();
@@ -1086,13 +1085,13 @@ namespace PribeTec.INT.Script.Service.API.v1
                     else
                     {
 
-                        x.Symbol = coinxx.Symbol;
-                        x.NetworkType = coinxx.Network;
-                        x.Currency = coinxx.Symbol;
-                        x.CoinID = coinxx.CoinID;
+                        x.Symbol = coin.Symbol;
+                        x.NetworkType = coin.Network;
+                        x.Currency = coin.Symbol;
+                        x.CoinID = coin.CoinID;
 
                         x.isToken = 0;
-                        x.NetworkFee = coinxx.NetworkFee;
+                        x.NetworkFee = coin.NetworkFee;
 
                         avai = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.CoinID == x.CoinID && p.isToken == 0).FirstOrDefault();
 
@@ -1121,7 +1120,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                     
                     x.DateCreated = DateTime.Now;
                     x.isTransferred = 0;
-                    x.BalanceID = balxx.BalanceID;
+                    x.BalanceID = balance.BalanceID;
                     x.MerchantID = mid;
 
                     if (avai != null)
@@ -1152,11 +1151,11 @@ namespace PribeTec.INT.Script.Service.API.v1
                     }
 
                     //generate id
-                    var counterx = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
+                    var counter = db.tblM_Setting_Counter.Where(p => p.ID == 3).FirstOrDefault();
 
-                    counterx.Value += 1;
+                    counter.Value += 1;
 
-                    x.TransferID = "QRT-TRF-" + DateTime.Today.ToString("yyyyMMdd") + "-" + counterx.Value.Value.ToString("0000000");
+                    x.TransferID = "QRT-TRF-" + DateTime.Today.ToString("yyyyMMdd") + "-" + counter.Value.Value.ToString("0000000");
 
                     if (x.PartnerReferenceID == null || x.PartnerReferenceID == "")
                     {
@@ -1175,7 +1174,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         calc = x.Amount.Value + x.NetworkFee.Value;
                     }
 
-                    if (balxx.Balance < calc)
+                    if (balance.Balance < calc)
                     {
                         var tr = db.tblT_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
                         tr.Status = "pending";
@@ -1321,7 +1320,7 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                     var data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
 
-                    var balcompx = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
+                    var merchantBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
 
 
                     tblH_User_Merchant_Balance z = new tblH_User_Merchant_Balance();
@@ -1330,7 +1329,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                     z.MerchantID = data.MerchantID;
                     z.BalanceID = data.BalanceID;
                     z.Type = "Transfer";
-                    z.BalancePrevious = balcompx.Balance;
+                    z.BalancePrevious = merchantBalance.Balance;
                     z.NetworkFee = data.NetworkFee;
                     z.Amount = data.Amount;
                     z.Commision = data.Commision;
@@ -1341,14 +1340,14 @@ namespace PribeTec.INT.Script.Service.API.v1
                     {
 
 
-                        balcompx.Balance = balcompx.Balance - data.Amount - data.NetworkFee;
+                        merchantBalance.Balance = merchantBalance.Balance - data.Amount - data.NetworkFee;
                     }
                     else
                     {
-                        balcompx.Balance = balcompx.Balance - data.Amount;
+                        merchantBalance.Balance = merchantBalance.Balance - data.Amount;
                     }
                     
-                    z.Balance = balcompx.Balance;
+                    z.Balance = merchantBalance.Balance;
                     z.BalanceHold = 0;
                     z.CreatedDate = DateTime.Now;
                     db.tblH_User_Merchant_Balance.Add(z);
@@ -1541,82 +1540,82 @@ namespace PribeTec.INT.Script.Service.API.v1
                             y.transactions.recipientsData = new TransferUsingTokenRequest.RecipientsData();
                             y.transactions.recipientsData.recipients = new List<TransferUsingTokenRequest.Recipient>();
 
-                            var coinxx = db.tblM_Coin.Where(p => p.CoinID == checkTransfer.CoinID ).FirstOrDefault();
+                            var coin = db.tblM_Coin.Where(p => p.CoinID == checkTransfer.CoinID ).FirstOrDefault();
                     
 
-                            if (coinxx.ChainName.ToLower() == "ethereum")
+                            if (coin.ChainName.ToLower() == "ethereum")
                             {
-                                var tokenxx = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
+                                var token = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
 
-                                if(tokenxx!=null)
+                                if(token!=null)
                                 {
                                     currency = checkTransfer.Symbol;
-                                    address = tokenxx.Address;
+                                    address = token.Address;
 
 
                                 }
                             }
 
-                            if (coinxx.ChainName.ToLower() == "binance")
+                            if (coin.ChainName.ToLower() == "binance")
                             {
-                                var tokenxx = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
+                                var token = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
 
-                                if (tokenxx != null)
+                                if (token != null)
                                 {
-                                    currency = tokenxx.Symbol;
-                                    address = tokenxx.Address;
+                                    currency = token.Symbol;
+                                    address = token.Address;
 
 
                                 }
                             }
 
-                            if (coinxx.ChainName.ToLower() == "tron")
+                            if (coin.ChainName.ToLower() == "tron")
                             {
-                                var tokenxx = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
+                                var token = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
 
-                                if (tokenxx != null)
+                                if (token != null)
                                 {
-                                    currency = tokenxx.Symbol;
-                                    address = tokenxx.Address;
+                                    currency = token.Symbol;
+                                    address = token.Address;
 
 
                                 }
                             }
 
-                            if (coinxx.ChainName.ToLower() == "solana")
+                            if (coin.ChainName.ToLower() == "solana")
                             {
-                                var tokenxx = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
+                                var token = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
 
-                                if (tokenxx != null)
+                                if (token != null)
                                 {
-                                    currency = tokenxx.Symbol;
-                                    address = tokenxx.Address;
+                                    currency = token.Symbol;
+                                    address = token.Address;
 
 
                                 }
                             }
 
-                            if (coinxx.ChainName.ToLower() == "cardano")
+                            if (coin.ChainName.ToLower() == "cardano")
                             {
-                                var tokenxx = db.tblM_Coin_CARDANO_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
+                                var token = db.tblM_Coin_CARDANO_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
 
-                                if (tokenxx != null)
+                                if (token != null)
                                 {
-                                    currency = tokenxx.Symbol;
-                                    address = tokenxx.Address;
+                                    currency = token.Symbol;
+                                    address = token.Address;
 
 
                                 }
                             }
 
-                            if (coinxx.ChainName.ToLower() == "polygon")
+                            if (coin.ChainName.ToLower() == "polygon")
                             {
-                                var tokenxx = db.tblM_Coin_POLYGON_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
+                                var token = db.tblM_Coin_POLYGON_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
 
-                                if (tokenxx != null)
+                                if (token != null)
                                 {
-                                    currency = tokenxx.Symbol;
-                                    address = tokenxx.Address;
+                                    currency = token.Symbol;
+                                    address = token.Address;
 
 
                                 }
@@ -1683,7 +1682,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                             y.transactions.recipientsData = new TransferUsingCoinRequest.RecipientsData();
                             y.transactions.recipientsData.recipients = new List<TransferUsingCoinRequest.Recipient>();
 
-                            var coinxx = db.tblM_Coin.Where(p => p.CoinID == checkTransfer.CoinID).FirstOrDefault();
+                            var coin = db.tblM_Coin.Where(p => p.CoinID == checkTransfer.CoinID).FirstOrDefault();
                             var walletL = db.vw_Wallet.Where(p => p.CoinID == checkTransfer.CoinID && p.Type == "Withdrawal").FirstOrDefault();
 
 
@@ -1788,16 +1787,16 @@ namespace PribeTec.INT.Script.Service.API.v1
                     return op;
                 }
 
-                var checkTransferx = db.tblT_Transfer.Where(p => p.CompanyID == cid && p.MerchantID == mid && p.TransferID == x.TransferID).FirstOrDefault();
+                var checkTransfer = db.tblT_Transfer.Where(p => p.CompanyID == cid && p.MerchantID == mid && p.TransferID == x.TransferID).FirstOrDefault();
 
-                if (checkTransferx != null)
+                if (checkTransfer != null)
                 {
-                    if (checkTransferx.Status == "pending")
+                    if (checkTransfer.Status == "pending")
                     {
 
-                        var checkBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == checkTransferx.BalanceID).FirstOrDefault().Balance;
+                        var checkBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == checkTransfer.BalanceID).FirstOrDefault().Balance;
 
-                        if(checkBalance < checkTransferx.Amount + (checkTransferx.isFeeIncluded == 0 ? checkTransferx.NetworkFee : 0))
+                        if(checkBalance < checkTransfer.Amount + (checkTransfer.isFeeIncluded == 0 ? checkTransfer.NetworkFee : 0))
                         {
                             op.Status = "failed";
                             op.Message = "Your balance still not enough to retry transfer";
@@ -1808,12 +1807,12 @@ namespace PribeTec.INT.Script.Service.API.v1
                             return op;
                         }
 
-                        if (checkTransferx.isNeedApproval == 0)
+                        if (checkTransfer.isNeedApproval == 0)
                         {
 
-                            checkTransferx.Status = "approved";
-                            checkTransferx.DateModified = DateTime.Now;
-                            checkTransferx.DateApproved = checkTransferx.DateModified;
+                            checkTransfer.Status = "approved";
+                            checkTransfer.DateModified = DateTime.Now;
+                            checkTransfer.DateApproved = checkTransfer.DateModified;
 
 
                             db.SaveChanges();
@@ -1823,11 +1822,11 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                             y.operation = "TRANSFER";
 
-                            y.externalTxId = checkTransferx.TransferID;
+                            y.externalTxId = checkTransfer.TransferID;
 
-                            y.assetId = checkTransferx.VendorAssetID;
+                            y.assetId = checkTransfer.VendorAssetID;
 
-                            y.amount = checkTransferx.Total.Value.ToString();
+                            y.amount = checkTransfer.Total.Value.ToString();
 
                             y.treatAsGrossAmount = false;
 
@@ -1840,7 +1839,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                             y.destination = new FBCreateTransactionRequestModel.Destination();
                             y.destination.type = "ONE_TIME_ADDRESS";
                             y.destination.oneTimeAddress = new FBCreateTransactionRequestModel.OneTimeAddress();
-                            y.destination.oneTimeAddress.address = checkTransferx.Address;
+                            y.destination.oneTimeAddress.address = checkTransfer.Address;
                             y.destination.oneTimeAddress.tag = y.externalTxId;
 
                             var response = FireblocksService.transferAsset(y);
@@ -1870,14 +1869,14 @@ namespace PribeTec.INT.Script.Service.API.v1
                         }
                         else
                         {
-                            checkTransferx.Status = "created";
+                            checkTransfer.Status = "created";
                             db.SaveChanges();
                         }
 
                         var data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
 
 
-                        var balcompx = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
+                        var merchantBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
 
 
                         tblH_User_Merchant_Balance z = new tblH_User_Merchant_Balance();
@@ -1886,7 +1885,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         z.MerchantID = data.MerchantID;
                         z.BalanceID = data.BalanceID;
                         z.Type = "Transfer";
-                        z.BalancePrevious = balcompx.Balance;
+                        z.BalancePrevious = merchantBalance.Balance;
                         z.Amount = data.Amount;
                         z.Commision = data.Commision;
                         z.CommisionInPercentage = data.CommisionInPercentage;
@@ -1896,15 +1895,15 @@ namespace PribeTec.INT.Script.Service.API.v1
                         {
 
 
-                            balcompx.Balance = balcompx.Balance - data.Amount - data.NetworkFee;
+                            merchantBalance.Balance = merchantBalance.Balance - data.Amount - data.NetworkFee;
                         }
                         else
                         {
-                            balcompx.Balance = balcompx.Balance - data.Amount;
+                            merchantBalance.Balance = merchantBalance.Balance - data.Amount;
                         }
                        
 
-                        z.Balance = balcompx.Balance;
+                        z.Balance = merchantBalance.Balance;
                         z.BalanceHold = 0;
                         z.CreatedDate = DateTime.Now;
                         db.tblH_User_Merchant_Balance.Add(z);
@@ -1915,7 +1914,7 @@ namespace PribeTec.INT.Script.Service.API.v1
 
 
                         op.Status = "success";
-                        op.Message = checkTransferx.isNeedApproval == 0 ? "Success retry transfer" : "Success retry transfer then still need approval to release it.";
+                        op.Message = checkTransfer.isNeedApproval == 0 ? "Success retry transfer" : "Success retry transfer then still need approval to release it.";
                         op.Data = JsonConvert.SerializeObject(data, Formatting.None);
 
 
@@ -1969,16 +1968,16 @@ namespace PribeTec.INT.Script.Service.API.v1
                     return op;
                 }
 
-                var checkTransferx = db.tblT_Transfer.Where(p => p.CompanyID == cid && p.MerchantID == mid && p.TransferID == x.TransferID).FirstOrDefault();
+                var checkTransfer = db.tblT_Transfer.Where(p => p.CompanyID == cid && p.MerchantID == mid && p.TransferID == x.TransferID).FirstOrDefault();
 
-                if (checkTransferx != null)
+                if (checkTransfer != null)
                 {
-                    if (checkTransferx.Status == "pending")
+                    if (checkTransfer.Status == "pending")
                     {
 
-                        var checkBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == checkTransferx.BalanceID).FirstOrDefault().Balance;
+                        var checkBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == checkTransfer.BalanceID).FirstOrDefault().Balance;
 
-                        if (checkBalance < checkTransferx.Amount + (checkTransferx.isFeeIncluded == 0 ? checkTransferx.NetworkFee : 0))
+                        if (checkBalance < checkTransfer.Amount + (checkTransfer.isFeeIncluded == 0 ? checkTransfer.NetworkFee : 0))
                         {
                             op.Status = "failed";
                             op.Message = "Your balance still not enough to retry transfer";
@@ -1989,12 +1988,12 @@ namespace PribeTec.INT.Script.Service.API.v1
                             return op;
                         }
 
-                        if (checkTransferx.isNeedApproval == 0)
+                        if (checkTransfer.isNeedApproval == 0)
                         {
 
-                            checkTransferx.Status = "approved";
-                            checkTransferx.DateModified = DateTime.Now;
-                            checkTransferx.DateApproved = checkTransferx.DateModified;
+                            checkTransfer.Status = "approved";
+                            checkTransfer.DateModified = DateTime.Now;
+                            checkTransfer.DateApproved = checkTransfer.DateModified;
 
 
                             db.SaveChanges();
@@ -2002,7 +2001,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                             var currency = "";
                             var address = "";
 
-                            if (checkTransferx.isToken == 1)
+                            if (checkTransfer.isToken == 1)
                             {
 
                                 TransferUsingTokenRequest y = new TransferUsingTokenRequest();
@@ -2013,88 +2012,88 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 y.transactions.recipientsData = new TransferUsingTokenRequest.RecipientsData();
                                 y.transactions.recipientsData.recipients = new List<TransferUsingTokenRequest.Recipient>();
 
-                                var coinxx = db.tblM_Coin.Where(p => p.CoinID == checkTransferx.CoinID).FirstOrDefault();
+                                var coin = db.tblM_Coin.Where(p => p.CoinID == checkTransfer.CoinID).FirstOrDefault();
                                 
 
-                                if (coinxx.ChainName.ToLower() == "ethereum")
+                                if (coin.ChainName.ToLower() == "ethereum")
                                 {
-                                    var tokenxx = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == checkTransferx.TokenID).FirstOrDefault();
+                                    var token = db.tblM_Coin_ETH_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
 
-                                    if (tokenxx != null)
+                                    if (token != null)
                                     {
-                                        currency = checkTransferx.Symbol;
-                                        address = tokenxx.Address;
+                                        currency = checkTransfer.Symbol;
+                                        address = token.Address;
 
 
                                     }
                                 }
 
-                                if (coinxx.ChainName.ToLower() == "binance")
+                                if (coin.ChainName.ToLower() == "binance")
                                 {
-                                    var tokenxx = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == checkTransferx.TokenID).FirstOrDefault();
+                                    var token = db.tblM_Coin_BSC_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
 
-                                    if (tokenxx != null)
+                                    if (token != null)
                                     {
-                                        currency = tokenxx.Symbol;
-                                        address = tokenxx.Address;
+                                        currency = token.Symbol;
+                                        address = token.Address;
 
 
                                     }
                                 }
 
-                                if (coinxx.ChainName.ToLower() == "tron")
+                                if (coin.ChainName.ToLower() == "tron")
                                 {
-                                    var tokenxx = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == checkTransferx.TokenID).FirstOrDefault();
+                                    var token = db.tblM_Coin_TRON_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
 
-                                    if (tokenxx != null)
+                                    if (token != null)
                                     {
-                                        currency = tokenxx.Symbol;
-                                        address = tokenxx.Address;
+                                        currency = token.Symbol;
+                                        address = token.Address;
 
 
                                     }
                                 }
 
-                                if (coinxx.ChainName.ToLower() == "solana")
+                                if (coin.ChainName.ToLower() == "solana")
                                 {
-                                    var tokenxx = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == checkTransferx.TokenID).FirstOrDefault();
+                                    var token = db.tblM_Coin_SOL_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
 
-                                    if (tokenxx != null)
+                                    if (token != null)
                                     {
-                                        currency = tokenxx.Symbol;
-                                        address = tokenxx.Address;
+                                        currency = token.Symbol;
+                                        address = token.Address;
 
 
                                     }
                                 }
 
-                                if (coinxx.ChainName.ToLower() == "cardano")
+                                if (coin.ChainName.ToLower() == "cardano")
                                 {
-                                    var tokenxx = db.tblM_Coin_CARDANO_Token.Where(p => p.TokenID == checkTransferx.TokenID).FirstOrDefault();
+                                    var token = db.tblM_Coin_CARDANO_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
 
-                                    if (tokenxx != null)
+                                    if (token != null)
                                     {
-                                        currency = tokenxx.Symbol;
-                                        address = tokenxx.Address;
+                                        currency = token.Symbol;
+                                        address = token.Address;
 
 
                                     }
                                 }
 
-                                if (coinxx.ChainName.ToLower() == "polygon")
+                                if (coin.ChainName.ToLower() == "polygon")
                                 {
-                                    var tokenxx = db.tblM_Coin_POLYGON_Token.Where(p => p.TokenID == checkTransferx.TokenID).FirstOrDefault();
+                                    var token = db.tblM_Coin_POLYGON_Token.Where(p => p.TokenID == checkTransfer.TokenID).FirstOrDefault();
 
-                                    if (tokenxx != null)
+                                    if (token != null)
                                     {
-                                        currency = tokenxx.Symbol;
-                                        address = tokenxx.Address;
+                                        currency = token.Symbol;
+                                        address = token.Address;
 
 
                                     }
                                 }
 
-                                var walletL = db.vw_Wallet.Where(p => p.CoinID == checkTransferx.CoinID && p.Type == "Withdrawal").FirstOrDefault();
+                                var walletL = db.vw_Wallet.Where(p => p.CoinID == checkTransfer.CoinID && p.Type == "Withdrawal").FirstOrDefault();
 
 
                                 y.wallet.allToken = true;
@@ -2103,11 +2102,11 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 y.wallet.tokenOptions.tokenName = currency;
                                 y.wallet.tokenOptions.tokenAddress = address;
 
-                                y.transactions.recipientsData.sequenceId = checkTransferx.PartnerReferenceID;
+                                y.transactions.recipientsData.sequenceId = checkTransfer.PartnerReferenceID;
 
                                 var rec = new TransferUsingTokenRequest.Recipient();
-                                rec.amount = checkTransferx.Total.Value;
-                                rec.address = checkTransferx.Address;
+                                rec.amount = checkTransfer.Total.Value;
+                                rec.address = checkTransfer.Address;
 
                                 y.transactions.recipientsData.recipients.Add(rec);
 
@@ -2118,7 +2117,7 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                                     if (response.success == true)
                                     {
-                                        var updx = db.tblT_Transfer.Where(p => p.TransferID == checkTransferx.TransferID).FirstOrDefault();
+                                        var updx = db.tblT_Transfer.Where(p => p.TransferID == checkTransfer.TransferID).FirstOrDefault();
                                         updx.Status = "in progress";
                                         updx.DateModified = DateTime.Now;
 
@@ -2155,8 +2154,8 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 y.transactions.recipientsData = new TransferUsingCoinRequest.RecipientsData();
                                 y.transactions.recipientsData.recipients = new List<TransferUsingCoinRequest.Recipient>();
 
-                                var coinxx = db.tblM_Coin.Where(p => p.CoinID == checkTransferx.CoinID).FirstOrDefault();
-                                var walletL = db.vw_Wallet.Where(p => p.CoinID == checkTransferx.CoinID && p.Type == "Withdrawal").FirstOrDefault();
+                                var coin = db.tblM_Coin.Where(p => p.CoinID == checkTransfer.CoinID).FirstOrDefault();
+                                var walletL = db.vw_Wallet.Where(p => p.CoinID == checkTransfer.CoinID && p.Type == "Withdrawal").FirstOrDefault();
 
 
 
@@ -2164,11 +2163,11 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 y.wallet.walletId = Convert.ToInt32(walletL.LiminalWalletID);
                                 y.wallet.coin = walletL.Coin;
 
-                                y.transactions.recipientsData.sequenceId = checkTransferx.PartnerReferenceID;
+                                y.transactions.recipientsData.sequenceId = checkTransfer.PartnerReferenceID;
 
                                 var rec = new TransferUsingCoinRequest.Recipient();
-                                rec.amount = checkTransferx.Total.Value;
-                                rec.address = checkTransferx.Address;
+                                rec.amount = checkTransfer.Total.Value;
+                                rec.address = checkTransfer.Address;
 
                                 y.transactions.recipientsData.recipients.Add(rec);
 
@@ -2179,7 +2178,7 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                                     if (response.success == true)
                                     {
-                                        var updx = db.tblT_Transfer.Where(p => p.TransferID == checkTransferx.TransferID).FirstOrDefault();
+                                        var updx = db.tblT_Transfer.Where(p => p.TransferID == checkTransfer.TransferID).FirstOrDefault();
                                         updx.Status = "in progress";
                                         updx.DateModified = DateTime.Now;
 
@@ -2212,7 +2211,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                             var data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
 
 
-                            var balcompx = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
+                            var merchantBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
 
 
                             tblH_User_Merchant_Balance z = new tblH_User_Merchant_Balance();
@@ -2221,7 +2220,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                             z.MerchantID = data.MerchantID;
                             z.BalanceID = data.BalanceID;
                             z.Type = "Transfer";
-                            z.BalancePrevious = balcompx.Balance;
+                            z.BalancePrevious = merchantBalance.Balance;
                             z.Amount = data.Amount;
                             z.Commision = data.Commision;
                             z.CommisionInPercentage = data.CommisionInPercentage;
@@ -2231,13 +2230,13 @@ namespace PribeTec.INT.Script.Service.API.v1
                             {
 
 
-                                balcompx.Balance = balcompx.Balance - data.Amount - data.NetworkFee;
+                                merchantBalance.Balance = merchantBalance.Balance - data.Amount - data.NetworkFee;
                             }
                             else
                             {
-                                balcompx.Balance = balcompx.Balance - data.Amount;
+                                merchantBalance.Balance = merchantBalance.Balance - data.Amount;
                             }
-                            z.Balance = balcompx.Balance;
+                            z.Balance = merchantBalance.Balance;
                             z.BalanceHold = 0;
                             z.CreatedDate = DateTime.Now;
                             db.tblH_User_Merchant_Balance.Add(z);
@@ -2257,7 +2256,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         }
                         else
                         {
-                            checkTransferx.Status = "created";
+                            checkTransfer.Status = "created";
                             db.SaveChanges();
 
                             var data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
@@ -2329,7 +2328,7 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                         var data = db.vw_Transfer.Where(p => p.TransferID == x.TransferID).FirstOrDefault();
 
-                        var balcompx = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
+                        var merchantBalance = db.tblM_Company_Merchant_Balance.Where(p => p.BalanceID == data.BalanceID).FirstOrDefault();
 
 
                         tblH_User_Merchant_Balance z = new tblH_User_Merchant_Balance();
@@ -2338,7 +2337,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                         z.MerchantID = data.MerchantID;
                         z.BalanceID = data.BalanceID;
                         z.Type = "Transfer Cancelled";
-                        z.BalancePrevious = balcompx.Balance;
+                        z.BalancePrevious = merchantBalance.Balance;
                         z.Amount = data.Amount;
                         z.Commision = data.Commision;
                         z.CommisionInPercentage = data.CommisionInPercentage;
@@ -2348,13 +2347,13 @@ namespace PribeTec.INT.Script.Service.API.v1
                         {
 
 
-                            balcompx.Balance = balcompx.Balance + data.Amount + data.NetworkFee;
+                            merchantBalance.Balance = merchantBalance.Balance + data.Amount + data.NetworkFee;
                         }
                         else
                         {
-                            balcompx.Balance = balcompx.Balance + data.Amount;
+                            merchantBalance.Balance = merchantBalance.Balance + data.Amount;
                         }
-                        z.Balance = balcompx.Balance;
+                        z.Balance = merchantBalance.Balance;
                         z.BalanceHold = 0;
                         z.CreatedDate = DateTime.Now;
                         db.tblH_User_Merchant_Balance.Add(z);
