@@ -65,18 +65,18 @@ namespace PribeTec.INT.Script.Service.API.v1
                         // step throws afterwards, the transaction stays cancelled.
                         db.SaveChanges();
 
-                        var getAddre = db.tblM_Address_Dynamic.Where(p => p.AddressID == data.AddressID).FirstOrDefault();
+                        var address = db.tblM_Address_Dynamic.Where(p => p.AddressID == data.AddressID).FirstOrDefault();
                         // The address is frozen rather than freed straight away. It only becomes
                         // reusable once the release time passes, set as now plus setting 1 in
                         // minutes. For example, a value of 30 puts the release 30 minutes out.
-                        getAddre.isFreeze = 1;
-                        getAddre.isInUse = 0;
+                        address.isFreeze = 1;
+                        address.isInUse = 0;
                         var getReleaseTime = db.tblM_Setting_Time.Where(p => p.ID == 1).FirstOrDefault();
-                        getAddre.DateFreezeRelease = DateTime.Now.AddMinutes(Convert.ToDouble(getReleaseTime.Value));
+                        address.DateFreezeRelease = DateTime.Now.AddMinutes(Convert.ToDouble(getReleaseTime.Value));
                         db.SaveChanges();
 
-                        var transactionQuery = data.TransactionID;
-                        data.Payments = db.tblT_Transaction_Payment.Where(p => p.TransactionID == transactionQuery).ToList();
+                        var transactionId = data.TransactionID;
+                        data.Payments = db.tblT_Transaction_Payment.Where(p => p.TransactionID == transactionId).ToList();
 
                         op.Status = "success";
                         op.Message = "Success cancel payment";
@@ -146,7 +146,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                     return op;
                 }
                 // Zero is accepted; only negative amounts are rejected.
-                if (x.Amount < (decimal)0.0)
+                if (x.Amount < 0)
                 {
                     op.Status = "failed";
                     op.Message = "Amount parameter cannot be less than 0";
@@ -174,7 +174,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                     x.VendorAssetID = xcoin.FireblocksID;
                     if (x.isToken == 1)
                     {
-                        // Token tables exist for these four chains only. Any other chain fails, and
+                        // Tokens are looked up for these four chains only. Any other chain fails, and
                         // so does a token ID with no match on a supported chain.
                         if(xcoin.ChainName.ToLower() == "ethereum")
                         {
@@ -327,23 +327,23 @@ namespace PribeTec.INT.Script.Service.API.v1
                         }
                         if(x.isToken == 0)
                         {
-                            var xxb = db.tblM_Company_Merchant_Balance.Where(p => p.CoinID == x.CoinID && p.CompanyID == cid && p.MerchantID == x.MerchantID).FirstOrDefault();
-                            // A missing balance row makes xxb null, and the exception lands in the
+                            var balance = db.tblM_Company_Merchant_Balance.Where(p => p.CoinID == x.CoinID && p.CompanyID == cid && p.MerchantID == x.MerchantID).FirstOrDefault();
+                            // A missing balance row makes balance null, and the exception lands in the
                             // catch.
-                            x.BalanceID = xxb.BalanceID;
+                            x.BalanceID = balance.BalanceID;
                         }
                         else
                         {
-                            var xxb = db.tblM_Company_Merchant_Balance.Where(p => p.CoinID == x.CoinID && p.CompanyID == cid && p.MerchantID == x.MerchantID && p.TokenID == x.TokenID).FirstOrDefault();
-                            x.BalanceID = xxb.BalanceID;
+                            var balance = db.tblM_Company_Merchant_Balance.Where(p => p.CoinID == x.CoinID && p.CompanyID == cid && p.MerchantID == x.MerchantID && p.TokenID == x.TokenID).FirstOrDefault();
+                            x.BalanceID = balance.BalanceID;
                         }
 
                         // The shared counter is incremented and saved together with the new
                         // transaction. The ID combines today's date with the counter padded to seven
                         // digits, e.g. QRT-TRA-20240101-0000042.
-                        var xx = db.tblM_Setting_Counter.Where(p => p.ID == 1).FirstOrDefault();
-                        xx.Value = xx.Value + 1;
-                        x.TransactionID = "QRT-TRA-" + System.DateTime.Today.ToString("yyyyMMdd") + "-" + xx.Value.Value.ToString("0000000");
+                        var counter = db.tblM_Setting_Counter.Where(p => p.ID == 1).FirstOrDefault();
+                        counter.Value = counter.Value + 1;
+                        x.TransactionID = "QRT-TRA-" + System.DateTime.Today.ToString("yyyyMMdd") + "-" + counter.Value.Value.ToString("0000000");
                         x.NetworkFee = 0M;
 
                         // The expiry is now plus the minutes held in the "Dynamic Address Transaction
@@ -364,8 +364,8 @@ namespace PribeTec.INT.Script.Service.API.v1
                     // The response is read back from the view so it shows the stored row together
                     // with its payments.
                     var getTransaction = db.vw_Transaction.Where(p => p.TransactionID == x.TransactionID).FirstOrDefault();
-                    var transactionQuery = getTransaction.TransactionID;
-                    getTransaction.Payments = db.tblT_Transaction_Payment.Where(p => p.TransactionID == transactionQuery).ToList();
+                    var transactionId = getTransaction.TransactionID;
+                    getTransaction.Payments = db.tblT_Transaction_Payment.Where(p => p.TransactionID == transactionId).ToList();
 
                     op.Status = "success";
                     op.Message = "Success create payment transaction";
@@ -434,26 +434,26 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                         db.SaveChanges();
 
-                        var transactionQuery = db.vw_Transaction.Where(p => p.MerchantID == mid && p.TransactionID == x.TransactionID).FirstOrDefault();
-                        var transactionQuery2 = transactionQuery.TransactionID;
-                        transactionQuery.Payments = db.tblT_Transaction_Payment.Where(p => p.TransactionID == transactionQuery2).ToList();
+                        var transaction = db.vw_Transaction.Where(p => p.MerchantID == mid && p.TransactionID == x.TransactionID).FirstOrDefault();
+                        var transactionId = transaction.TransactionID;
+                        transaction.Payments = db.tblT_Transaction_Payment.Where(p => p.TransactionID == transactionId).ToList();
 
                         // The address is frozen for the same release period as on cancel. A
                         // transaction with no matching address skips this step.
                         var getReleaseTime = db.tblM_Setting_Time.Where(p => p.ID == 1).FirstOrDefault();
-                        var getAddre = db.tblM_Address_Dynamic.Where(p => p.AddressID == data.AddressID).FirstOrDefault();
-                        if (getAddre != null)
+                        var address = db.tblM_Address_Dynamic.Where(p => p.AddressID == data.AddressID).FirstOrDefault();
+                        if (address != null)
                         {
-                            getAddre.isInUse = 0;
-                            getAddre.isFreeze = 1;
-                            getAddre.DateFreezeRelease = DateTime.Now.AddMinutes(Convert.ToDouble(getReleaseTime.Value));
+                            address.isInUse = 0;
+                            address.isFreeze = 1;
+                            address.DateFreezeRelease = DateTime.Now.AddMinutes(Convert.ToDouble(getReleaseTime.Value));
                            
                             db.SaveChanges();
                         }
 
                         op.Status = "success";
                         op.Message = "Success accept payment as completed";
-                        op.Data = JsonConvert.SerializeObject(transactionQuery);
+                        op.Data = JsonConvert.SerializeObject(transaction);
                     }
                     else
                     {
