@@ -190,8 +190,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                 }
                 else
                 {
-                    var pavail = new tblM_Company_Merchant_Payment_Availability();
-                    pavail = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.PaymentID == x.PaymentID).FirstOrDefault();
+                    var pavail = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == mid && p.PaymentID == x.PaymentID).FirstOrDefault();
                     if (pavail==null)
                     {
                         op.Status = "failed";
@@ -204,8 +203,8 @@ namespace PribeTec.INT.Script.Service.API.v1
                         return op;
                     }
 
-                    tblM_Company_Merchant_Customer logincustomer = db.tblM_Company_Merchant_Customer.Where(p => p.MerchantID == mid && p.CustomerID == x.CustomerID && p.isActive == 1).FirstOrDefault();
-                    if (logincustomer == null)
+                    tblM_Company_Merchant_Customer customer = db.tblM_Company_Merchant_Customer.Where(p => p.MerchantID == mid && p.CustomerID == x.CustomerID && p.isActive == 1).FirstOrDefault();
+                    if (customer == null)
                     {
                         op.Status = "failed";
                         op.Message = "CustomerID is not found";
@@ -219,32 +218,32 @@ namespace PribeTec.INT.Script.Service.API.v1
                         return op;
                     }
 
-                    bool istrue = true;
+                    bool allFound = true;
                     string productnotfound = "";
                     for (int m = 0; m < x.Products.Count; m++)
                     {
-                        var xprod = x.Products[m].ProductID;
-                        if (istrue)
+                        var productId = x.Products[m].ProductID;
+                        if (allFound)
                         {
-                            var aPr = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == mid && p.ProductID == xprod && p.isActive == 1).FirstOrDefault();
+                            var aPr = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == mid && p.ProductID == productId && p.isActive == 1).FirstOrDefault();
 
                             if (aPr == null)
                             {
-                                istrue = false;
+                                allFound = false;
                             }
-                            productnotfound = xprod;
+                            productnotfound = productId;
                         }
 
                         if (x.Products[m].Quantity == null || x.Products[m].Quantity < 1)
                         {
                             op.Status = "failed";
-                            op.Message = "Products quantity for ProductID " + xprod + " should be there at least 1";
+                            op.Message = "Products quantity for ProductID " + productId + " should be there at least 1";
                             return op;
                         }
 
                     }
 
-                    if (!istrue)
+                    if (!allFound)
                     {
                         op.Status = "failed";
                         op.Message = "ProductID : " + productnotfound + " is not found";
@@ -254,8 +253,8 @@ namespace PribeTec.INT.Script.Service.API.v1
                     decimal subtotal = 0;
                     for (int i = 0; i < x.Products.Count; i++)
                     {
-                        var priodx = x.Products[i].ProductID;
-                        var aPr = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == mid && p.ProductID == priodx && p.isActive == 1).FirstOrDefault();
+                        var productId = x.Products[i].ProductID;
+                        var aPr = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == mid && p.ProductID == productId && p.isActive == 1).FirstOrDefault();
                         if (x.Products[i].Price == null)
                         {
                             subtotal = subtotal + (aPr.Price.Value * x.Products[i].Quantity.Value);
@@ -403,17 +402,17 @@ namespace PribeTec.INT.Script.Service.API.v1
 
 
 
-                    var k = db.tblM_Company_Merchant_Commission.Where(p => p.CompanyID == x.CompanyID && p.MerchantID == x.MerchantID).FirstOrDefault();
-                    if (k != null)
+                    var commission = db.tblM_Company_Merchant_Commission.Where(p => p.CompanyID == x.CompanyID && p.MerchantID == x.MerchantID).FirstOrDefault();
+                    if (commission != null)
                     {
-                        x.CommisionInPercentage = k.Commission;
+                        x.CommisionInPercentage = commission.Commission;
                     }
                     else
                     {
-                        var xtimedef = db.tblM_Setting_Time.Where(p => p.ID == 3).FirstOrDefault();
-                        if (xtimedef != null)
+                        var defaultCommission = db.tblM_Setting_Time.Where(p => p.ID == 3).FirstOrDefault();
+                        if (defaultCommission != null)
                         {
-                            x.CommisionInPercentage = xtimedef.Value;
+                            x.CommisionInPercentage = defaultCommission.Value;
                         }
                         else
                         {
@@ -449,25 +448,25 @@ namespace PribeTec.INT.Script.Service.API.v1
                     }
 
 
-                    if (logincustomer.isStaticAdress == 0)
+                    if (customer.isStaticAdress == 0)
                     {
                         tblM_Coin xcoin = db.tblM_Coin.Where(p => p.CoinID == x.CoinID).FirstOrDefault();
-                        tblM_Address_Dynamic xAviableAddress = db.tblM_Address_Dynamic.Where(p => p.Coin == xcoin.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0).FirstOrDefault();
-                        if (xAviableAddress != null)
+                        tblM_Address_Dynamic availableAddress = db.tblM_Address_Dynamic.Where(p => p.Coin == xcoin.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0).FirstOrDefault();
+                        if (availableAddress != null)
                         {
-                            x.AddressID = xAviableAddress.AddressID;
-                            x.Address = xAviableAddress.Address;
-                            xAviableAddress.isInUse = 1;
+                            x.AddressID = availableAddress.AddressID;
+                            x.Address = availableAddress.Address;
+                            availableAddress.isInUse = 1;
                         }
                         else
                         {
-                            var key = db.tblM_Wallet.Where(p => p.Coin == xcoin.Symbol.ToLower() && p.Type == "Deposit" && p.isCanCreateAddress == 1).FirstOrDefault();
-                            Common.generateManyDynamicAddresses(key);
+                            var wallet = db.tblM_Wallet.Where(p => p.Coin == xcoin.Symbol.ToLower() && p.Type == "Deposit" && p.isCanCreateAddress == 1).FirstOrDefault();
+                            Common.generateManyDynamicAddresses(wallet);
 
-                            tblM_Address_Dynamic xAviableAddressx = db.tblM_Address_Dynamic.Where(p => p.Coin == xcoin.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0).FirstOrDefault();
-                            x.AddressID = xAviableAddressx.AddressID;
-                            x.Address = xAviableAddressx.Address;
-                            xAviableAddressx.isInUse = 1;
+                            tblM_Address_Dynamic generatedAddress = db.tblM_Address_Dynamic.Where(p => p.Coin == xcoin.Symbol.ToLower() && p.isActive == 1 && p.isInUse == 0 && p.isFreeze == 0).FirstOrDefault();
+                            x.AddressID = generatedAddress.AddressID;
+                            x.Address = generatedAddress.Address;
+                            generatedAddress.isInUse = 1;
                         }
 
                     }
@@ -507,17 +506,17 @@ namespace PribeTec.INT.Script.Service.API.v1
                     }
 
                     //Generate Invoice ID
-                    if (logincustomer.InvoicePrefix != null)
+                    if (customer.InvoicePrefix != null)
                     {
-                        if (logincustomer.InvoiceSequenceCount == 0)
+                        if (customer.InvoiceSequenceCount == 0)
                         {
-                            x.InvoiceID = logincustomer.InvoicePrefix + logincustomer.InvoiceSequence.Value.ToString("00000");
+                            x.InvoiceID = customer.InvoicePrefix + customer.InvoiceSequence.Value.ToString("00000");
                         }
                         else
                         {
-                            x.InvoiceID = logincustomer.InvoicePrefix + (logincustomer.InvoiceSequence.Value + logincustomer.InvoiceSequenceCount.Value).ToString("00000");
+                            x.InvoiceID = customer.InvoicePrefix + (customer.InvoiceSequence.Value + customer.InvoiceSequenceCount.Value).ToString("00000");
                         }
-                        logincustomer.InvoiceSequenceCount = logincustomer.InvoiceSequenceCount + 1;
+                        customer.InvoiceSequenceCount = customer.InvoiceSequenceCount + 1;
                     }
                     else
                     {
@@ -609,13 +608,13 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                             db.SaveChanges();
 
-                            var ab = db.tblM_Setting_Time.Where(p => p.ID == 1).FirstOrDefault();
-                            var aver = db.tblM_Address_Dynamic.Where(p => p.AddressID == data.AddressID).FirstOrDefault();
-                            if (aver != null)
+                            var releaseTime = db.tblM_Setting_Time.Where(p => p.ID == 1).FirstOrDefault();
+                            var address = db.tblM_Address_Dynamic.Where(p => p.AddressID == data.AddressID).FirstOrDefault();
+                            if (address != null)
                             {
-                                aver.isInUse = 0;
-                                aver.isFreeze = 1;
-                                aver.DateFreezeRelease = DateTime.Now.AddMinutes(Convert.ToDouble(ab.Value));
+                                address.isInUse = 0;
+                                address.isFreeze = 1;
+                                address.DateFreezeRelease = DateTime.Now.AddMinutes(Convert.ToDouble(releaseTime.Value));
                                 db.SaveChanges();
                             }
 
@@ -651,20 +650,19 @@ namespace PribeTec.INT.Script.Service.API.v1
 
         private tblM_Company_Merchant_Customer_Address generateStaticAddressCustomer(string cid, string mid, string coinid, string customerid)
         {
-            tblM_Company_Merchant_Customer_Address x = null;
             tblM_Coin co = db.tblM_Coin.Where(p => p.CoinID == coinid).FirstOrDefault();
             tblM_Wallet data = db.tblM_Wallet.Where(p => p.Type == "Deposit" && p.Coin == co.Symbol.ToLower() && p.isCanCreateAddress == 1).FirstOrDefault();
             if (data != null)
             {
                 var newaddress = new GenerateSingleAddressRequest();
-                var Wallet = new GenerateSingleAddressRequest.Wallet();
-                Wallet.coin = co.Symbol.ToLower();
-                Wallet.walletId = Convert.ToInt32(data.LiminalWalletID);
-                Wallet.allToken = true;
-                newaddress.wallet = Wallet;
+                var wallet = new GenerateSingleAddressRequest.Wallet();
+                wallet.coin = co.Symbol.ToLower();
+                wallet.walletId = Convert.ToInt32(data.LiminalWalletID);
+                wallet.allToken = true;
+                newaddress.wallet = wallet;
 
-                var xsdad = db.tblM_Setting_Address_Path.Where(p => p.LiminalWalletID == data.LiminalWalletID && p.Coin == co.Symbol.ToLower()).FirstOrDefault();
-                if (xsdad == null)
+                var addressPath = db.tblM_Setting_Address_Path.Where(p => p.LiminalWalletID == data.LiminalWalletID && p.Coin == co.Symbol.ToLower()).FirstOrDefault();
+                if (addressPath == null)
                 {
                     tblM_Setting_Address_Path ss = new tblM_Setting_Address_Path();
                     ss.Coin = co.Symbol.ToLower();
@@ -676,7 +674,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                 }
                 else
                 {
-                    newaddress.path = (Convert.ToInt32(xsdad.LatestPathIndex) + 1);
+                    newaddress.path = (Convert.ToInt32(addressPath.LatestPathIndex) + 1);
                 }
 
                 GenerateSingleAddress200Response gd = LiminalService.generateSingleAddress(newaddress);
@@ -695,18 +693,17 @@ namespace PribeTec.INT.Script.Service.API.v1
                         cc.AddressType = "Deposit";
                         cc.Address = gd.data.address;
                         cc.Fullpath = gd.data.path;
-                        string[] xyx = cc.Fullpath.Split('/');
-                        cc.Path = Convert.ToInt32(xyx[2]);
+                        string[] pathSegments = cc.Fullpath.Split('/');
+                        cc.Path = Convert.ToInt32(pathSegments[2]);
                         cc.DateCreated = DateTime.Now;
                         cc.isActive = 1;
                         db.tblM_Company_Merchant_Customer_Address.Add(cc);
                         db.SaveChanges();
 
-                        var xCustomer = db.tblM_Setting_Address_Path.Where(f => f.LiminalWalletID == data.LiminalWalletID && f.Coin == data.Coin.ToLower()).FirstOrDefault();
-                        xCustomer.LatestPathIndex = newaddress.path;
+                        var setPath = db.tblM_Setting_Address_Path.Where(f => f.LiminalWalletID == data.LiminalWalletID && f.Coin == data.Coin.ToLower()).FirstOrDefault();
+                        setPath.LatestPathIndex = newaddress.path;
                         db.SaveChanges();
-                        x = cc;
-                        return x;
+                        return cc;
                     }
                     else
                     {
