@@ -26,8 +26,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                 // An unknown key makes FirstOrDefault return null, and reading MerchantID then
                 // throws NullReferenceException, which each public method reports as Status
                 // "error".
-                var z = db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
-                return z;
+                return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
             }
             catch (Exception x)
             {
@@ -39,8 +38,7 @@ namespace PribeTec.INT.Script.Service.API.v1
         {
             try
             {
-                var z = db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().CompanyID;
-                return z;
+                return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().CompanyID;
             }
             catch (Exception x)
             {
@@ -71,29 +69,29 @@ namespace PribeTec.INT.Script.Service.API.v1
 
                 // The merchant's whole product list is loaded, newest first, and the active-state
                 // and name filters then run in memory on that list.
-                var ii = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == merchantid).OrderByDescending(p => p.DateCreated).ToList();
+                var products = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == merchantid).OrderByDescending(p => p.DateCreated).ToList();
 
 
                 // This is always true here, because a null isActive has already returned "failed"
                 // above, so listing always filters by active state.
                 if (x.isActive.HasValue)
                 {
-                    ii = ii.Where(p => p.isActive == x.isActive).ToList();
+                    products = products.Where(p => p.isActive == x.isActive).ToList();
                 }
                 if (x.ProductName != null && x.ProductName != "")
                 {
                     // The name match runs in memory, so it uses string.Contains, which is
                     // case-sensitive and ordinal. A product with a null ProductName throws here
                     // and the call reports "error".
-                    ii = ii.Where(p => p.ProductName.Contains(x.ProductName)).ToList();
+                    products = products.Where(p => p.ProductName.Contains(x.ProductName)).ToList();
                 }
                 op.Status = "success";
                 op.Message = "Success get product list";
-                op.Data = JsonConvert.SerializeObject(ii);
+                op.Data = JsonConvert.SerializeObject(products);
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                op.Message = xx.Message;
+                op.Message = ex.Message;
                 op.Status = "error";
             }
             return op;
@@ -122,12 +120,12 @@ namespace PribeTec.INT.Script.Service.API.v1
                 var merchantid = getMerchantId(em);
                 var companyid = getCompanyId(em);
 
-                var ii = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == merchantid && p.ProductID == x.ProductID).FirstOrDefault();
-                if (ii != null)
+                var product = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == merchantid && p.ProductID == x.ProductID).FirstOrDefault();
+                if (product != null)
                 {
                     op.Status = "success";
                     op.Message = "Success get product detail";
-                    op.Data = JsonConvert.SerializeObject(ii);
+                    op.Data = JsonConvert.SerializeObject(product);
                 }
                 else
                 {
@@ -135,9 +133,9 @@ namespace PribeTec.INT.Script.Service.API.v1
                     op.Message = "ProductID is not found";
                 }
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                op.Message = xx.Message;
+                op.Message = ex.Message;
                 op.Status = "error";
             }
             return op;
@@ -181,8 +179,8 @@ namespace PribeTec.INT.Script.Service.API.v1
                 // A product can only be added against a payment method that this merchant has and
                 // that is active (isActive == 1). An inactive or missing one both report
                 // "PaymentID is not found".
-                var zz = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == merchantid && p.PaymentID == x.PaymentID && p.isActive == 1).FirstOrDefault();
-                if (zz == null)
+                var availability = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == merchantid && p.PaymentID == x.PaymentID && p.isActive == 1).FirstOrDefault();
+                if (availability == null)
                 {
                     op.Status = "failed";
                     op.Message = "PaymentID is not found";
@@ -206,9 +204,9 @@ namespace PribeTec.INT.Script.Service.API.v1
                 op.Data = JsonConvert.SerializeObject(x);
 
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                op.Message = xx.Message;
+                op.Message = ex.Message;
                 op.Status = "error";
             }
             return op;
@@ -252,18 +250,18 @@ namespace PribeTec.INT.Script.Service.API.v1
                 // The update is looked up by both merchant and ProductID, so one merchant's key
                 // cannot change another merchant's product. Inactive products are still found and
                 // can be updated.
-                var zz = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == merchantid && p.ProductID == x.ProductID).FirstOrDefault();
-                if (zz != null)
+                var product = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == merchantid && p.ProductID == x.ProductID).FirstOrDefault();
+                if (product != null)
                 {
                     // PaymentID is optional on update. When it is empty, the stored payment method
                     // stays as it is. When it is given, it must exist for this merchant, and an
                     // inactive one fails with its own message, unlike addProduct.
                     if (x.PaymentID != null && x.PaymentID != "")
                     {
-                        var yy = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == merchantid && p.PaymentID == x.PaymentID).FirstOrDefault();
-                        if (yy != null)
+                        var availability = db.tblM_Company_Merchant_Payment_Availability.Where(p => p.MerchantID == merchantid && p.PaymentID == x.PaymentID).FirstOrDefault();
+                        if (availability != null)
                         {
-                            if (yy.isActive == 0)
+                            if (availability.isActive == 0)
                             {
                                 op.Status = "failed";
                                 op.Message = "PaymentID is not active";
@@ -271,7 +269,7 @@ namespace PribeTec.INT.Script.Service.API.v1
                             }
                             else
                             {
-                                zz.PaymentID = x.PaymentID;
+                                product.PaymentID = x.PaymentID;
                             }
                         }
                         else
@@ -285,16 +283,16 @@ namespace PribeTec.INT.Script.Service.API.v1
                     // Only these four fields are copied from the request. ProductDesc is copied
                     // even when null, so leaving it out of an update clears the stored
                     // description.
-                    zz.DateUpdated = DateTime.Now;
-                    zz.ProductDesc = x.ProductDesc;
-                    zz.ProductName = x.ProductName;
-                    zz.Price = x.Price;
+                    product.DateUpdated = DateTime.Now;
+                    product.ProductDesc = x.ProductDesc;
+                    product.ProductName = x.ProductName;
+                    product.Price = x.Price;
 
                     db.SaveChanges();
 
                     op.Status = "success";
                     op.Message = "Success update product";
-                    op.Data = JsonConvert.SerializeObject(zz);
+                    op.Data = JsonConvert.SerializeObject(product);
                 }
                 else
                 {
@@ -302,9 +300,9 @@ namespace PribeTec.INT.Script.Service.API.v1
                     op.Message = "ProductID is not found";
                 }
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                op.Message = xx.Message;
+                op.Message = ex.Message;
                 op.Status = "error";
             }
             return op;
@@ -331,19 +329,19 @@ namespace PribeTec.INT.Script.Service.API.v1
                 var merchantid = getMerchantId(em);
                 var companyid = getCompanyId(em);
 
-                var zz = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == merchantid && p.ProductID == x.ProductID).FirstOrDefault();
-                if (zz != null)
+                var product = db.tblM_Company_Merchant_Product.Where(p => p.MerchantID == merchantid && p.ProductID == x.ProductID).FirstOrDefault();
+                if (product != null)
                 {
                     // Delete is a soft delete. The row stays, with isActive = 0 and DateDeleted
                     // set, so it still appears in listings filtered for isActive = 0. Deleting an
                     // already-inactive product succeeds again and moves DateDeleted forward.
-                    zz.isActive = 0;
-                    zz.DateDeleted = DateTime.Now;
+                    product.isActive = 0;
+                    product.DateDeleted = DateTime.Now;
                     db.SaveChanges();
 
                     op.Status = "success";
                     op.Message = "Success delete product";
-                    op.Data = JsonConvert.SerializeObject(zz);
+                    op.Data = JsonConvert.SerializeObject(product);
                 }
                 else
                 {
@@ -351,9 +349,9 @@ namespace PribeTec.INT.Script.Service.API.v1
                     op.Message = "ProductID is not found";
                 }
             }
-            catch (Exception xx)
+            catch (Exception ex)
             {
-                op.Message = xx.Message;
+                op.Message = ex.Message;
                 op.Status = "error";
             }
             return op;
