@@ -168,8 +168,8 @@ namespace PribeTec.INT.Script.Service.API.v1
                     // The check compares against the uppercased prefix, but x.InvoicePrefix is
                     // saved as sent. A prefix stored in lowercase will not be matched by later
                     // checks.
-                    var query2= db.tblM_Company_Merchant_Customer.Where(p => (p.MerchantID == mid) && (p.InvoicePrefix == x.InvoicePrefix.ToUpper())&& (p.isActive == 1)).FirstOrDefault();
-                    if (query2!=null)
+                    var queryPrefix= db.tblM_Company_Merchant_Customer.Where(p => (p.MerchantID == mid) && (p.InvoicePrefix == x.InvoicePrefix.ToUpper())&& (p.isActive == 1)).FirstOrDefault();
+                    if (queryPrefix!=null)
                     {
                         op.Status = "failed";
                         op.Message = "Invoice prefix was registered, please choose another prefix";
@@ -366,10 +366,10 @@ namespace PribeTec.INT.Script.Service.API.v1
                                 db.SaveChanges();
 
                                 // Update Path Index
-                                var query2 = db.tblM_Setting_Address_Path.Where(f => (f.LiminalWalletID == primaryWallet.LiminalWalletID) && (f.Coin == (primaryWallet.Coin).ToLower())).FirstOrDefault();
+                                var setPath = db.tblM_Setting_Address_Path.Where(f => (f.LiminalWalletID == primaryWallet.LiminalWalletID) && (f.Coin == (primaryWallet.Coin).ToLower())).FirstOrDefault();
                                 // Stores the requested path, not the one parsed from the response,
                                 // so the next call always asks for this value plus one.
-                                query2.LatestPathIndex = generateAddressParam.path;
+                                setPath.LatestPathIndex = generateAddressParam.path;
                                 db.SaveChanges();
 
                                 op.Message = "Success generate static address for coin : " + primaryWallet.Coin.ToUpper();

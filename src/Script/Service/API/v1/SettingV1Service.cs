@@ -27,9 +27,7 @@ namespace PribeTec.INT.Script.Service.API.v1
         {
             // An unknown key makes FirstOrDefault return null, and reading MerchantID then throws;
             // callers turn that into an "error" reply through their catch blocks.
-            var mid = db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
-
-            return mid;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
         }
 
         /////////////////////////////////////

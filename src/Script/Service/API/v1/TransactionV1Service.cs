@@ -18,9 +18,7 @@ namespace PribeTec.INT.Script.Service.API.v1
         {
             // An unknown key throws here on a null row; that becomes an "error" reply only where
             // the call sits inside try.
-            var mid = db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
-
-            return mid;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().MerchantID;
         }
 
         /// <summary>
@@ -28,9 +26,7 @@ namespace PribeTec.INT.Script.Service.API.v1
         /// </summary>
         private string getCompanyId(string key)
         {
-            var cid = db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().CompanyID;
-
-            return cid;
+            return db.tblM_Company_API.Where(p => p.APIKey != null && p.APIKey == key).FirstOrDefault().CompanyID;
         }
 
         public OutputModel getTransactionFilter(string em, TransactionFilterModel x)
